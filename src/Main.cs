@@ -941,6 +941,7 @@ public class Main: MonoBehaviour
             // image.
             var texture2D = new Texture2D(2, 2);
             texture2D.LoadImage(fusedTexture.data);
+            texture2D.name = key;
 
             // Keys are lower case so lookups by material file name do not depend on case. A name
             // that appears twice with different case throws on Add.
@@ -1065,6 +1066,11 @@ public class Main: MonoBehaviour
         string textJson = JsonUtility.ToJson(quickSettings);
 
         File.WriteAllText(Application.persistentDataPath + "/unMech3Settings.json", textJson);
+
+        if (_variantSelection != null)
+        {
+            File.WriteAllText(Application.persistentDataPath + "/usermechs.json", JsonUtility.ToJson(new UserMechList(_variantSelection)));
+        }
     }
 
     IEnumerator MinimalArgCorutine(List<string> args)
@@ -1546,7 +1552,7 @@ public class Main: MonoBehaviour
 
             // This indexes the team table with the looked-up team number. A team that is not found
             // gives -1.
-            uriData.team = IFF.teams[team];
+            uriData.team = IFF.teams.GetValueOrDefault(team);
 
             if (uriData.team != null)
             {

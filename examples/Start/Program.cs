@@ -1,0 +1,40 @@
+// The start: does what the Unity player and the game's scene do, and no more. It makes the main
+// camera, the GameObject with Main (and PlayerInput and NetBench beside it, as the scene has them),
+// the GameObject with MainUI, fills the fields the scene fills in the inspector, then runs the
+// engine's frame loop until Application.Quit(). Command-line arguments reach Main.Start through
+// Environment.GetCommandLineArgs().
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+public static class Program
+{
+    public static global::Main BuildScene()
+    {
+        GameObject cameraObject = new GameObject("Main Camera");
+        cameraObject.tag = "MainCamera";
+        cameraObject.AddComponent<Camera>();
+
+        GameObject mainObject = new GameObject("Main");
+        mainObject.AddComponent<PlayerInput>();
+        mainObject.AddComponent<NetBench>();
+        global::Main main = mainObject.AddComponent<global::Main>();
+        main.prefabs = new Object[] { new Flare(), new Flare(), new Flare() };
+        main.teamDescriptions = new string[16];
+        for (int i = 0; i < main.teamDescriptions.Length; i++)
+        {
+            main.teamDescriptions[i] = "Team " + i;
+        }
+
+        GameObject uiObject = new GameObject("MainUI");
+        uiObject.AddComponent<RectTransform>();
+        uiObject.AddComponent<MainUI>();
+        return main;
+    }
+
+    public static int Main(string[] args)
+    {
+        BuildScene();
+        EngineLoop.Run(int.MaxValue);
+        return 0;
+    }
+}

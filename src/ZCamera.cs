@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ZCamera
+{
+    public Vector2 clip;
+
+    public Vector2 fov;
+}

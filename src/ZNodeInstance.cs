@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ZNodeInstance : MonoBehaviour
+{
+    public ZNode zNode;
+}

@@ -1,0 +1,40 @@
+// Stand-in for Mech3DotNet.Types.Gamez.Materials (materials of mechlib and gamez archives).
+using System.Collections.Generic;
+
+namespace Mech3DotNet.Types.Gamez.Materials
+{
+    // One of the two kinds is set.
+    public class Material
+    {
+        public TexturedMaterial textured;
+        public ColoredMaterial colored;
+
+        public bool IsTextured() { return textured != null; }
+        public TexturedMaterial AsTextured() { return textured; }
+        public bool IsColored() { return colored != null; }
+        public ColoredMaterial AsColored() { return colored; }
+    }
+
+    public class TexturedMaterial
+    {
+        public string texture;
+        public float specular;
+        public CycleData cycle;
+        public uint flag;
+        public uint pointer;
+    }
+
+    // Texture animation: the textures shown in turn.
+    public class CycleData
+    {
+        public List<string> textures;
+        public float speed;
+    }
+
+    public class ColoredMaterial
+    {
+        public Color color;
+        public byte alpha;
+        public float specular;
+    }
+}

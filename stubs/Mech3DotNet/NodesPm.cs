@@ -1,0 +1,84 @@
+// Stand-in for Mech3DotNet.Types.Nodes.Pm: nodes of the expansion's archives.
+using System.Collections.Generic;
+using Mech3DotNet.Types;
+using Mech3DotNet.Types.Nodes;
+
+namespace Mech3DotNet.Types.Nodes.Pm
+{
+    // One of the kinds is set.
+    public class NodePm
+    {
+        public Object3d object3d;
+        public Camera camera;
+        public Display display;
+        public Light light;
+        public Lod lod;
+        public Window window;
+        public World world;
+
+        public object Variant
+        {
+            get { return (object) object3d ?? (object) camera ?? (object) display ?? (object) light ?? (object) lod ?? (object) window ?? world; }
+        }
+
+        public bool IsObject3d() { return object3d != null; }
+        public Object3d AsObject3d() { return object3d; }
+        public bool IsCamera() { return camera != null; }
+        public Camera AsCamera() { return camera; }
+        public bool IsDisplay() { return display != null; }
+        public Display AsDisplay() { return display; }
+        public bool IsLight() { return light != null; }
+        public Light AsLight() { return light; }
+        public bool IsLod() { return lod != null; }
+        public Lod AsLod() { return lod; }
+        public bool IsWindow() { return window != null; }
+        public Window AsWindow() { return window; }
+        public bool IsWorld() { return world != null; }
+        public World AsWorld() { return world; }
+    }
+
+    public class AreaPartitionPm
+    {
+        public int x;
+        public int y;
+    }
+
+    public class Object3d
+    {
+        public string name;
+        public uint matrixSigns;
+        public NodeBitFlags flags;
+        public AreaPartitionPm areaPartition;
+        public int meshIndex = -1;
+        public uint? parent;
+        public List<uint> children;
+        public BoundingBox unk116;
+        public BoundingBox unk140;
+        public BoundingBox unk164;
+        public Transformation transformation;
+    }
+
+    public class Light
+    {
+        public float unk004;
+        public float unk156;
+        public Range range;
+    }
+
+    public class Lod
+    {
+        public string name;
+        public int level;
+        public Range range;
+        public int zoneId;
+        public uint parent;
+        public List<uint> children;
+    }
+
+    public class World
+    {
+        public string name;
+        public Area area;
+        public List<List<PartitionNg>> partitions;
+    }
+}

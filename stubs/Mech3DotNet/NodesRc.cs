@@ -1,0 +1,125 @@
+// Stand-in for Mech3DotNet.Types.Nodes.Rc: nodes of the first game's archives.
+using System.Collections.Generic;
+using Mech3DotNet.Types;
+using Mech3DotNet.Types.Nodes;
+
+namespace Mech3DotNet.Types.Nodes.Rc
+{
+    // One of the kinds is set.
+    public class NodeRc
+    {
+        public Empty empty;
+        public Object3d object3d;
+        public Camera camera;
+        public Display display;
+        public Light light;
+        public Lod lod;
+        public Window window;
+        public World world;
+
+        public object Variant
+        {
+            get { return (object) empty ?? (object) object3d ?? (object) camera ?? (object) display ?? (object) light ?? (object) lod ?? (object) window ?? world; }
+        }
+
+        public bool IsEmpty() { return empty != null; }
+        public Empty AsEmpty() { return empty; }
+        public bool IsObject3d() { return object3d != null; }
+        public Object3d AsObject3d() { return object3d; }
+        public bool IsCamera() { return camera != null; }
+        public Camera AsCamera() { return camera; }
+        public bool IsDisplay() { return display != null; }
+        public Display AsDisplay() { return display; }
+        public bool IsLight() { return light != null; }
+        public Light AsLight() { return light; }
+        public bool IsLod() { return lod != null; }
+        public Lod AsLod() { return lod; }
+        public bool IsWindow() { return window != null; }
+        public Window AsWindow() { return window; }
+        public bool IsWorld() { return world != null; }
+        public World AsWorld() { return world; }
+    }
+
+    public class Empty
+    {
+        public string name;
+        public NodeBitFlags flags;
+        public uint parent;
+        public BoundingBox unk116;
+        public BoundingBox unk140;
+        public BoundingBox unk164;
+    }
+
+    public class RotationTranslation
+    {
+        public Vec3 rotation;
+        public Vec3 translation;
+    }
+
+    public class TranslationOnly
+    {
+        public Vec3 translation;
+    }
+
+    // One of the forms is set.
+    public class Transformation
+    {
+        public RotationTranslation rotationTranslation;
+        public TranslationOnly translationOnly;
+        public Vec3? scaleOnly;
+
+        public bool IsRotationTranslation() { return rotationTranslation != null; }
+        public RotationTranslation AsRotationTranslation() { return rotationTranslation; }
+        public bool IsTranslationOnly() { return translationOnly != null; }
+        public TranslationOnly AsTranslationOnly() { return translationOnly; }
+        public bool IsScaleOnly() { return scaleOnly != null; }
+        public Vec3 AsScaleOnly() { return scaleOnly.Value; }
+    }
+
+    public class Object3d
+    {
+        public string name;
+        public uint matrixSigns;
+        public NodeBitFlags flags;
+        public AreaPartition? areaPartition;
+        public int meshIndex = -1;
+        public uint? parent;
+        public List<uint> children;
+        public BoundingBox unk116;
+        public BoundingBox unk140;
+        public BoundingBox unk164;
+        public Transformation transformation;
+    }
+
+    public class Light
+    {
+        public float unk008;
+        public float unk012;
+        public Color color;
+        public Range range;
+    }
+
+    public class Lod
+    {
+        public string name;
+        public int level;
+        public Range range;
+        public float unk60;
+        public uint? unk76;
+        public NodeBitFlags flags;
+        public int zoneId;
+        public uint? parent;
+        public List<uint> children;
+        public BoundingBox unk116;
+    }
+
+    public class World
+    {
+        public string name;
+        public Area area;
+        public Color fogColor;
+        public Range fogRange;
+        public Range fogAltitude;
+        public List<List<PartitionPg>> partitions;
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for the Unity engine: Light and its settings, and Flare.
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public enum LightType
+    {
+        Spot = 0,
+        Directional = 1,
+        Point = 2,
+        Area = 3,
+        Disc = 4
+    }
+
+    public enum LightShadows
+    {
+        None = 0,
+        Hard = 1,
+        Soft = 2
+    }
+
+    public class Flare : Object
+    {
+    }
+
+    public class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Point;
+        public float range { get; set; } = 10f;
+        public Color color { get; set; } = new Color(1f, 1f, 1f);
+        public LightShadows shadows { get; set; }
+        public LightShadowResolution shadowResolution { get; set; } = LightShadowResolution.FromQualitySettings;
+        public float shadowStrength { get; set; } = 1f;
+        public Flare flare { get; set; }
+    }
+}
