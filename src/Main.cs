@@ -2464,7 +2464,7 @@ public class Main: MonoBehaviour
             // The player mech uses the last mech lab variant. Offline it always joins team 0.
             quickSettings.chassis = lastMechlabVariant.chassis;
 
-            playerMech.variant = lastMechlabVariant;
+            playerMech.variant = (VariantMini)lastMechlabVariant; // a copy per spawn: a Variant binds its first user only
             playerMech.chassis = lastMechlabVariant.chassis;
             if (!networked)
             {

@@ -18,7 +18,8 @@ public class NetWrapper : MonoBehaviour
         ChangedAmmo = 7,
         LimbLoss = 8,
         TeamDefeat = 9,
-        AdminLogin = 10
+        AdminLogin = 10,
+        Respawn = 11
     }
 
     // From a mech3org://server:port:area:team:id:name link (Main.MultiplayerCommandParse).

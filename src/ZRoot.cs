@@ -284,7 +284,8 @@ public class ZRoot
         }
     }
 
-    // Offline: the mission's AI mechs, each of its chassis' stock variant.
+    // Offline: the mission's AI units, each a mech of its chassis' stock variant (a Vehicle has
+    // no model or driver to build one from).
     public void LoadAIVehiclesAndMechs()
     {
         foreach (JSONNode u in MissionBlock("units").Children)

@@ -4,6 +4,8 @@ public class NetBenchPacket
     // The game's NetWrapper.DataType.
     public int type;
     public int intValue;
+    // Text payload (the admin login's password).
+    public string stringValue;
     // Client the packet is for; -2 means everyone.
     public int destination;
     // The delivery channel SendReliableFile was given.

@@ -146,25 +146,23 @@ namespace UnityEngine.InputSystem
         Dictionary<string, InputAction> _actions;
         internal JsonArray bindingOverrides = new JsonArray();
 
+        // Actions are made on first use of their name.
         public InputAction this[string actionNameOrId]
         {
-            get { return FindAction(actionNameOrId); }
-        }
-
-        // Actions are made on first use of their name.
-        public InputAction FindAction(string actionNameOrId)
-        {
-            if (_actions == null)
+            get
             {
-                _actions = new Dictionary<string, InputAction>();
-            }
+                if (_actions == null)
+                {
+                    _actions = new Dictionary<string, InputAction>();
+                }
 
-            if (!_actions.TryGetValue(actionNameOrId, out InputAction a))
-            {
-                a = _actions[actionNameOrId] = new InputAction(actionNameOrId);
-            }
+                if (!_actions.TryGetValue(actionNameOrId, out InputAction a))
+                {
+                    a = _actions[actionNameOrId] = new InputAction(actionNameOrId);
+                }
 
-            return a;
+                return a;
+            }
         }
     }
 
@@ -182,11 +180,6 @@ namespace UnityEngine.InputSystem
             {
                 actions.bindingOverrides.Add(b.DeepClone());
             }
-        }
-
-        public static string SaveBindingOverridesAsJson(this InputActionAsset actions)
-        {
-            return new JsonObject { ["bindings"] = actions.bindingOverrides.DeepClone() }.ToJsonString();
         }
     }
 

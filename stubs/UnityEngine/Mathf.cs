@@ -96,6 +96,11 @@ namespace UnityEngine
             return (int)Math.Floor(f);
         }
 
+        public static float Ceil(float f)
+        {
+            return (float)Math.Ceiling(f);
+        }
+
         public static int CeilToInt(float f)
         {
             return (int)Math.Ceiling(f);

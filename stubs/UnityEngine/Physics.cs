@@ -1,25 +1,14 @@
 // Stand-in for the Unity engine: colliders as world-space boxes, Physics.Raycast against them, LayerMask.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
 {
-    public struct Ray
-    {
-        public Vector3 origin;
-        public Vector3 direction;
-
-        public Ray(Vector3 origin, Vector3 direction)
-        {
-            this.origin = origin;
-            this.direction = direction.normalized;
-        }
-    }
-
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
+        public Vector3 normal { get; internal set; }
         public Collider collider { get; internal set; }
     }
 
@@ -31,18 +20,6 @@ namespace UnityEngine
         public virtual Bounds bounds
         {
             get { return new Bounds(transform.position, Vector3.zero); }
-        }
-
-        internal Bounds WorldBox(Bounds local)
-        {
-            Vector3 min = local.min, max = local.max;
-            var b = new Bounds(transform.TransformPoint(min), Vector3.zero);
-            for (int i = 1; i < 8; i++)
-            {
-                b.Encapsulate(transform.TransformPoint(new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z)));
-            }
-
-            return b;
         }
 
         internal override void Kill()
@@ -59,7 +36,7 @@ namespace UnityEngine
 
         public override Bounds bounds
         {
-            get { return WorldBox(new Bounds(center, size)); }
+            get { return transform.WorldBounds(new Bounds(center, size)); }
         }
     }
 
@@ -70,7 +47,7 @@ namespace UnityEngine
 
         public override Bounds bounds
         {
-            get { return sharedMesh == null ? base.bounds : WorldBox(sharedMesh.bounds); }
+            get { return sharedMesh == null ? base.bounds : transform.WorldBounds(sharedMesh.bounds); }
         }
     }
 
@@ -86,23 +63,26 @@ namespace UnityEngine
             foreach (Collider c in EngineLoop.colliders)
             {
                 if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy
-                    && Enter(c.bounds, origin, d, out float t) && t <= best)
+                    && Enter(c.bounds, origin, d, out float t, out Vector3 normal) && t <= best)
                 {
                     best = t;
-                    hitInfo = new RaycastHit { point = origin + d * t, distance = t, collider = c };
+                    hitInfo = new RaycastHit { point = origin + d * t, normal = normal, collider = c };
                 }
             }
 
             return hitInfo.collider != null;
         }
 
-        static bool Enter(Bounds b, Vector3 o, Vector3 d, out float near)
+        // The distance to where the ray enters the box, and the normal of the face it enters by.
+        static bool Enter(Bounds b, Vector3 o, Vector3 d, out float near, out Vector3 normal)
         {
+            float[] n = new float[3];
             float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z };
             float[] mins = { b.min.x, b.min.y, b.min.z }, maxs = { b.max.x, b.max.y, b.max.z };
             float far = float.PositiveInfinity;
             bool inside = true;
             near = 0f;
+            normal = Vector3.zero;
             for (int i = 0; i < 3; i++)
             {
                 bool outside = os[i] < mins[i] || os[i] > maxs[i];
@@ -118,10 +98,17 @@ namespace UnityEngine
                 }
 
                 float t1 = (mins[i] - os[i]) / ds[i], t2 = (maxs[i] - os[i]) / ds[i];
-                near = Math.Max(near, Math.Min(t1, t2));
+                if (Math.Min(t1, t2) >= near)
+                {
+                    near = Math.Min(t1, t2);
+                    Array.Clear(n);
+                    n[i] = ds[i] > 0f ? -1f : 1f;
+                }
+
                 far = Math.Min(far, Math.Max(t1, t2));
             }
 
+            normal = new Vector3(n[0], n[1], n[2]);
             return !inside && near <= far;
         }
     }
@@ -146,7 +133,7 @@ namespace UnityEngine
         {
             if (names == null)
             {
-                var list = new System.Collections.Generic.List<string>();
+                var list = new List<string>();
                 bool inLayers = false;
                 foreach (string line in File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "TagManager.asset")))
                 {

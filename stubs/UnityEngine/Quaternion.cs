@@ -73,7 +73,7 @@ namespace UnityEngine
         static float Positive(double radians)
         {
             float deg = (float)(radians * (180.0 / Math.PI) % 360.0);
-            if (deg < 0f)
+            if (deg <= 0f)
             {
                 deg += 360f;
             }

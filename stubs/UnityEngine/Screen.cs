@@ -61,7 +61,7 @@ namespace UnityEngine
         public static AsyncOperation MoveMainWindowTo(ref DisplayInfo display, Vector2Int position)
         {
             mainWindowPosition = position;
-            return new AsyncOperation { isDone = true };
+            return new AsyncOperation();
         }
     }
 }

@@ -24,11 +24,6 @@ namespace UnityEngine
             get { return _parent; }
         }
 
-        public int childCount
-        {
-            get { return children.Count; }
-        }
-
         public Vector3 position
         {
             get { return _parent == null ? localPosition : _parent.TransformPoint(localPosition); }
@@ -77,6 +72,19 @@ namespace UnityEngine
 
             p = Inverse(localRotation) * (p - localPosition);
             return new Vector3(p.x / localScale.x, p.y / localScale.y, p.z / localScale.z);
+        }
+
+        // The world-space box around a box given in this transform's local space.
+        internal Bounds WorldBounds(Bounds local)
+        {
+            Vector3 min = local.min, max = local.max;
+            var b = new Bounds(TransformPoint(min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+            {
+                b.Encapsulate(TransformPoint(new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z)));
+            }
+
+            return b;
         }
 
         public Vector3 TransformDirection(Vector3 d)
