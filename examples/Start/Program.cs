@@ -15,9 +15,16 @@ public static class Program
         cameraObject.AddComponent<Camera>();
 
         GameObject mainObject = new GameObject("Main");
-        mainObject.AddComponent<PlayerInput>();
+        PlayerInput input = mainObject.AddComponent<PlayerInput>();
         mainObject.AddComponent<NetBench>();
         global::Main main = mainObject.AddComponent<global::Main>();
+        // The scene's PlayerInput sends the axis actions to Main's handlers.
+        Bind(input, "Left right", main.Input_LeftRight);
+        Bind(input, "Up down", main.Input_UpDown);
+        Bind(input, "Twist", main.Input_Twist);
+        Bind(input, "Pitch", main.Input_Pitch);
+        Bind(input, "Throttle slider", main.Input_ThrottleSlider);
+        Bind(input, "Mouse axis", main.Input_MouseAxis);
         main.prefabs = new Object[] { new Flare(), new Flare(), new Flare() };
         main.teamDescriptions = new string[16];
         for (int i = 0; i < main.teamDescriptions.Length; i++)
@@ -29,6 +36,12 @@ public static class Program
         uiObject.AddComponent<RectTransform>();
         uiObject.AddComponent<MainUI>();
         return main;
+    }
+
+    static void Bind(PlayerInput input, string action, System.Action<InputAction.CallbackContext> handler)
+    {
+        input.actions[action].performed += handler;
+        input.actions[action].canceled += handler;
     }
 
     public static int Main(string[] args)
