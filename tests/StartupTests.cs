@@ -1,0 +1,241 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+public class StartupTests
+{
+    static Main StartWithGame(string extra = "")
+    {
+        Scene.Reset();
+        Scene.WriteSettings(Scene.GameFolder(), null, extra);
+        return Scene.Start();
+    }
+
+    [Fact]
+    public void SettingsAreReadAndAMissingGameFolderOrPmDataFallsBack()
+    {
+        string settings = Scene.Reset();
+        string missing = Path.Combine(Scene.NewFolder(), "gone");
+        Scene.WriteSettings(missing, null, ",\"usePMData\":true,\"pmLocation\":\"" + missing + "\",\"playerName\":\"Ann\",\"team\":3");
+        Main main = Scene.Start();
+
+        Assert.Equal("Ann", main.quickSettings.playerName);
+        Assert.Equal(3, main.quickSettings.team);
+        Assert.Equal(Mech.Chassis.Madcat, main.quickSettings.chassis);
+        // No PM data where the settings say: PM is turned off and the settings are saved so.
+        Assert.False(main.usePMData);
+        QuickSettings saved = JsonUtility.FromJson<QuickSettings>(File.ReadAllText(Path.Combine(settings, "unMech3Settings.json")));
+        Assert.False(saved.usePMData);
+        Assert.Equal("", saved.pmLocation);
+        Assert.Equal("Ann", saved.playerName);
+        // The game folder falls back to two levels above the program's folder, which has no zbd folder.
+        Assert.Equal(Application.dataPath + "/../..", main.mech3GameLocation);
+        Assert.Contains("ZBD folder not found!", EngineLoop.guiTexts);
+        Assert.DoesNotContain("Mech3 folder not found!", EngineLoop.guiTexts);
+        Assert.Null(main.mechlib);
+    }
+
+    [Fact]
+    public void GameDataLoadsAndALoadFailureShowsTheMessageAndQuits()
+    {
+        Scene.Reset();
+        string game = Scene.GameFolder();
+        string pm = Scene.GameFolder();
+        Scene.Write(Path.Combine(pm, "zbd"), "motion.zbd", "not a motion archive");
+        Scene.WriteSettings(game, null, ",\"usePMData\":true,\"pmLocation\":\"" + pm + "\"");
+        Main main = Scene.Start();
+
+        Assert.Equal(1, main.sounds["betty_gyro_ok"].clip.channels);
+        Assert.Equal(new[] { "line" }, main.interp.scripts["c1.gs"]);
+        Assert.Equal(ZTexture.AlphaMode.Full, main.mechTexturesMW["madcat_1"].alpha);
+        Assert.Single(main.motions["madcat_walk"].parts);
+        Assert.Equal(2, main.mechlib.items.Count);
+        Assert.Equal(2, main.mechTexturesPM.Count);
+        // The PM motions are broken: the message shows a second later, and the program quits.
+        Assert.Null(main.motionsPM);
+        int shown = MessageBox.shown.Count;
+        for (int i = 0; i < 70; i++)
+        {
+            EngineLoop.Frame();
+        }
+
+        Assert.Equal(shown + 1, MessageBox.shown.Count);
+        Assert.Equal(0, EngineLoop.Run(5));
+    }
+
+    [Fact]
+    public void TeamsRegisterInOrderWithTheStancesStartSets()
+    {
+        StartWithGame();
+        IFF T(string s) => IFF.teams[IFF.GetTeam(s)];
+
+        Assert.Equal(16, IFF.teams.Count);
+        Assert.Equal("lhorse", IFF.teams[0].shortName);
+        Assert.Equal("dshark", IFF.teams[15].shortName);
+        Assert.Equal(11, IFF.GetTeam("pirate"));
+        Assert.Equal(-1, IFF.GetTeam("nobody"));
+        Assert.Equal("Team 7", T("kurita").info);
+        Assert.Equal("Draconis Combine", T("kurita").title);
+        Assert.Equal(IFF.TeamType.Clan, T("jaguar").teamType);
+        // Only the Light Horse keeps the Jaguar as an enemy; the Jaguar is still its enemy.
+        Assert.True(T("jaguar").IsEnemy(T("lhorse")));
+        // Inner Sphere houses keep every clan as an enemy.
+        Assert.True(T("jaguar").IsEnemy(T("davion")));
+        // Clans ally amongst one another, but the later rivalries override that on both sides.
+        Assert.True(T("falcon").IsAllied(T("bear")));
+        Assert.False(T("falcon").IsAllied(T("wolf")));
+        Assert.True(T("falcon").IsEnemy(T("wolf")));
+        Assert.True(T("kurita").IsAllied(T("marik")));
+        Assert.True(T("kurita").IsEnemy(T("davion")));
+        // Comstar is neutral toward everyone, clans and pirates included.
+        Assert.False(T("comstar").IsEnemy(T("jaguar")));
+        Assert.False(T("comstar").IsEnemy(T("pirate")));
+        // Pirates fight everyone, themselves too (free for all); a team is its own ally.
+        Assert.True(T("pirate").IsEnemy(T("pirate")));
+        Assert.True(T("lhorse").IsEnemy(T("pirate")));
+        Assert.True(T("lhorse").IsAllied(T("lhorse")));
+    }
+
+    [Fact]
+    public void StartFillsTheVaultAndTheEngineTableLoads()
+    {
+        StartWithGame();
+        CriticalBlueprint engine = Main.vault.GetFromID(611);
+        Assert.Equal("Fusion Engine", engine.name);
+        Assert.Equal(CriticalBlueprint.SpecificType.Engine, engine.specificType);
+        Assert.Equal(10, engine.engineHeatsinkCount);
+        Assert.Null(Main.vault.GetFromID(-5));
+        Assert.Equal(3f, Main.engines.EngineWeight(100));
+        Assert.Equal(2f, Main.engines.GyroWeight(105));
+    }
+
+    [Fact]
+    public void TheMultiplayerLinkFillsTheSettingsUnlessItsTeamIsUnknown()
+    {
+        NetWrapper.uriData = null;
+        try
+        {
+            Main.URI = "mech3org://host.example:7777:c1:nobody:42:Ann/";
+            Main main = StartWithGame();
+            Assert.Null(NetWrapper.uriData);
+            Assert.Equal("Tester", main.quickSettings.playerName);
+            Assert.Equal(0, main.quickSettings.team);
+            // Start went on past the link to its end.
+            Assert.Equal(-1 - (1 << 10), Camera.main.cullingMask);
+
+            Main.URI = "mech3org://host.example:7777:c1:FFA:42:Ann/";
+            main = StartWithGame();
+            NetWrapper.WeldatraURI link = NetWrapper.uriData;
+            Assert.Equal(("host.example", "7777", "c1", "42", "Ann"), (link.server, link.port, link.areaID, link.discordID, link.name));
+            Assert.Equal("pirate", link.team.shortName);
+            Assert.Equal("Ann", main.quickSettings.playerName);
+            Assert.Equal(11, main.quickSettings.team);
+        }
+        finally
+        {
+            Main.URI = null;
+            NetWrapper.uriData = null;
+        }
+    }
+
+    [Fact]
+    public void CommandLineModeJoinsTriesAdminLoginRunsTheBatchAndExits()
+    {
+        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        try
+        {
+            int port = ((IPEndPoint) server.LocalEndpoint).Port;
+            string home = Scene.NewFolder();
+            string batch = Path.Combine(home, "batch.txt");
+            File.WriteAllText(batch, "adminlogin pw2\nfire the lasers\n");
+            string dir = Path.GetDirectoryName(typeof(Program).Assembly.Location);
+            ProcessStartInfo info = new ProcessStartInfo("dotnet")
+            {
+                ArgumentList = { Path.Combine(dir, "Start.dll"), "-minimal", "-server:localhost:" + port, "-adminlogin:admin:pw", "-readbatch:" + batch, "-exit" },
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = home
+            };
+            info.Environment["HOME"] = home;
+            info.Environment["XDG_CONFIG_HOME"] = home;
+            using Process p = Process.Start(info);
+            var output = p.StandardOutput.ReadToEndAsync();
+            var errors = p.StandardError.ReadToEndAsync();
+            Assert.True(p.WaitForExit(60000), "the start did not exit");
+            string[] lines = output.Result.Split('\n', StringSplitOptions.TrimEntries);
+
+            Assert.True(server.Pending());
+            Assert.Contains("Error: Connected to localhost", lines);
+            Assert.Contains("Error: Could not login as admin using the supplied credentials", lines);
+            Assert.Contains("Unknown command: fire the lasers", lines);
+            Assert.Equal("", errors.Result);
+            Assert.Equal(0, p.ExitCode);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    [Fact]
+    public void InputAndSettingsAccessors()
+    {
+        Main main = StartWithGame(",\"axisYsens\":-1,\"appliedTorsoTwist\":20,\"soundVolume\":0.5,\"masterVolume\":0.5");
+        InputAction slider = Main.reader.inputs.actions["Throttle slider"];
+
+        slider.SetValue(0.5f);
+        Assert.Equal(0.5f, Main.inputAxes.throttleSliderP);
+        slider.SetValue(0.01f);
+        Assert.Equal(0f, Main.inputAxes.throttleSliderP);
+        slider.SetValue(-3f);
+        Assert.Equal(-1f, Main.inputAxes.throttleSliderP);
+        Main.reader.inputs.actions["Mouse axis"].SetValue(new Vector2(2, 3));
+        Assert.Equal(new Vector2(2, 3), Main.inputAxes.mouseAxis);
+
+        Assert.True(Main.invertY);
+        Assert.Equal(10f, Main.appliedTorsoTwist);
+        Main.appliedTorsoTwist = 1f;
+        Assert.Equal(5f, main.quickSettings.appliedTorsoTwist);
+        Assert.Equal(0.25f, main.soundVolume);
+        Assert.Equal(16f, Main.temperature);
+        Assert.Equal(0, Main.worldID);
+        Assert.Equal(5, Main.NametoWorldID("c4b"));
+
+        // Escape does nothing while the UI is up, and quits once there is none.
+        Keyboard.current.Press(Key.Escape);
+        EngineLoop.Frame();
+        Assert.True(main.GetKey(Key.Escape));
+        Assert.Equal(1, EngineLoop.Run(1));
+        UnityEngine.Object.Destroy(MainUI.mainUI);
+        EngineLoop.Frame();
+        Keyboard.current.Press(Key.Escape);
+        Assert.Equal(1, EngineLoop.Run(5));
+    }
+
+    [Fact]
+    public void ChangeResRebuildsTheUIWithItsPrefabs()
+    {
+        Main main = StartWithGame();
+        MainUI old = MainUI.mainUI;
+        GameObject oldNios = old.NIOS;
+        old.prefabs = new[] { new GameObject("Prefab") };
+        main.StartCoroutine(main.ChangeRes(1));
+        EngineLoop.Run(70);
+
+        MainUI ui = MainUI.mainUI;
+        Assert.True(ui && ui != old);
+        Assert.False(old);
+        Assert.False(oldNios);
+        Assert.Same(old.gameObject, ui.gameObject);
+        Assert.Same(old.prefabs, ui.prefabs);
+        Assert.NotNull(ui.NIOS.transform.GetChild(1).GetComponent<Text>().GetComponent<LayoutElement>());
+        Assert.True(ui.loadingLogos);
+    }
+}
