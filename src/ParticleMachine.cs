@@ -15,7 +15,7 @@ public static class ParticleMachine
                 Main.reader.sounds.TryGetValue("limb_loss", out _snd_limbLoss);
                 if (_snd_limbLoss == null)
                 {
-                    _snd_limbLoss = new ZSound { name = "limb_loss" };
+                    _snd_limbLoss = new ZSound { name = "limb_loss", clip = AudioClip.Create("limb_loss", 1, 1, 22050, false) };
                 }
             }
 

@@ -68,7 +68,11 @@ namespace UnityEngine
                     continue;
                 }
 
-                Object asset = Path.GetExtension(f) == ".mat" ? new Material() : new TextAsset(File.ReadAllText(f));
+                string text = File.ReadAllText(f);
+                // A .mat file names its shader on a "shader:" line.
+                Object asset = Path.GetExtension(f) == ".mat"
+                    ? new Material(Shader.Find(text.Substring(text.IndexOf("shader:") + 7).Trim()))
+                    : new TextAsset(text);
                 asset.name = Path.GetFileName(file);
                 return asset;
             }

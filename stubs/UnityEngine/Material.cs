@@ -12,11 +12,6 @@ namespace UnityEngine
             this.shader = shader;
         }
 
-        // A material asset read from Resources.
-        internal Material() : this(Shader.Find("Standard"))
-        {
-        }
-
         public Shader shader { get; set; }
 
         // 2000 is the Geometry queue, where opaque shaders draw.
