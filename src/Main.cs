@@ -2198,15 +2198,15 @@ public class Main: MonoBehaviour
                     JSONNode fogRange;
                     JSONNode fogYRange;
                     // The mission's own fog settings are tried first. On failure the loop runs
-                    // once more with "defaults". The lookups still use abbreviatedMissionName, not
-                    // mission.
+                    // once more with "defaults".
+                    string fogMission = world.abbreviatedMissionName;
                     while (true)
                     {
                         try
                         {
-                            fogColor = ZMechDFN.ZRDnode(worldInterp[0], world.abbreviatedMissionName + "/fog/color");
-                            fogRange = ZMechDFN.ZRDnode(worldInterp[0], world.abbreviatedMissionName + "/fog/range");
-                            fogYRange = ZMechDFN.ZRDnode(worldInterp[0], world.abbreviatedMissionName + "/fog/altitude");
+                            fogColor = ZMechDFN.ZRDnode(worldInterp[0], fogMission + "/fog/color");
+                            fogRange = ZMechDFN.ZRDnode(worldInterp[0], fogMission + "/fog/range");
+                            fogYRange = ZMechDFN.ZRDnode(worldInterp[0], fogMission + "/fog/altitude");
                             Shader.SetGlobalColor("_FogColorOriginal",
                                 new Color((float) fogColor[0], (float) fogColor[1], (float) fogColor[2]));
                             Shader.SetGlobalColor("_FogColor",
@@ -2223,11 +2223,11 @@ public class Main: MonoBehaviour
                         }
                         catch
                         {
-                            if (mission != "defaults")
+                            if (fogMission != "defaults")
                             {
                                 Debug.LogError(
                                     "Could not load specific mission's fog parameters. Trying to load default now...");
-                                mission = "defaults";
+                                fogMission = "defaults";
                                 continue;
                             }
                             else

@@ -26,13 +26,17 @@ public class ZMechDFN
         }
     }
 
-    // Walks a "a/b/c" path of keys down from root.
+    // Walks a "a/b/c" path of keys down from root; null when a key is missing.
     public static JSONNode ZRDnode(JSONNode root, string path)
     {
         JSONNode node = root;
         foreach (string key in path.Split('/'))
         {
             node = node[key];
+            if (node == null)
+            {
+                return null;
+            }
         }
         return node;
     }

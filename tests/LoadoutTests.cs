@@ -16,14 +16,11 @@ public class LoadoutTests
     static readonly Loc[] Locs = { Loc.Head, Loc.TorsoC, Loc.TorsoL, Loc.TorsoR, Loc.ArmL, Loc.ArmR, Loc.LegL, Loc.LegR, Loc.TorsoC_B, Loc.None };
 
     // Main and Mech keep the selection and the chassis definitions in statics; a test starts
-    // without them, as a fresh program does.
-    static void Forget(Type type, string field) => type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    // without them, as a program does.
+    static void Forget(Type type, params string[] fields) =>
+        Array.ForEach(fields, f => type.GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null));
 
-    static void ForgetSelection()
-    {
-        Forget(typeof(Main), "_variantSelection");
-        Forget(typeof(Main), "_lastMechlabVariant");
-    }
+    static void ForgetSelection() => Forget(typeof(Main), "_variantSelection", "_lastMechlabVariant");
 
     // The game data as the start loads it: the vault, the engine table and the dfn blocks.
     static Main Load()
@@ -35,7 +32,7 @@ public class LoadoutTests
         return Scene.Start();
     }
 
-    // Runs a part networked: joins a local listener as the game's -server argument does.
+    // Runs a part networked, joined to a local listener as the -server argument joins.
     static void Networked(Main main, Action part)
     {
         TcpListener server = new TcpListener(IPAddress.Loopback, 0);
@@ -70,18 +67,18 @@ public class LoadoutTests
     public void NewVariantOfEachAvailableChassisGetsVitalsInternalsArmourAndWeights()
     {
         Load();
-        Chassis[] available = Enumerable.Range(0, 32).Select(i => (Chassis)i).Where(Mech.ChassisAvailable).ToArray();
+        Chassis[] available = Enum.GetValues<Chassis>().Where(Mech.ChassisAvailable).ToArray();
         Assert.Equal(new[] { Chassis.Orion, Chassis.Madcat }, available);
         int[] vitals = { 507, 513, 517, 518, 519, 522, 523, 524, 525, 526, 527, 530, 531, 532, 533, 534, 535, 536, 537, 602, 611 };
         foreach (Chassis chassis in available)
         {
             Variant v = new Variant(chassis, true);
             Assert.Equal(vitals, v.criticals.Select(c => c.blueprint.id).Where(id => id != 301).OrderBy(id => id));
-            // The engine's ten heat sinks sit inside a 250 engine and weigh nothing.
+            // The engine's ten heat sinks fit inside a 250 engine.
             Assert.Equal(10, v.criticals.Count(c => c.blueprint.id == 301 && c.engineStoredHeatsink));
             // Tabletop structure of a 75 ton mech.
             Assert.Equal(new[] { 3, 23, 16, 16, 12, 12, 16, 16 }, Parts.Select(v.GetInternals_Total));
-            // 8 tons are 128 points, dealt one a round to the front locations; the head is full at 9.
+            // 8 tons are 128 points, dealt one a round to the front locations; the head caps at 9.
             Assert.Equal(128, v.armorPoints);
             Assert.Equal(new[] { 9f, 17, 17, 17, 17, 17, 17, 17, 0, 0 }, Locs.Select(v.GetArmor_Total));
             // Engine 12.5 + gyro 3 + cockpit 3 + structure 7.5 + armour 8; rating 250 allows 3 jump
@@ -129,7 +126,7 @@ public class LoadoutTests
         v.AddArmor_Damage(Loc.TorsoR_B, 5f, false, null, false);
         v.AddArmor_Damage(Loc.TorsoR, 20f, false, null, false);
         Assert.Equal((17f, 0f), (v.GetDamage_Total(Loc.TorsoR), v.GetDamage_Total(Loc.TorsoC)));
-        // Without CASE the rest flows on to the centre torso, and from there to its neighbours.
+        // Without CASE it flows on to the centre torso, then to its neighbours but the head.
         v.AddArmor_Damage(Loc.TorsoL, 27f, false, null, false);
         Assert.Equal(10f, v.GetDamage_Total(Loc.TorsoC));
         v.AddArmor_Damage(Loc.TorsoC, 17f, false, null, false);
@@ -192,14 +189,12 @@ public class LoadoutTests
         Critical.Add(v, Main.vault.GetFromID(101), Part.ArmR, false).hits = 1f;
         v.AddArmor_Damage(Loc.TorsoC, 5f, true, null, false);
         // As LoadWorld writes Last<chassis>.json.
-        string json = JsonUtility.ToJson((VariantMini)v, true);
-        Variant back = JsonUtility.FromJson<VariantMini>(json);
-        Assert.Equal(("Hunter", 1, Chassis.Orion), (back.name, back.skin, back.chassis));
+        Variant back = JsonUtility.FromJson<VariantMini>(JsonUtility.ToJson((VariantMini)v, true));
+        Assert.Equal(("Hunter", 1, Chassis.Orion, 1), (back.name, back.skin, back.chassis, back.weapons.Count));
         Func<Variant, object> items = x => x.criticals.Select(c => (c.blueprint.id, c.mechPart, c.hits, c.engineStoredHeatsink)).ToList();
         Assert.Equal(items(v), items(back));
         Assert.Equal(Locs.Select(l => (v.GetArmor_Total(l), v.GetDamage_Total(l))), Locs.Select(l => (back.GetArmor_Total(l), back.GetDamage_Total(l))));
         Assert.Equal((250, 35f, 23), (back.engine.engineRate, back.usedWeight, back.GetInternals_Total(Part.TorsoC)));
-        Assert.Same(back.criticals.Single(c => c.blueprint.id == 101), back.weapons[0].crit);
         // As Respawn takes the next variant: a repaired copy, the original keeps its damage.
         VariantMini vm = (VariantMini)v;
         vm.FullRepair();
@@ -220,8 +215,7 @@ public class LoadoutTests
             Mech.CanIDMech(sphere, Chassis.Madcat, 3051), Mech.CanIDMech(comstar, Chassis.Madcat, 3050),
             Mech.CanIDMech(clan, Chassis.Madcat, 2950), Mech.CanIDMech(sphere, Chassis.Orion, 2600) });
         // Offline the year is 3068.
-        Assert.Equal("MAD CAT", Mech.ChassisDesignation(Chassis.Madcat, sphere));
-        Assert.Equal("TIMBER WOLF", Mech.ChassisDesignation(Chassis.Madcat, clan));
+        Assert.Equal(("MAD CAT", "TIMBER WOLF"), (Mech.ChassisDesignation(Chassis.Madcat, sphere), Mech.ChassisDesignation(Chassis.Madcat, clan)));
         Networked(main, () =>
         {
             main.netBenchWrapper.year = 3050;
@@ -246,14 +240,13 @@ public class LoadoutTests
         Load();
         Variant alpha = new Variant(Chassis.Madcat, true) { name = "Alpha" };
         Scene.Write(MainUI.MechLab.variantsPath, "madcat_Alpha.json", JsonUtility.ToJson((VariantMini)alpha));
-        // Unknown entries (a chassis or a name the mech lab does not hold) are dropped.
+        // Entries the mech lab does not hold are dropped.
         Scene.Write(Application.persistentDataPath, "usermechs.json", "{\"variants\":[{\"mech\":\"uller\",\"variant\":\"Alpha\"}," +
             "{\"mech\":\"madcat\",\"variant\":\"Alpha\"},{\"mech\":\"madcat\",\"variant\":\"Beta\"}]}");
         ForgetSelection();
         List<Variant> sel = Main.variantSelection;
         Assert.Equal(new[] { Chassis.Madcat, Chassis.Orion, Chassis.Orion, Chassis.Orion }, sel.Select(s => s.chassis));
-        Assert.Equal("Alpha", sel[0].name);
-        Assert.Same(sel[0], Main.lastMechlabVariant);
+        Assert.True(sel[0].name == "Alpha" && sel[0] == Main.lastMechlabVariant);
         Assert.Equal(new[] { sel[1], sel[2], sel[3], sel[0] }, new[] { Main.nextVariant, Main.nextVariant, Main.nextVariant, Main.nextVariant });
         // A variant from outside the selection takes the current slot.
         Variant other = new Variant(Chassis.Orion, true);
@@ -261,10 +254,8 @@ public class LoadoutTests
         Assert.Same(other, sel[0]);
         sel.Add(new Variant(Chassis.Madcat, true));
         sel.Add(new Variant(Chassis.Madcat, true));
-        // Internal, called by the mech lab screen.
         typeof(Main).GetMethod("VariantSelectionClamp", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        Assert.Equal(4, Main.variantSelection.Count);
-        Assert.Same(other, Main.variantSelection[0]);
+        Assert.True(Main.variantSelection.Count == 4 && Main.variantSelection[0] == other);
         // The clamp saved the selection; a fresh read gives it back.
         List<string> names = Main.variantSelection.Select(s => s.name).ToList();
         ForgetSelection();

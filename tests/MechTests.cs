@@ -192,12 +192,13 @@ public class MechTests
         Main main = Game();
         using TcpListener server = Join(main);
         MainUI.mainUI.stage = MainUI.Stage.InGame;
+        Variant second = Main.variantSelection[1];
         Main.variantSelection[1] = new Variant(Mech.Chassis.Madcat, true);
         Main.lastMechlabVariant = Main.variantSelection[0];
         OpPoint(5, 0, 60);
         OpPoint(5, 0, -30, selectable: false);
         OpPoint(7, 30, 0);
-        OpPoint(5, -40, -40);
+        OpPoint(5, -40, -40, contested: true);
         OpPoint(6, 300, 0, angle: 90);
         OpPoint(5, 600, 0);
         Mech player = Spawn(Mech.Chassis.Orion, 5, UnitEntity.ControlMode.Local, Vector3.zero);
@@ -231,5 +232,7 @@ public class MechTests
         Assert.Equal((int)NetWrapper.DataType.TeamDefeat, defeat.type);
         Assert.Equal(5, defeat.intValue);
         main.network.ShutDown();
+        Main.variantSelection[1] = second;
+        Main.lastMechlabVariant = Main.variantSelection[0];
     }
 }

@@ -31,6 +31,18 @@ namespace Mech3DotNet.Zbd
         {
             return JsonSerializer.Deserialize<T>(File.ReadAllText(path), options);
         }
+
+        // A gamez archive names the game it is from ("game": "Mw", "Pm" or "Rc"); another game's reader throws.
+        internal static T ReadGamez<T>(string path, GameType game)
+        {
+            string text = File.ReadAllText(path);
+            if (System.Text.Json.Nodes.JsonNode.Parse(text)?["game"]?.GetValue<string>() != game.ToString())
+            {
+                throw new InvalidDataException(path + " is not a " + game + " gamez archive");
+            }
+
+            return JsonSerializer.Deserialize<T>(text, options);
+        }
     }
 
     public class MechlibArchiveMw
@@ -56,7 +68,7 @@ namespace Mech3DotNet.Zbd
         public List<MeshMw> meshes;
         public List<NodeMw> nodes;
 
-        public static GameZDataMw Read(string path) { return ZbdJson.Read<GameZDataMw>(path); }
+        public static GameZDataMw Read(string path) { return ZbdJson.ReadGamez<GameZDataMw>(path, GameType.Mw); }
     }
 
     public class GameZDataPm
@@ -65,7 +77,7 @@ namespace Mech3DotNet.Zbd
         public List<MeshNg> meshes;
         public List<NodePm> nodes;
 
-        public static GameZDataPm Read(string path) { return ZbdJson.Read<GameZDataPm>(path); }
+        public static GameZDataPm Read(string path) { return ZbdJson.ReadGamez<GameZDataPm>(path, GameType.Pm); }
     }
 
     public class GameZDataRc
@@ -74,7 +86,7 @@ namespace Mech3DotNet.Zbd
         public List<MeshRc> meshes;
         public List<NodeRc> nodes;
 
-        public static GameZDataRc Read(string path) { return ZbdJson.Read<GameZDataRc>(path); }
+        public static GameZDataRc Read(string path) { return ZbdJson.ReadGamez<GameZDataRc>(path, GameType.Rc); }
     }
 
     public static class Textures
