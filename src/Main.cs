@@ -2445,18 +2445,15 @@ public class Main: MonoBehaviour
             //Spawn a mech for the player.
             GameObject playerMechGO = new GameObject("Mech");
 
-            if (netBenchWrapper != null)
+            if (netBenchWrapper != null && netBenchWrapper.selectedStartOpPoint != null)
             {
-                if (netBenchWrapper.selectedStartOpPoint != null)
-                {
-                    playerMechGO.transform.position = netBenchWrapper.selectedStartOpPoint.spawnLocation;
-                    playerMechGO.transform.rotation = Quaternion.Euler(0, netBenchWrapper.selectedStartOpPoint.angle, 0);
-                    netBenchWrapper.selectedStartOpPoint = null;
-                }
-                else
-                {
-                    MoveToFirstAvailNavNode(playerMechGO);
-                }
+                playerMechGO.transform.position = netBenchWrapper.selectedStartOpPoint.spawnLocation;
+                playerMechGO.transform.rotation = Quaternion.Euler(0, netBenchWrapper.selectedStartOpPoint.angle, 0);
+                netBenchWrapper.selectedStartOpPoint = null;
+            }
+            else
+            {
+                MoveToFirstAvailNavNode(playerMechGO);
             }
 
             Mech playerMech = playerMechGO.AddComponent<Mech>();

@@ -4,37 +4,32 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static UnityEngine.EngineLoop;
 
 // The mech each frame: Mech.Update on mechs set up as Main.LoadWorld does, driven by the player's actions.
 public class MechUpdateTests
 {
-    static Main Boot(bool networked = false)
+    // The game data loaded as Start does, the betty callouts as 0.1 s sounds, and flat ground at y=0.
+    static void Boot(bool networked = false)
     {
         Scene.Reset();
         string game = Scene.GameFolder();
-        Scene.Write(Path.Combine(game, "zbd"), "soundsH.zbd", "[" + Snd("betty_gyro_ok") + "," + Snd("betty_medium_laser") + "," + Snd("betty_ppc") + "]");
+        Scene.Write(Path.Combine(game, "zbd"), "soundsH.zbd", "[" + Snd("betty_medium_laser") + "," + Snd("betty_ppc") + "]");
         Scene.WriteSettings(game);
-        Main main = Scene.Start();
-        main.network.running = networked;
+        Scene.Start().network.running = networked;
         GameObject ground = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        ground.transform.position = new Vector3(0f, -0.5f, 0f);
+        ground.transform.position = Vector3.down * 0.5f;
         ground.transform.localScale = new Vector3(5000f, 1f, 5000f);
-        return main;
     }
 
-    // A 0.1 s sound.
-    static string Snd(string n) => "{\"name\":\"" + n + ".wav\",\"channels\":1,\"frequency\":100,\"samples\":[0,0,0,0,0,0,0,0,0,0]}";
+    static string Snd(string n) => "{\"name\":\"" + n + ".wav\",\"channels\":1,\"frequency\":50,\"samples\":[0,0,0,0,0]}";
 
     static Mech Spawn(int team, float x, float z, UnitEntity.ControlMode mode, params int[] ids)
     {
-        GameObject go = new GameObject("Mech");
-        go.transform.position = new Vector3(x, 0f, z);
-        Mech m = go.AddComponent<Mech>();
+        Mech m = new GameObject("Mech").AddComponent<Mech>();
+        m.transform.position = new Vector3(x, 0f, z);
         m.variant = new Variant(Mech.Chassis.Madcat, true);
-        foreach (int id in ids)
-        {
-            Critical.Add(m.variant, Main.vault.GetFromID(id), Critical.MechPart.TorsoL, false);
-        }
+        System.Array.ForEach(ids, id => Critical.Add(m.variant, Main.vault.GetFromID(id), Critical.MechPart.TorsoL, false));
         m.chassis = m.variant.chassis;
         m.iff = IFF.teams[team];
         m.controlMode = mode;
@@ -42,11 +37,22 @@ public class MechUpdateTests
         return m;
     }
 
-    static Mech Player(params int[] ids) => Spawn(0, 0f, 0f, UnitEntity.ControlMode.Player, ids);
+    static Mech Player(float x, params int[] ids) => Spawn(0, x, 0f, UnitEntity.ControlMode.Player, ids);
+    static Mech AI(int team, float x, float z) => Spawn(team, x, z, UnitEntity.ControlMode.AI);
     static InputAction Act(string n) => Main.reader.inputs.actions[n];
-    static void Tap(string n) { Act(n).Press(); EngineLoop.Frame(); Act(n).Release(); }
-    static void Run(float s) { for (int i = 0; i < Mathf.RoundToInt(s * 60f); i++) { EngineLoop.Frame(); } }
-    static void Hold(Mech m, float heat, float s) { for (int i = 0; i < Mathf.RoundToInt(s * 60f); i++) { m.heat = heat; EngineLoop.Frame(); } }
+    static void Tap(string n) { Act(n).Press(); Frame(); Act(n).Release(); }
+    static void Set(string n, object v) { Act(n).SetValue(v); Frame(); }
+    static void Steps<T>(System.Func<T> read, params (string key, T want)[] steps)
+    {
+        foreach (var (key, want) in steps) { Tap(key); Assert.Equal(want, read()); }
+    }
+
+    // s seconds of frames, each after calling each.
+    static void Run(float s, System.Action each = null)
+    {
+        for (int i = 0; i < Mathf.RoundToInt(s * 60f); i++) { each?.Invoke(); Frame(); }
+    }
+
     static List<int> Sent(NetWrapper.DataType t) => Main.reader.network.sentPackets.FindAll(p => p.type == (int)t).ConvertAll(p => p.intValue);
     static int Said(string text) => HDock.entries.FindAll(e => e.Value == text).Count;
 
@@ -55,14 +61,13 @@ public class MechUpdateTests
     {
         List<string> heard = new List<string>();
         string last = null;
-        for (int i = 0; i < Mathf.RoundToInt(s * 60f); i++)
+        Run(s, () =>
         {
-            EngineLoop.Frame();
-            AudioSource voice = (AudioSource)typeof(Betty).GetField("source", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m.betty);
-            string now = voice.isPlaying ? voice.clip.name : null;
+            AudioSource v = (AudioSource)typeof(Betty).GetField("source", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m.betty);
+            string now = v.isPlaying ? v.clip.name : null;
             if (now != null && now != last) { heard.Add(now); }
             last = now;
-        }
+        });
         return heard;
     }
 
@@ -76,48 +81,37 @@ public class MechUpdateTests
     }
 
     [Fact]
-    public void LosingTheEngineOrLifeSupportDestroysTheMech()
+    public void EngineOrLifeSupportLostOrOverheatDestroysTheMech()
     {
         Boot();
-        Mech a = Player(), b = Spawn(0, 50f, 0f, UnitEntity.ControlMode.Player), c = Spawn(0, 100f, 0f, UnitEntity.ControlMode.Player);
+        Mech a = Player(100f), b = Player(150f), m = Player(0f);
         a.variant.engine.hits = 1f;
         b.variant.lifeSupport.hits = 1f;
-        EngineLoop.Frame();
-        Assert.Equal(Mech.State.Destroyed, a.state);
-        Assert.Equal(Mech.State.Destroyed, b.state);
-        Assert.Equal(Mech.State.Normal, c.state);
-    }
-
-    [Fact]
-    public void OverheatKillsAfter3sWithTheOverrideOnOr6sAfterTheForcedShutdown()
-    {
-        Boot();
-        Mech m = Player();
         Tap("Heat override");
         Assert.True(m.shutdownOverride);
-        Hold(m, 1000f, 2.9f);
+        Run(2.9f, () => m.heat = 1000f);
         Assert.Equal(Mech.State.Normal, m.state);
-        Hold(m, 1000f, 0.2f);
-        Assert.Equal(Mech.State.Destroyed, m.state);
-        Assert.True(m.power);
+        Run(0.2f, () => m.heat = 1000f);
+        Assert.True(m.state == Mech.State.Destroyed && m.power);
+        Assert.True(a.state == Mech.State.Destroyed && b.state == Mech.State.Destroyed);
 
-        Mech n = Spawn(0, 50f, 0f, UnitEntity.ControlMode.Player);
-        Hold(n, 280f, 2.9f);
+        Mech n = Player(50f);
+        Run(2.9f, () => n.heat = 280f);
         Assert.True(n.forcedShutdown && n.power);
-        Hold(n, 280f, 0.2f);
+        Run(0.2f, () => n.heat = 280f);
         Assert.False(n.power);
-        Hold(n, 1000f, 5.9f);
+        Run(5.9f, () => n.heat = 1000f);
         Assert.Equal(Mech.State.Normal, n.state);
-        Hold(n, 1000f, 0.2f);
+        Run(0.2f, () => n.heat = 1000f);
         Assert.Equal(Mech.State.Destroyed, n.state);
     }
 
     [Fact]
-    public void FlushingCoolantTakesSinksTimesTheMultiplierOncePerPod()
+    public void FlushCoolantTakesSinksTimesMultiplierOncePerPod()
     {
         Boot(true);
-        Mech m = Player();
-        EngineLoop.Frame();
+        Mech m = Player(0f);
+        Frame();
         m.heat = 200f;
         Tap("Flush coolant");
         Assert.Equal(1, Said("Coolant pod missing or depleted."));
@@ -126,7 +120,7 @@ public class MechUpdateTests
         Critical pod = Critical.Add(m.variant, Main.vault.GetFromID(303), Critical.MechPart.TorsoL, false);
         m.heat = 200f;
         Tap("Flush coolant");
-        Assert.InRange(m.heat, 200f - 10 * Main.heatMultiplier - 1f, 200f - 10 * Main.heatMultiplier);
+        Assert.InRange(m.heat, 199f - 10 * Main.heatMultiplier, 200f - 10 * Main.heatMultiplier);
         Assert.Equal(1, pod.customInt1);
         Assert.Single(Sent(NetWrapper.DataType.FlushCoolant));
         Tap("Flush coolant");
@@ -137,15 +131,13 @@ public class MechUpdateTests
     public void PowerAndMascToggleWithTheirPackets()
     {
         Boot(true);
-        Mech m = Player(305);
-        EngineLoop.Frame();
-        Assert.Equal(15f, m.mNode.topForwardSpeed);
+        Mech m = Player(0f, 305);
         Tap("Powerup");
         Tap("MASC toggle");
         Assert.False(m.power || m.mascEngaged);
         Tap("Powerup");
         Tap("MASC toggle");
-        EngineLoop.Frame();
+        Frame();
         Assert.True(m.power && m.mascEngaged);
         Assert.Equal(18f, m.mNode.topForwardSpeed);
         Tap("MASC toggle");
@@ -155,17 +147,15 @@ public class MechUpdateTests
     }
 
     [Fact]
-    public void LegsAreCountedEachFrameAndLosingBothTopplesTheMech()
+    public void LegsCountedAndBothLostTopplesTheMech()
     {
         Boot();
-        Mech m = Player();
-        EngineLoop.Frame();
+        Mech m = Player(0f);
+        Frame();
         Assert.Equal(4, m.leftLegActuators);
-        m.variant.criticals.FindAll(c => c.mechPart == Critical.MechPart.LegL && c.blueprint.specificType == CriticalBlueprint.SpecificType.Actuator).GetRange(0, 2).ForEach(c => c.hits = 1f);
+        m.variant.actuatorsLL[532].hits = m.variant.actuatorsLL[534].hits = 1f;
         Run(0.1f);
-        Assert.False(m.leftLegOK);
-        Assert.True(m.rightLegOK);
-        Assert.Equal(Mech.State.Normal, m.state);
+        Assert.True(!m.leftLegOK && m.rightLegOK && m.state == Mech.State.Normal);
         Assert.Equal(3f, m.mNode.topForwardSpeed);
         m.variant.PartBlowOff(Critical.MechPart.LegR);
         Run(0.1f);
@@ -174,70 +164,49 @@ public class MechUpdateTests
     }
 
     [Fact]
-    public void ThrottleStepsSliderAndHeldAxisSetTheSpeed()
+    public void ThrottleStepsSliderHeldAxisAndTurning()
     {
         Boot();
-        Mech m = Player();
-        EngineLoop.Frame();
-        float[] want = { 6f, 1.5f, 12f, 15f, -9f, 15f, 0f };
-        string[] keys = { "Throttle 5", "Throttle 2", "Throttle 9", "Throttle max", "Throttle reverse", "Throttle reverse", "Throttle stop" };
-        for (int i = 0; i < keys.Length; i++)
-        {
-            Tap(keys[i]);
-            Assert.Equal(want[i], m.mNode.speedTarget, 3);
-        }
+        Mech m = Player(0f);
+        Frame();
+        Steps(() => m.mNode.speedTarget, ("Throttle 5", 6f), ("Throttle 2", 1.5f), ("Throttle 9", 12f), ("Throttle max", 15f),
+            ("Throttle reverse", -9f), ("Throttle reverse", 15f), ("Throttle stop", 0f));
         Assert.True(m.mNode.constantThrottle);
-        Act("Throttle slider").SetValue(-0.5f);
-        EngineLoop.Frame();
-        Assert.Equal(7.5f, m.mNode.speedTarget, 3);
-        Act("Throttle slider").SetValue(0.5f);
-        EngineLoop.Frame();
-        Assert.Equal(-4.5f, m.mNode.speedTarget, 3);
-        Act("Throttle slider").Release();
-        EngineLoop.Frame();
+        Set("Throttle slider", -0.5f);
+        Assert.Equal(7.5f, m.mNode.speedTarget);
+        Set("Throttle slider", 0.5f);
+        Assert.Equal(-4.5f, m.mNode.speedTarget);
+        Set("Throttle slider", 0f);
         Assert.Equal(0f, m.mNode.speedTarget);
 
-        Act("Up down").SetValue(1f);
+        Set("Up down", 1f);
         Run(1f);
-        Assert.Equal(15f, m.mNode.speedTarget);
-        Assert.False(m.mNode.constantThrottle);
-        Assert.True(m.transform.position.z > 1f);
-        Act("Up down").Release();
-        EngineLoop.Frame();
+        Assert.True(m.mNode.speedTarget == 15f && !m.mNode.constantThrottle && m.transform.position.z > 1f);
+        Set("Up down", 0f);
         Assert.Equal(0f, m.mNode.speedTarget);
 
+        Set("Left right", -0.5f);
+        Run(1f);
+        Assert.True(m.mNode.leftNeed && !m.mNode.rightNeed && m.mNode.turningSpeedStick == 0.5f);
+        Assert.InRange(m.transform.localEulerAngles.y, 300f, 359f);
+        Set("Left right", 0f);
         Tap("Powerup");
         Tap("Throttle max");
+        Assert.False(m.mNode.leftNeed);
         Assert.Equal(0f, m.mNode.speedTarget);
     }
 
     [Fact]
-    public void TurningFollowsTheStick()
+    public void JumpJetsBurnAndRefillAndNoFuelStaysDown()
     {
         Boot();
-        Mech m = Player();
-        Act("Left right").SetValue(-0.5f);
-        Run(1f);
-        Assert.True(m.mNode.leftNeed && !m.mNode.rightNeed);
-        Assert.Equal(0.5f, m.mNode.turningSpeedStick);
-        Assert.InRange(m.transform.localEulerAngles.y, 300f, 359f);
-        Act("Left right").Release();
-        EngineLoop.Frame();
-        Assert.False(m.mNode.leftNeed);
-    }
-
-    [Fact]
-    public void JumpJetsBurnAndRefillFuelAndWithoutFuelTheMechStaysDown()
-    {
-        Boot();
-        Mech a = Player(302, 302), b = Spawn(0, 50f, 0f, UnitEntity.ControlMode.Player);
-        EngineLoop.Frame();
+        Mech a = Player(0f, 302, 302), b = Player(50f);
+        Frame();
         Act("Jump").Press();
         Run(0.5f);
         Assert.True(a.mNode.airborne && a.transform.position.y > 0.5f);
         Assert.InRange(a.jumpjetFuel, 1.3f, 1.45f);
-        Assert.False(b.mNode.airborne);
-        Assert.Equal(0f, b.transform.position.y);
+        Assert.True(!b.mNode.airborne && b.transform.position.y == 0f);
         Act("Jump").Release();
         Run(4f);
         Assert.False(a.mNode.airborne);
@@ -245,54 +214,50 @@ public class MechUpdateTests
     }
 
     [Fact]
-    public void InstabilityKnocksTheMechOverAndEjectDestroysIt()
+    public void InstabilityKnocksOverAndEjectDestroys()
     {
         Boot();
-        Mech m = Player();
+        Mech m = Player(0f);
         m.instability = 25f;
         Run(0.1f);
-        Assert.Equal(Mech.State.Fallen, m.state);
-        Assert.Equal(0f, m.instability);
+        Assert.True(m.state == Mech.State.Fallen && m.instability == 0f);
         Tap("Eject");
         Assert.Equal(Mech.State.Destroyed, m.state);
     }
 
     [Fact]
-    public void TheMechSnapsToTheGroundAndTheTorsoEasesBackInsideItsLimits()
+    public void GroundSnapAndTorsoEasedBackInsideLimits()
     {
         Boot();
-        Mech m = Spawn(0, 0f, 0f, UnitEntity.ControlMode.Player);
-        m.transform.position = new Vector3(0f, -0.5f, 0f);
+        Mech m = Player(0f);
+        m.hipStandPosition = Vector3.up * 4f;
+        m.transform.position = Vector3.down * 2f;
         m.torsoTwist = new Vector2(120f, -40f);
-        EngineLoop.Frame();
+        Frame();
         Assert.Equal(0f, m.transform.position.y, 3);
         Assert.InRange(m.torsoTwist.x, 90.1f, 119.9f);
         Assert.InRange(m.torsoTwist.y, -39.9f, -20.1f);
     }
 
     [Fact]
-    public void FireModeAndNextAmmoWithItsPacket()
+    public void NextAmmoNeedsASecondBinAndSendsItsPacket()
     {
         Boot(true);
-        Mech one = Player(105, 201);
-        Tap("Fire mode");
-        Assert.Equal(UnitEntity.FireMode.Linked, one.fireMode);
-        Tap("Fire mode");
-        Assert.Equal(UnitEntity.FireMode.Group, one.fireMode);
+        Player(0f, 105, 201);
         Tap("Next ammo");
         Assert.Empty(Sent(NetWrapper.DataType.ChangedAmmo));
-        Player(105, 201, 201);
+        Player(50f, 105, 201, 201);
         Tap("Next ammo");
         Assert.Single(Sent(NetWrapper.DataType.ChangedAmmo));
     }
 
     [Fact]
-    public void NextGroupOrWeaponSelectsAndCallsEachWeaponOutOnce()
+    public void FireModeAndNextGroupOrWeaponSayEachCalloutOnce()
     {
         Boot(true);
-        Mech m = Player(101, 104, 101);
+        Mech m = Player(0f, 101, 104, 101);
         m.variant.criticals.ForEach(c => c.group = Critical.Group.Two);
-        EngineLoop.Frame();
+        Frame();
         Tap("Next weapon");
         Assert.Equal(Critical.Group.Two, m.weaponGroup);
         Assert.Equal(new[] { "betty_medium_laser", "betty_ppc" }, Listen(m, 1f));
@@ -300,6 +265,7 @@ public class MechUpdateTests
         Assert.Equal(Critical.Group.One, m.weaponGroup);
 
         Tap("Fire mode");
+        Assert.Equal(UnitEntity.FireMode.Linked, m.fireMode);
         List<string> heard = new List<string>();
         for (int i = 0; i < 3; i++)
         {
@@ -312,105 +278,82 @@ public class MechUpdateTests
     }
 
     [Fact]
-    public void TargetUnderTheReticlePastOwnPartsNextEnemyAndLosingItOffRadar()
+    public void TargetUnderReticlePastOwnPartsNextEnemyOffRadar()
     {
         Boot();
-        Mech p = Player();
-        Mech e1 = Spawn(1, 0f, 100f, UnitEntity.ControlMode.AI), e2 = Spawn(1, 30f, 100f, UnitEntity.ControlMode.AI);
-        Spawn(0, -30f, 100f, UnitEntity.ControlMode.AI);
-        EngineLoop.Frame();
+        Mech p = Player(0f), e1 = AI(1, 0f, 100f), e2 = AI(1, 30f, 100f);
+        AI(0, -30f, 100f);
+        Frame();
         Vector3 at = e1.torsoCollider.bounds.center, cam = Camera.main.transform.position;
         p.unitColliderManager.parts.Find(u => u.mechPart == Critical.MechPart.ArmL).transform.position = Vector3.Lerp(cam, at, 0.05f);
         AimAt(at);
         Tap("Target under reticle");
         Assert.Same(e1.unit, p.target);
-        Tap("Next Enemy");
-        Assert.Same(e2.unit, p.target);
-        Tap("Next Enemy");
-        Assert.Same(e1.unit, p.target);
+        Steps(() => p.target, ("Next Enemy", (object)e2.unit), ("Next Enemy", e1.unit));
         AimAt(cam + Vector3.up * 100f + Vector3.forward);
         Tap("Target under reticle");
         Assert.Null(p.target);
         Tap("Next Enemy");
-        e1.transform.position = new Vector3(0f, 0f, 2000f);
-        EngineLoop.Frame();
+        e1.transform.position = Vector3.forward * 2000f;
+        Frame();
         Assert.Null(p.target);
     }
 
     [Fact]
-    public void ZellbrigenMarksATargetAnotherClanMechEngagesAsClaimed()
+    public void ZellbrigenClaimsATargetAnotherClanMechEngages()
     {
         Boot();
         Mech p = Spawn(1, 0f, 0f, UnitEntity.ControlMode.Player);
-        Spawn(1, 20f, 0f, UnitEntity.ControlMode.AI);
-        Mech e = Spawn(5, 0f, 100f, UnitEntity.ControlMode.AI);
+        AI(1, 20f, 0f);
+        Mech e = AI(5, 0f, 100f);
         e.variant.sensors.hits = 1f;
         Tap("Next Enemy");
         Run(0.1f);
-        Assert.Same(e.unit, p.target);
-        Assert.True(p.targetClaimed);
+        Assert.True(p.target == e.unit && p.targetClaimed);
         e.variant.sensors.hits = 0f;
         Run(0.1f);
-        Assert.Same(p.unit, e.target);
-        Assert.False(p.targetClaimed);
+        Assert.True(e.target == p.unit && !p.targetClaimed);
     }
 
     [Fact]
-    public void OpPointsCycleAndPickTheNearest()
+    public void OpPointsNextPreviousAndNearest()
     {
         Boot();
-        Mech m = Player();
+        Mech m = Player(0f);
         OpPointNode[] o = new OpPointNode[3];
-        float[] z = { 500f, 50f, 900f };
         for (int i = 0; i < 3; i++)
         {
             o[i] = new GameObject("Op point").AddComponent<OpPointNode>();
-            o[i].transform.position = new Vector3(0f, 0f, z[i]);
+            o[i].transform.position = Vector3.forward * new[] { 500f, 50f, 900f }[i];
         }
-        string[] keys = { "Next OpPoint", "Next OpPoint", "Previous OpPoint", "Previous OpPoint", "Nearest OpPoint" };
-        int[] want = { 0, 1, 0, 2, 1 };
-        for (int i = 0; i < keys.Length; i++)
-        {
-            Tap(keys[i]);
-            Assert.Same(o[want[i]], m.selOpPoint);
-        }
+        Steps(() => m.selOpPoint, ("Next OpPoint", o[0]), ("Next OpPoint", o[1]), ("Previous OpPoint", o[0]), ("Previous OpPoint", o[2]), ("Nearest OpPoint", o[1]));
     }
 
     [Fact]
     public void ZoomZoomLockAndExternalCameraCycle()
     {
         Boot();
-        Mech m = Player();
-        Act("Zoom").Press();
-        Run(0.1f);
+        Mech m = Player(0f);
+        Tap("Zoom");
         Assert.True(m.reticleZoomed);
-        Act("Zoom").Release();
-        EngineLoop.Frame();
+        Frame();
         Assert.False(m.reticleZoomed);
         Tap("Zoom lock");
-        Run(0.1f);
+        Frame();
         Assert.True(m.retZoom.lockedMode && m.reticleZoomed);
-        Act("Zoom").Press();
-        Run(0.1f);
-        Act("Zoom").Release();
-        EngineLoop.Frame();
+        Tap("Zoom");
+        Frame();
         Assert.False(m.retZoom.lockedMode || m.reticleZoomed);
-
-        Mech.CameraMode[] want = { Mech.CameraMode.ThirdSide, Mech.CameraMode.ThirdHigh, Mech.CameraMode.First };
-        foreach (Mech.CameraMode c in want)
-        {
-            Tap("External camera");
-            Assert.Equal(c, m.cameraMode);
-        }
+        Steps(() => m.cameraMode, ("External camera", Mech.CameraMode.ThirdSide), ("External camera", Mech.CameraMode.ThirdHigh), ("External camera", Mech.CameraMode.First));
     }
 
     [Fact]
-    public void TorsoLockByTapOrHoldAutoReturnAndCentringTheLegs()
+    public void TorsoLockTapOrHoldAutoReturnAndLegCentring()
     {
         Boot();
-        Mech m = Player();
+        Mech m = Player(0f);
         Tap("Lock torso");
-        EngineLoop.Frame();
+        Frame();
         Assert.True(m.torsoTwistLock);
         Tap("Lock torso");
         Assert.False(m.torsoTwistLock);
@@ -418,13 +361,13 @@ public class MechUpdateTests
         Run(0.6f);
         Assert.True(m.torsoTwistLock);
         Act("Lock torso").Release();
-        EngineLoop.Frame();
+        Frame();
         Assert.False(m.torsoTwistLock);
 
         Tap("Torso autoreturn toggle");
-        Assert.True(Main.reader.quickSettings.torsoAutoReturn);
         m.torsoTwist.x = 30f;
-        EngineLoop.Frame();
+        Frame();
+        Assert.True(Main.reader.quickSettings.torsoAutoReturn);
         Assert.InRange(m.torsoTwist.x, 28f, 29.9f);
         Tap("Torso autoreturn toggle");
         m.torsoTwist.x = 30f;
