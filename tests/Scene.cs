@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -10,6 +11,8 @@ using Xunit;
 // game folder of stand-in data files.
 public static class Scene
 {
+    static Dictionary<FieldInfo, object> firstStatics;
+
     public static string NewFolder()
     {
         string dir = Path.Combine(Path.GetTempPath(), "m3t_" + Guid.NewGuid().ToString("N"));
@@ -21,8 +24,27 @@ public static class Scene
     public static string Reset()
     {
         EngineLoop.Reset();
-        IFF.teams.Clear();
-        Main.minimal = false;
+        // The game's statics start over, as in a new process: each goes back to its first value.
+        if (firstStatics == null)
+        {
+            firstStatics = new Dictionary<FieldInfo, object>();
+            foreach (Type type in typeof(Main).Assembly.GetTypes())
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (!field.IsLiteral && !field.IsInitOnly && !type.ContainsGenericParameters)
+                    {
+                        firstStatics[field] = field.GetValue(null);
+                    }
+                }
+            }
+        }
+
+        foreach (KeyValuePair<FieldInfo, object> first in firstStatics)
+        {
+            first.Key.SetValue(null, first.Value);
+        }
+
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", NewFolder());
         return Application.persistentDataPath;
     }

@@ -10,9 +10,10 @@ using Xunit;
 
 public class StartupTests
 {
-    static Main StartWithGame(string extra = "")
+    static Main StartWithGame(string extra = "", string uri = null)
     {
         Scene.Reset();
+        Main.URI = uri;
         Scene.WriteSettings(Scene.GameFolder(), null, extra);
         return Scene.Start();
     }
@@ -118,30 +119,19 @@ public class StartupTests
     [Fact]
     public void TheMultiplayerLinkFillsTheSettingsUnlessItsTeamIsUnknown()
     {
-        NetWrapper.uriData = null;
-        try
-        {
-            Main.URI = "mech3org://host.example:7777:c1:nobody:42:Ann/";
-            Main main = StartWithGame();
-            Assert.Null(NetWrapper.uriData);
-            Assert.Equal("Tester", main.quickSettings.playerName);
-            Assert.Equal(0, main.quickSettings.team);
-            // Start went on past the link to its end.
-            Assert.Equal(-1 - (1 << 10), Camera.main.cullingMask);
+        Main main = StartWithGame("", "mech3org://host.example:7777:c1:nobody:42:Ann/");
+        Assert.Null(NetWrapper.uriData);
+        Assert.Equal("Tester", main.quickSettings.playerName);
+        Assert.Equal(0, main.quickSettings.team);
+        // Start went on past the link to its end.
+        Assert.Equal(-1 - (1 << 10), Camera.main.cullingMask);
 
-            Main.URI = "mech3org://host.example:7777:c1:FFA:42:Ann/";
-            main = StartWithGame();
-            NetWrapper.WeldatraURI link = NetWrapper.uriData;
-            Assert.Equal(("host.example", "7777", "c1", "42", "Ann"), (link.server, link.port, link.areaID, link.discordID, link.name));
-            Assert.Equal("pirate", link.team.shortName);
-            Assert.Equal("Ann", main.quickSettings.playerName);
-            Assert.Equal(11, main.quickSettings.team);
-        }
-        finally
-        {
-            Main.URI = null;
-            NetWrapper.uriData = null;
-        }
+        main = StartWithGame("", "mech3org://host.example:7777:c1:FFA:42:Ann/");
+        NetWrapper.WeldatraURI link = NetWrapper.uriData;
+        Assert.Equal(("host.example", "7777", "c1", "42", "Ann"), (link.server, link.port, link.areaID, link.discordID, link.name));
+        Assert.Equal("pirate", link.team.shortName);
+        Assert.Equal("Ann", main.quickSettings.playerName);
+        Assert.Equal(11, main.quickSettings.team);
     }
 
     [Fact]
