@@ -1,5 +1,4 @@
 // Stand-in for Mech3DotNet.Types.Gamez.Materials (materials of mechlib and gamez archives).
-using System.Collections.Generic;
 
 namespace Mech3DotNet.Types.Gamez.Materials
 {
@@ -24,11 +23,9 @@ namespace Mech3DotNet.Types.Gamez.Materials
         public uint pointer;
     }
 
-    // Texture animation: the textures shown in turn.
+    // Texture animation (the game keeps it but reads nothing of it).
     public class CycleData
     {
-        public List<string> textures;
-        public float speed;
     }
 
     public class ColoredMaterial

@@ -1,7 +1,5 @@
 // Stand-in for Mech3DotNet.Types.Gamez.Mesh and its Mw, Ng and Rc meshes.
 using System.Collections.Generic;
-using Mech3DotNet.Types.Gamez.Mesh;
-using Vec3 = Mech3DotNet.Types.Vec3;
 
 namespace Mech3DotNet.Types.Gamez.Mesh
 {

@@ -1,14 +1,11 @@
 // Stand-in for Mech3DotNet.Types.Nodes: node parts shared by the Mw, Pm and Rc node types.
 using System;
-using System.Collections.Generic;
-using Mech3DotNet.Types;
 
 namespace Mech3DotNet.Types.Nodes
 {
     [Flags]
     public enum NodeBitFlags : uint
     {
-        None = 0,
         IntersectSurface = 1
     }
 

@@ -1,7 +1,5 @@
 // Stand-in for Mech3DotNet.Types.Nodes.Mw: nodes of the base game's archives.
 using System.Collections.Generic;
-using Mech3DotNet.Types;
-using Mech3DotNet.Types.Nodes;
 
 namespace Mech3DotNet.Types.Nodes.Mw
 {

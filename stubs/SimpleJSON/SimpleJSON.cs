@@ -80,11 +80,6 @@ namespace SimpleJSON
             get { return bool.TryParse(Value, out bool b) ? b : !string.IsNullOrEmpty(Value); }
         }
 
-        public JSONNode AsArray
-        {
-            get { return node is JsonArray ? this : null; }
-        }
-
         // Array elements, or the values of an object.
         public IEnumerable<JSONNode> Children
         {
@@ -100,11 +95,6 @@ namespace SimpleJSON
                 }
                 return Enumerable.Empty<JSONNode>();
             }
-        }
-
-        public override string ToString()
-        {
-            return node == null ? "null" : node.ToJsonString();
         }
 
         public static bool operator ==(JSONNode a, object b)
@@ -131,9 +121,5 @@ namespace SimpleJSON
         public static implicit operator float(JSONNode d) { return d == null ? 0f : d.AsFloat; }
         public static implicit operator int(JSONNode d) { return d == null ? 0 : d.AsInt; }
         public static implicit operator bool(JSONNode d) { return d == null ? false : d.AsBool; }
-        public static implicit operator JSONNode(string s) { return new JSONNode(s == null ? null : JsonValue.Create(s)); }
-        public static implicit operator JSONNode(float f) { return new JSONNode(JsonValue.Create(f)); }
-        public static implicit operator JSONNode(int i) { return new JSONNode(JsonValue.Create(i)); }
-        public static implicit operator JSONNode(bool b) { return new JSONNode(JsonValue.Create(b)); }
     }
 }

@@ -1,15 +1,11 @@
-// Stand-in for the Unity engine: Motion, AnimationClip, AnimationCurve and Keyframe (data holders).
+// Stand-in for the Unity engine: AnimationClip, AnimationCurve and Keyframe (data holders).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public class Motion : Object
-    {
-    }
-
-    public class AnimationClip : Motion
+    public class AnimationClip : Object
     {
         // The curves by object path (relative to the animated root), component type and property.
         internal List<(string path, Type type, string propertyName, AnimationCurve curve)> curves =

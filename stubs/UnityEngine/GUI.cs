@@ -11,10 +11,6 @@ namespace UnityEngine
         public GUIStyle box { get; } = new GUIStyle();
     }
 
-    public class GUILayoutOption
-    {
-    }
-
     public static class GUI
     {
         public static GUISkin skin { get; } = new GUISkin();
@@ -30,11 +26,11 @@ namespace UnityEngine
         {
         }
 
-        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options)
+        public static void BeginVertical(GUIStyle style)
         {
         }
 
-        public static void BeginVertical(params GUILayoutOption[] options)
+        public static void BeginVertical()
         {
         }
 
@@ -42,7 +38,7 @@ namespace UnityEngine
         {
         }
 
-        public static void BeginHorizontal(params GUILayoutOption[] options)
+        public static void BeginHorizontal()
         {
         }
 
@@ -54,13 +50,13 @@ namespace UnityEngine
         {
         }
 
-        public static void Label(string text, params GUILayoutOption[] options)
+        public static void Label(string text)
         {
             EngineLoop.drawn.Add(text);
         }
 
         // True when the host clicked this text (EngineLoop.Click) for this frame.
-        public static bool Button(string text, params GUILayoutOption[] options)
+        public static bool Button(string text)
         {
             EngineLoop.drawn.Add(text);
             return EngineLoop.clicked.Remove(text);

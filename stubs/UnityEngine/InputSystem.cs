@@ -9,7 +9,6 @@ namespace UnityEngine.InputSystem
 {
     public enum Key
     {
-        None = 0,
         Escape = 60
     }
 
@@ -78,13 +77,6 @@ namespace UnityEngine.InputSystem
         object value;
         bool pressed;
         int pressFrame = -1;
-
-        public InputAction(string name)
-        {
-            this.name = name;
-        }
-
-        public string name { get; }
 
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
@@ -158,7 +150,7 @@ namespace UnityEngine.InputSystem
 
                 if (!_actions.TryGetValue(actionNameOrId, out InputAction a))
                 {
-                    a = _actions[actionNameOrId] = new InputAction(actionNameOrId);
+                    a = _actions[actionNameOrId] = new InputAction();
                 }
 
                 return a;

@@ -5,17 +5,12 @@ namespace UnityEngine
 {
     public enum LightType
     {
-        Spot = 0,
         Directional = 1,
-        Point = 2,
-        Area = 3,
-        Disc = 4
+        Point = 2
     }
 
     public enum LightShadows
     {
-        None = 0,
-        Hard = 1,
         Soft = 2
     }
 

@@ -8,15 +8,7 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
+        HideInHierarchy = 1
     }
 
     public class Object
@@ -54,21 +46,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o)
         {
             return Alive(o);
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Object o ? this == o : other == null && !Alive(this);
-        }
-
-        public override int GetHashCode()
-        {
-            return base.GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return name + " (" + GetType().FullName + ")";
         }
 
         // Destroy takes effect at the end of the frame, or t seconds later.

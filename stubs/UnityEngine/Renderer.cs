@@ -35,20 +35,7 @@ namespace UnityEngine
             get
             {
                 Mesh mesh = GetComponent<MeshFilter>()?.sharedMesh;
-                if (mesh == null)
-                {
-                    return new Bounds(transform.position, Vector3.zero);
-                }
-
-                Vector3 min = mesh.bounds.min, max = mesh.bounds.max;
-                var b = new Bounds(transform.TransformPoint(min), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                {
-                    b.Encapsulate(transform.TransformPoint(new Vector3((i & 1) == 0 ? min.x : max.x,
-                        (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z)));
-                }
-
-                return b;
+                return mesh == null ? new Bounds(transform.position, Vector3.zero) : transform.WorldBounds(mesh.bounds);
             }
         }
     }

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum Space
     {
-        World = 0,
         Self = 1
     }
 
@@ -121,10 +120,10 @@ namespace UnityEngine
             Translate(x, y, z, Space.Self);
         }
 
+        // Self is the only space there is.
         public void Translate(float x, float y, float z, Space relativeTo)
         {
-            var v = new Vector3(x, y, z);
-            position = position + (relativeTo == Space.Self ? TransformDirection(v) : v);
+            position = position + TransformDirection(new Vector3(x, y, z));
         }
 
         // Direct children only; a path "a/b" walks down by names.

@@ -30,17 +30,6 @@ namespace UnityEngine.Networking
     public enum NetworkError : byte
     {
         Ok = 0,
-        WrongHost,
-        WrongConnection,
-        WrongChannel,
-        NoResources,
-        BadMessage,
-        Timeout,
-        MessageToLong,
-        WrongOperation,
-        VersionMismatch,
-        CRCMismatch,
-        DNSFailure,
-        UsageError
+        WrongConnection = 2
     }
 }
