@@ -15,19 +15,14 @@ public class LoadoutTests
     static readonly Part[] Parts = { Part.Head, Part.TorsoC, Part.TorsoL, Part.TorsoR, Part.ArmL, Part.ArmR, Part.LegL, Part.LegR };
     static readonly Loc[] Locs = { Loc.Head, Loc.TorsoC, Loc.TorsoL, Loc.TorsoR, Loc.ArmL, Loc.ArmR, Loc.LegL, Loc.LegR, Loc.TorsoC_B, Loc.None };
 
-    // Main and Mech keep the selection and the chassis definitions in statics; a test starts
-    // without them, as a program does.
-    static void Forget(Type type, params string[] fields) =>
-        Array.ForEach(fields, f => type.GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null));
-
-    static void ForgetSelection() => Forget(typeof(Main), "_variantSelection", "_lastMechlabVariant");
+    // Main keeps the selection in statics: forgetting them makes it read usermechs.json again.
+    static void ForgetSelection() =>
+        Array.ForEach(new[] { "_variantSelection", "_lastMechlabVariant" }, f => typeof(Main).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null));
 
     // The game data as the start loads it: the vault, the engine table and the dfn blocks.
     static Main Load()
     {
         Scene.Reset();
-        ForgetSelection();
-        Forget(typeof(Mech), "_mechDefinitions");
         Scene.WriteSettings(Scene.GameFolder());
         return Scene.Start();
     }
@@ -254,7 +249,7 @@ public class LoadoutTests
         Assert.Same(other, sel[0]);
         sel.Add(new Variant(Chassis.Madcat, true));
         sel.Add(new Variant(Chassis.Madcat, true));
-        typeof(Main).GetMethod("VariantSelectionClamp", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        Main.VariantSelectionClamp();
         Assert.True(Main.variantSelection.Count == 4 && Main.variantSelection[0] == other);
         // The clamp saved the selection; a fresh read gives it back.
         List<string> names = Main.variantSelection.Select(s => s.name).ToList();

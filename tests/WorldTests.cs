@@ -77,19 +77,9 @@ public class WorldTests
         Main main = Scene.Start(0);
         main.cMap = "readerm3";
         EngineLoop.Frame();
-        Mech.mechDefinitions.Clear();
-        ForgetSelection();
         Main.variantSelection[0] = new Variant(Mech.Chassis.Madcat, true) { name = "Striker" };
         RunLoad(main);
-        ForgetSelection();
         return main;
-    }
-
-    // The mech-lab selection is static: each test starts from the default and leaves it so.
-    static void ForgetSelection()
-    {
-        typeof(Main).GetField("_variantSelection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        typeof(Main).GetField("_lastMechlabVariant", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     static ZNode Node(Main main, string name) => main.world.nodes.Values.First(n => n.name == name);
