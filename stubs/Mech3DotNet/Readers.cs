@@ -35,13 +35,13 @@ namespace Mech3DotNet.Zbd
         // A gamez archive names the game it is from ("game": "Mw", "Pm" or "Rc"); another game's reader throws.
         internal static T ReadGamez<T>(string path, GameType game)
         {
-            string text = File.ReadAllText(path);
-            if (System.Text.Json.Nodes.JsonNode.Parse(text)?["game"]?.GetValue<string>() != game.ToString())
+            System.Text.Json.Nodes.JsonNode data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(path));
+            if (data?["game"]?.GetValue<string>() != game.ToString())
             {
                 throw new InvalidDataException(path + " is not a " + game + " gamez archive");
             }
 
-            return JsonSerializer.Deserialize<T>(text, options);
+            return data.Deserialize<T>(options);
         }
     }
 
