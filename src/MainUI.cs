@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 public partial class MainUI : MonoBehaviour
@@ -52,26 +54,59 @@ public partial class MainUI : MonoBehaviour
         return go;
     }
 
+    // The settings' world (or the link's area) is launched once per start.
+    private static bool worldLaunched;
+
     void Update()
     {
         Main reader = Main.reader;
-        if (stage == Stage.Menu && reader != null && !Main.loadingWorld)
+        bool escape = Keyboard.current[Key.Escape].wasPressedThisFrame;
+        if (stage == Stage.Menu && !Main.loadingWorld)
         {
-            if (reader.world != null)
+            if (reader != null && reader.world != null)
             {
                 // Rebuilt by Main.ChangeRes while a world is up.
                 stage = Stage.InGame;
             }
-            else if (!string.IsNullOrEmpty(reader.cWorld))
+            else if (reader != null && !worldLaunched && !string.IsNullOrEmpty(reader.cWorld))
             {
-                // Launches the map of the settings.
+                worldLaunched = true;
+                NetWrapper.WeldatraURI link = NetWrapper.uriData;
+                if (link != null && !reader.network.running)
+                {
+                    // Joins the link's server as the -server command does; a port that does not parse stays 0.
+                    int port = 0;
+                    int.TryParse(link.port, out port);
+                    reader.network.QuickJoin(NetWrapper.GetIP(link.server), port);
+                    int area = 0;
+                    int.TryParse(link.areaID, out area);
+                    if (AreaIDtoCodename(area) != "")
+                    {
+                        reader.cWorld = AreaIDtoCodename(area);
+                    }
+                }
+
+                // The world's first mission file in name order: zbd/c1/readerm3.zbd gives "readerm3".
+                string worldFolder = Path.Combine(reader.mech3ZbdLocation, reader.cWorld);
+                reader.cMap = !Directory.Exists(worldFolder) ? null : Directory.GetFiles(worldFolder, "reader*.zbd")
+                    .Select(Path.GetFileNameWithoutExtension).Where(name => name != "reader")
+                    .OrderBy(name => name, System.StringComparer.Ordinal).FirstOrDefault();
                 stage = Stage.LoadWorld;
                 reader.StartCoroutine(reader.LoadWorld());
+            }
+            else if (escape)
+            {
+                Application.Quit();
             }
         }
         else if (stage == Stage.WorldReady)
         {
             stage = Stage.InGame;
+        }
+        else if (stage == Stage.InGame && escape)
+        {
+            reader.DeleteWorld();
+            stage = Stage.Menu;
         }
     }
 
@@ -85,6 +120,11 @@ public partial class MainUI : MonoBehaviour
         if (NIOS.activeSelf && !string.IsNullOrEmpty(niosText.text))
         {
             GUILayout.Label(niosText.text);
+        }
+
+        if (Main.reader != null && Main.reader.playerMech != null && Main.reader.playerMech.targetClaimed)
+        {
+            GUILayout.Label("Target claimed");
         }
 
         foreach (KeyValuePair<float, string> entry in HDock.entries)

@@ -198,11 +198,7 @@ public class StartupTests
         Assert.Equal(0, Main.worldID);
         Assert.Equal(5, Main.NametoWorldID("c4b"));
 
-        // Escape does nothing while the UI is up, and quits once there is none.
-        Keyboard.current.Press(Key.Escape);
-        EngineLoop.Frame();
-        Assert.True(main.GetKey(Key.Escape));
-        Assert.Equal(1, EngineLoop.Run(1));
+        // With no UI, Main's own Escape quits (MenuTests has the UI's).
         UnityEngine.Object.Destroy(MainUI.mainUI);
         EngineLoop.Frame();
         Keyboard.current.Press(Key.Escape);

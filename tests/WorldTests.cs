@@ -35,8 +35,6 @@ public class WorldTests
             "\"waynet_3\":{\"nodes\":[{\"name\":\"MSG_MISSION_START\",\"pos\":[10,0,20],\"links\":[1]},{\"name\":\"ridge\",\"pos\":[300,0,0],\"links\":[0,2]}," +
             "{\"name\":\"pass\",\"pos\":[0,0,400],\"links\":[1]}]}}");
         Scene.Write(c1, "readerm3.zbd", "{\"valves\":[\"power\"],\"units\":[{\"chassis\":\"Madcat\",\"team\":1,\"pos\":[0,0,400],\"angle\":90}]}");
-        Scene.Write(c1, "readerm2.zbd", "{\"valves\":[]}");
-        Scene.Write(c1, "readerb1.zbd", "{\"valves\":[]}");
     }
 
     static object Global(string n) =>
@@ -67,7 +65,7 @@ public class WorldTests
         }
     }
 
-    // The settings name world c1; the mission menu puts the mission in cMap; MainUI starts the load.
+    // The settings name world c1; MainUI picks its first mission file, readerm3, and starts the load.
     static Main Boot()
     {
         Scene.Reset();
@@ -75,7 +73,6 @@ public class WorldTests
         World(game);
         Scene.WriteSettings(game, "c1");
         Main main = Scene.Start(0);
-        main.cMap = "readerm3";
         EngineLoop.Frame();
         Main.variantSelection[0] = new Variant(Mech.Chassis.Madcat, true) { name = "Striker" };
         RunLoad(main);
@@ -169,6 +166,7 @@ public class WorldTests
         Assert.False(Main.loadingWorld);
 
         // Mission m2 has no fog entry (the defaults are used) and the world no waynet_2 block.
+        Scene.Write(Path.Combine(Main.reader.mech3ZbdLocation, "c1"), "readerm2.zbd", "{\"valves\":[]}");
         main.cMap = "readerm2";
         main.StartCoroutine(main.LoadWorld());
         RunLoad(main);
@@ -182,6 +180,7 @@ public class WorldTests
 
         // A mission code that names no waynet gets a start node at the origin.
         main.DeleteWorld();
+        Scene.Write(Path.Combine(Main.reader.mech3ZbdLocation, "c1"), "readerb1.zbd", "{\"valves\":[]}");
         main.cMap = "readerb1";
         main.StartCoroutine(main.LoadWorld());
         RunLoad(main);
