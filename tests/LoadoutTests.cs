@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
@@ -25,35 +24,6 @@ public class LoadoutTests
         Scene.Reset();
         Scene.WriteSettings(Scene.GameFolder());
         return Scene.Start();
-    }
-
-    // Runs a part networked, joined to a local listener as the -server argument joins.
-    static void Networked(Main main, Action part)
-    {
-        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-        server.Start();
-        main.network.QuickJoin("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port);
-        try
-        {
-            Assert.True(main.networked);
-            part();
-        }
-        finally
-        {
-            main.network.ShutDown();
-            server.Stop();
-        }
-    }
-
-    static Mech Spawn(UnitEntity.ControlMode mode)
-    {
-        Mech mech = new GameObject("Mech").AddComponent<Mech>();
-        mech.variant = new Variant(Chassis.Madcat, true);
-        mech.chassis = mech.variant.chassis;
-        mech.iff = IFF.teams[0];
-        mech.controlMode = mode;
-        mech.SetUp();
-        return mech;
     }
 
     static IEnumerable<Critical> In(Variant v, Part p) => v.criticals.Where(c => (c.mechPart & p) != 0);
@@ -152,28 +122,27 @@ public class LoadoutTests
     public void LimbBlowOffPlaysItsEffectsAndTellsTheServer()
     {
         Main main = Load();
-        Networked(main, () =>
-        {
-            Mech mech = Spawn(UnitEntity.ControlMode.Player);
-            Variant v = mech.variant;
-            Assert.Same(mech, v.mechUser);
-            v.PartBlowOff(Part.ArmR);
-            v.PartBlowOff(Part.ArmR);
-            Assert.True(v.PartBlownOff(Part.ArmR) && !mech.rarm.gameObject.activeSelf);
-            Assert.All(mech.unitColliderManager.parts.Where(p => p.mechPart == Part.ArmR), p => Assert.False(p.GetComponent<Collider>().enabled));
-            NetBenchPacket sent = Assert.Single(main.network.sentPackets, p => p.type == (int)NetWrapper.DataType.LimbLoss);
-            Assert.Equal(((int)Part.ArmR, -2), (sent.intValue, sent.destination));
-            // Legs only set their flag.
-            v.PartBlowOff(Part.LegL);
-            Assert.True(v.legLblownOff);
-            Assert.Equal(sent, main.network.sentPackets.Last());
-            Assert.Equal((4, 530), (v.WorkingLegActuators(Part.LegL), mech.hipActuatorL.blueprint.id));
-            // Another machine's copy neither strips nor rolls: its owner does.
-            Mech remote = Spawn(UnitEntity.ControlMode.RemoteAI);
-            remote.variant.AddArmor_Damage(Loc.ArmL, 40f);
-            Assert.Equal(12, remote.variant.GetInternals_Damage(Part.ArmL));
-            Assert.True(In(remote.variant, Part.ArmL).All(c => c.functional) && !remote.variant.armLblownOff);
-        });
+        using TcpListener server = Scene.Join(main);
+        Mech mech = Scene.Spawn(Chassis.Madcat, 0, UnitEntity.ControlMode.Player, Vector3.zero);
+        Variant v = mech.variant;
+        Assert.Same(mech, v.mechUser);
+        v.PartBlowOff(Part.ArmR);
+        v.PartBlowOff(Part.ArmR);
+        Assert.True(v.PartBlownOff(Part.ArmR) && !mech.rarm.gameObject.activeSelf);
+        Assert.All(mech.unitColliderManager.parts.Where(p => p.mechPart == Part.ArmR), p => Assert.False(p.GetComponent<Collider>().enabled));
+        NetBenchPacket sent = Assert.Single(main.network.sentPackets, p => p.type == (int)NetWrapper.DataType.LimbLoss);
+        Assert.Equal(((int)Part.ArmR, -2), (sent.intValue, sent.destination));
+        // Legs only set their flag.
+        v.PartBlowOff(Part.LegL);
+        Assert.True(v.legLblownOff);
+        Assert.Equal(sent, main.network.sentPackets.Last());
+        Assert.Equal((4, 530), (v.WorkingLegActuators(Part.LegL), mech.hipActuatorL.blueprint.id));
+        // Another machine's copy neither strips nor rolls: its owner does.
+        Mech remote = Scene.Spawn(Chassis.Madcat, 0, UnitEntity.ControlMode.RemoteAI, Vector3.zero);
+        remote.variant.AddArmor_Damage(Loc.ArmL, 40f);
+        Assert.Equal(12, remote.variant.GetInternals_Damage(Part.ArmL));
+        Assert.True(In(remote.variant, Part.ArmL).All(c => c.functional) && !remote.variant.armLblownOff);
+        main.network.ShutDown();
     }
 
     [Fact]
@@ -211,12 +180,11 @@ public class LoadoutTests
             Mech.CanIDMech(clan, Chassis.Madcat, 2950), Mech.CanIDMech(sphere, Chassis.Orion, 2600) });
         // Offline the year is 3068.
         Assert.Equal(("MAD CAT", "TIMBER WOLF"), (Mech.ChassisDesignation(Chassis.Madcat, sphere), Mech.ChassisDesignation(Chassis.Madcat, clan)));
-        Networked(main, () =>
-        {
-            main.netBenchWrapper.year = 3050;
-            Assert.Contains(Mech.ChassisDesignation(Chassis.Madcat, sphere), new[] { "MAD", "CAT" });
-            Assert.Equal("???", Mech.ChassisDesignation(Chassis.Vulture, sphere));
-        });
+        using TcpListener server = Scene.Join(main);
+        main.netBenchWrapper.year = 3050;
+        Assert.Contains(Mech.ChassisDesignation(Chassis.Madcat, sphere), new[] { "MAD", "CAT" });
+        Assert.Equal("???", Mech.ChassisDesignation(Chassis.Vulture, sphere));
+        main.network.ShutDown();
         for (int i = 0; i < 32; i++)
         {
             Chassis c = (Chassis)i;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -24,28 +23,6 @@ public class MechTests
         return Scene.Start();
     }
 
-    // A server on this machine, joined as the game joins one.
-    static TcpListener Join(Main main)
-    {
-        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-        server.Start();
-        main.network.QuickJoin("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port);
-        return server;
-    }
-
-    static Mech Spawn(Mech.Chassis chassis, int team, UnitEntity.ControlMode mode, Vector3 position)
-    {
-        GameObject go = new GameObject("Mech");
-        go.transform.position = position;
-        Mech mech = go.AddComponent<Mech>();
-        mech.variant = new Variant(chassis, true);
-        mech.chassis = mech.variant.chassis;
-        mech.iff = IFF.teams[team];
-        mech.controlMode = mode;
-        mech.SetUp();
-        return mech;
-    }
-
     static List<NetWrapper.DataType> Sent(Main main) => main.network.sentPackets.Select(p => (NetWrapper.DataType)p.type).ToList();
 
     static bool Said(string text) => HDock.entries.Any(e => e.Value == text);
@@ -54,7 +31,7 @@ public class MechTests
     public void MechSetUpFromAVariantJoinsTheMechsAndDelRemovesIt()
     {
         Main main = Game();
-        Mech mech = Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Local, Vector3.zero);
+        Mech mech = Scene.Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Local, Vector3.zero);
         EngineLoop.Frame();
         Assert.Contains(mech, main.mechs);
         Assert.Same(mech, main.playerMech);
@@ -72,8 +49,8 @@ public class MechTests
     public void FallenMechGetsUpOnlyWithALegAndASecondDown()
     {
         Main main = Game();
-        using TcpListener server = Join(main);
-        Mech mech = Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Local, Vector3.zero);
+        using TcpListener server = Scene.Join(main);
+        Mech mech = Scene.Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Local, Vector3.zero);
         EngineLoop.Frame();
         mech.myAnimator.state = CustomAnimator.State.FallenForward;
         EngineLoop.Frame();
@@ -103,11 +80,11 @@ public class MechTests
     public void DestroyedMechBurnsCollapsesAndCountsDefeatAndScore()
     {
         Main main = Game();
-        using TcpListener server = Join(main);
-        Mech clanner = Spawn(Mech.Chassis.Madcat, 3, UnitEntity.ControlMode.Local, Vector3.zero);
-        Mech pirate = Spawn(Mech.Chassis.Orion, 11, UnitEntity.ControlMode.Local, new Vector3(50, 0, 0));
-        Mech davion = Spawn(Mech.Chassis.Orion, 5, UnitEntity.ControlMode.OnlinePlayer, new Vector3(0, 0, 300));
-        Mech wolf = Spawn(Mech.Chassis.Madcat, 3, UnitEntity.ControlMode.OnlinePlayer, new Vector3(0, 0, -300));
+        using TcpListener server = Scene.Join(main);
+        Mech clanner = Scene.Spawn(Mech.Chassis.Madcat, 3, UnitEntity.ControlMode.Local, Vector3.zero);
+        Mech pirate = Scene.Spawn(Mech.Chassis.Orion, 11, UnitEntity.ControlMode.Local, new Vector3(50, 0, 0));
+        Mech davion = Scene.Spawn(Mech.Chassis.Orion, 5, UnitEntity.ControlMode.OnlinePlayer, new Vector3(0, 0, 300));
+        Mech wolf = Scene.Spawn(Mech.Chassis.Madcat, 3, UnitEntity.ControlMode.OnlinePlayer, new Vector3(0, 0, -300));
         EngineLoop.Frame();
 
         clanner.lastHit = davion.unit;
@@ -137,8 +114,8 @@ public class MechTests
     public void CameraModesTorsoLockAndFootPlanting()
     {
         Main main = Game();
-        Mech player = Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Local, Vector3.zero);
-        Mech remote = Spawn(Mech.Chassis.Orion, 5, UnitEntity.ControlMode.OnlinePlayer, new Vector3(50, 0, 0));
+        Mech player = Scene.Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Local, Vector3.zero);
+        Mech remote = Scene.Spawn(Mech.Chassis.Orion, 5, UnitEntity.ControlMode.OnlinePlayer, new Vector3(50, 0, 0));
         EngineLoop.Frame();
         Assert.True(player.cockpit.gameObject.activeSelf);
         Assert.False(player.torsoMesh.enabled);
@@ -190,7 +167,7 @@ public class MechTests
     public void NetworkedPlayerRespawnsAtTheNearestFreeAlliedOpPointElseTheTeamIsDefeated()
     {
         Main main = Game();
-        using TcpListener server = Join(main);
+        using TcpListener server = Scene.Join(main);
         MainUI.mainUI.stage = MainUI.Stage.InGame;
         Variant second = Main.variantSelection[1];
         Main.variantSelection[1] = new Variant(Mech.Chassis.Madcat, true);
@@ -201,8 +178,8 @@ public class MechTests
         OpPoint(5, -40, -40, contested: true);
         OpPoint(6, 300, 0, angle: 90);
         OpPoint(5, 600, 0);
-        Mech player = Spawn(Mech.Chassis.Orion, 5, UnitEntity.ControlMode.Local, Vector3.zero);
-        Spawn(Mech.Chassis.Orion, 7, UnitEntity.ControlMode.OnlinePlayer, new Vector3(0, 0, 100));
+        Mech player = Scene.Spawn(Mech.Chassis.Orion, 5, UnitEntity.ControlMode.Local, Vector3.zero);
+        Scene.Spawn(Mech.Chassis.Orion, 7, UnitEntity.ControlMode.OnlinePlayer, new Vector3(0, 0, 100));
         EngineLoop.Frame();
 
         player.state = Mech.State.Destroyed;

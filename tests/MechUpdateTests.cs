@@ -24,21 +24,8 @@ public class MechUpdateTests
 
     static string Snd(string n) => "{\"name\":\"" + n + ".wav\",\"channels\":1,\"frequency\":50,\"samples\":[0,0,0,0,0]}";
 
-    static Mech Spawn(int team, float x, float z, UnitEntity.ControlMode mode, params int[] ids)
-    {
-        Mech m = new GameObject("Mech").AddComponent<Mech>();
-        m.transform.position = new Vector3(x, 0f, z);
-        m.variant = new Variant(Mech.Chassis.Madcat, true);
-        System.Array.ForEach(ids, id => Critical.Add(m.variant, Main.vault.GetFromID(id), Critical.MechPart.TorsoL, false));
-        m.chassis = m.variant.chassis;
-        m.iff = IFF.teams[team];
-        m.controlMode = mode;
-        m.SetUp();
-        return m;
-    }
-
-    static Mech Player(float x, params int[] ids) => Spawn(0, x, 0f, UnitEntity.ControlMode.Player, ids);
-    static Mech AI(int team, float x, float z) => Spawn(team, x, z, UnitEntity.ControlMode.AI);
+    static Mech Player(float x, params int[] ids) => Scene.Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Player, new Vector3(x, 0f, 0f), ids);
+    static Mech AI(int team, float x, float z) => Scene.Spawn(Mech.Chassis.Madcat, team, UnitEntity.ControlMode.AI, new Vector3(x, 0f, z));
     static InputAction Act(string n) => Main.reader.inputs.actions[n];
     static void Tap(string n) { Act(n).Press(); Frame(); Act(n).Release(); }
     static void Set(string n, object v) { Act(n).SetValue(v); Frame(); }
@@ -303,7 +290,7 @@ public class MechUpdateTests
     public void ZellbrigenClaimsATargetAnotherClanMechEngages()
     {
         Boot();
-        Mech p = Spawn(1, 0f, 0f, UnitEntity.ControlMode.Player);
+        Mech p = Scene.Spawn(Mech.Chassis.Madcat, 1, UnitEntity.ControlMode.Player, Vector3.zero);
         AI(1, 20f, 0f);
         Mech e = AI(5, 0f, 100f);
         e.variant.sensors.hits = 1f;

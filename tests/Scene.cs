@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -67,6 +69,30 @@ public static class Scene
         }
 
         return main;
+    }
+
+    // A mech set up from a new variant, as LoadWorld sets one up; the ids are items added to its left torso.
+    public static Mech Spawn(Mech.Chassis chassis, int team, UnitEntity.ControlMode mode, Vector3 position, params int[] ids)
+    {
+        GameObject go = new GameObject("Mech");
+        go.transform.position = position;
+        Mech mech = go.AddComponent<Mech>();
+        mech.variant = new Variant(chassis, true);
+        Array.ForEach(ids, id => Critical.Add(mech.variant, Main.vault.GetFromID(id), Critical.MechPart.TorsoL, false));
+        mech.chassis = mech.variant.chassis;
+        mech.iff = IFF.teams[team];
+        mech.controlMode = mode;
+        mech.SetUp();
+        return mech;
+    }
+
+    // A server on this machine, joined as the -server argument joins one.
+    public static TcpListener Join(Main main)
+    {
+        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        main.network.QuickJoin("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port);
+        return server;
     }
 
     public static void Write(string folder, string file, string text)
