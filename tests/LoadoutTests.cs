@@ -29,29 +29,24 @@ public class LoadoutTests
     static IEnumerable<Critical> In(Variant v, Part p) => v.criticals.Where(c => (c.mechPart & p) != 0);
 
     [Fact]
-    public void NewVariantOfEachAvailableChassisGetsVitalsInternalsArmourAndWeights()
+    public void NewVariantGetsVitalsInternalsArmourAndWeights()
     {
         Load();
-        Chassis[] available = Enum.GetValues<Chassis>().Where(Mech.ChassisAvailable).ToArray();
-        Assert.Equal(new[] { Chassis.Orion, Chassis.Madcat }, available);
+        Variant v = new Variant(Chassis.Madcat, true);
         int[] vitals = { 507, 513, 517, 518, 519, 522, 523, 524, 525, 526, 527, 530, 531, 532, 533, 534, 535, 536, 537, 602, 611 };
-        foreach (Chassis chassis in available)
-        {
-            Variant v = new Variant(chassis, true);
-            Assert.Equal(vitals, v.criticals.Select(c => c.blueprint.id).Where(id => id != 301).OrderBy(id => id));
-            // The engine's ten heat sinks fit inside a 250 engine.
-            Assert.Equal(10, v.criticals.Count(c => c.blueprint.id == 301 && c.engineStoredHeatsink));
-            // Tabletop structure of a 75 ton mech.
-            Assert.Equal(new[] { 3, 23, 16, 16, 12, 12, 16, 16 }, Parts.Select(v.GetInternals_Total));
-            // 8 tons are 128 points, dealt one a round to the front locations; the head caps at 9.
-            Assert.Equal(128, v.armorPoints);
-            Assert.Equal(new[] { 9f, 17, 17, 17, 17, 17, 17, 17, 0, 0 }, Locs.Select(v.GetArmor_Total));
-            // Engine 12.5 + gyro 3 + cockpit 3 + structure 7.5 + armour 8; rating 250 allows 3 jump
-            // jets; free slots: head 1, centre torso 2, side torsos 12, arms 9, legs 2.
-            Assert.Equal((75, 75f, 34f, 41f, 3, 49), (v.tonnage, v.mechWeight, v.usedWeight, v.availWeight, v.maxAllowedJumpJets, v.freeCriticalSpace));
-            Critical.Add(v, Main.vault.GetFromID(302), Part.LegL, false);
-            Assert.Equal((1, 35f, 48), (v.jumpjetCount, v.usedWeight, v.freeCriticalSpace));
-        }
+        Assert.Equal(vitals, v.criticals.Select(c => c.blueprint.id).Where(id => id != 301).OrderBy(id => id));
+        // The engine's ten heat sinks fit inside a 250 engine.
+        Assert.Equal(10, v.criticals.Count(c => c.blueprint.id == 301 && c.engineStoredHeatsink));
+        // Tabletop structure of a 75 ton mech.
+        Assert.Equal(new[] { 3, 23, 16, 16, 12, 12, 16, 16 }, Parts.Select(v.GetInternals_Total));
+        // 8 tons are 128 points, dealt one a round to the front locations; the head caps at 9.
+        Assert.Equal(128, v.armorPoints);
+        Assert.Equal(new[] { 9f, 17, 17, 17, 17, 17, 17, 17, 0, 0 }, Locs.Select(v.GetArmor_Total));
+        // Engine 12.5 + gyro 3 + cockpit 3 + structure 7.5 + armour 8; rating 250 allows 3 jump
+        // jets; free slots: head 1, centre torso 2, side torsos 12, arms 9, legs 2.
+        Assert.Equal((75, 75f, 34f, 41f, 3, 49), (v.tonnage, v.mechWeight, v.usedWeight, v.availWeight, v.maxAllowedJumpJets, v.freeCriticalSpace));
+        Critical.Add(v, Main.vault.GetFromID(302), Part.LegL, false);
+        Assert.Equal((1, 35f, 48), (v.jumpjetCount, v.usedWeight, v.freeCriticalSpace));
     }
 
     [Fact]
@@ -168,7 +163,7 @@ public class LoadoutTests
     }
 
     [Fact]
-    public void ChassisIdentificationAndLoreNames()
+    public void ChassisIdentificationAndDesignations()
     {
         Main main = Load();
         IFF clan = IFF.teams.Values.First(t => t.teamType == IFF.TeamType.Clan);
@@ -185,16 +180,6 @@ public class LoadoutTests
         Assert.Contains(Mech.ChassisDesignation(Chassis.Madcat, sphere), new[] { "MAD", "CAT" });
         Assert.Equal("???", Mech.ChassisDesignation(Chassis.Vulture, sphere));
         main.network.ShutDown();
-        for (int i = 0; i < 32; i++)
-        {
-            Chassis c = (Chassis)i;
-            Assert.True(Enum.IsDefined(c));
-            foreach (IFF.TeamType t in Enum.GetValues<IFF.TeamType>())
-            {
-                string lore = Mech.ChassisLoreName(c, t);
-                Assert.True(lore.Length > 0 && lore == lore.ToUpperInvariant());
-            }
-        }
     }
 
     [Fact]

@@ -151,7 +151,7 @@ public class MechUpdateTests
     }
 
     [Fact]
-    public void ThrottleStepsSliderHeldAxisAndTurning()
+    public void ThrottleStepsHeldAxisAndTurning()
     {
         Boot();
         Mech m = Player(0f);
@@ -159,12 +159,6 @@ public class MechUpdateTests
         Steps(() => m.mNode.speedTarget, ("Throttle 5", 6f), ("Throttle 2", 1.5f), ("Throttle 9", 12f), ("Throttle max", 15f),
             ("Throttle reverse", -9f), ("Throttle reverse", 15f), ("Throttle stop", 0f));
         Assert.True(m.mNode.constantThrottle);
-        Set("Throttle slider", -0.5f);
-        Assert.Equal(7.5f, m.mNode.speedTarget);
-        Set("Throttle slider", 0.5f);
-        Assert.Equal(-4.5f, m.mNode.speedTarget);
-        Set("Throttle slider", 0f);
-        Assert.Equal(0f, m.mNode.speedTarget);
 
         Set("Up down", 1f);
         Run(1f);

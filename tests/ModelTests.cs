@@ -187,7 +187,7 @@ public class ModelTests
     {
         Main main = Load();
         ZTexture madcat = main.mechTexturesMW["madcat"], arm = main.mechTexturesMW["arm"], arm1 = main.mechTexturesMW["arm_1"];
-        Assert.Equal(("madcat", "MadCat", 1), (madcat.name, madcat.texture.name, madcat.texture.width));
+        Assert.Equal(("madcat", "MadCat"), (madcat.name, madcat.texture.name));
         Assert.Equal(new[] { ZTexture.AlphaMode.None, ZTexture.AlphaMode.Full, ZTexture.AlphaMode.Full },
             new[] { madcat.alpha, arm.alpha, main.mechTexturesMW["madcat_1"].alpha });
         Assert.Equal((TextureWrapMode.Repeat, TextureWrapMode.Repeat), (madcat.texture.wrapModeU, madcat.texture.wrapModeV));

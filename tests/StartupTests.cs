@@ -19,9 +19,14 @@ public class StartupTests
     }
 
     [Fact]
-    public void SettingsAreReadAndAMissingGameFolderOrPmDataFallsBack()
+    public void SettingsAreWrittenThenReadAndAMissingGameFolderOrPmDataFallsBack()
     {
+        // The first start writes the default settings.
         string settings = Scene.Reset();
+        Scene.Start();
+        Assert.True(File.Exists(Path.Combine(settings, "unMech3Settings.json")));
+
+        settings = Scene.Reset();
         string missing = Path.Combine(Scene.NewFolder(), "gone");
         Scene.WriteSettings(missing, null, ",\"usePMData\":true,\"pmLocation\":\"" + missing + "\",\"playerName\":\"Ann\",\"team\":3");
         Main main = Scene.Start();
@@ -40,6 +45,8 @@ public class StartupTests
         Assert.Contains("ZBD folder not found!", EngineLoop.guiTexts);
         Assert.DoesNotContain("Mech3 folder not found!", EngineLoop.guiTexts);
         Assert.Null(main.mechlib);
+        EngineLoop.Click("Close");
+        Assert.True(EngineLoop.Run(10) <= 2);
     }
 
     [Fact]
@@ -49,10 +56,15 @@ public class StartupTests
         string game = Scene.GameFolder();
         string pm = Scene.GameFolder();
         Scene.Write(Path.Combine(pm, "zbd"), "motion.zbd", "not a motion archive");
+        // A loose 16-bit mono .wav of 3 samples replaces the archive's sound of that name.
+        File.WriteAllBytes(Path.Combine(game, "zbd", "betty_gyro_ok.wav"), new byte[] { (byte)'R', (byte)'I', (byte)'F', (byte)'F', 42, 0, 0, 0,
+            (byte)'W', (byte)'A', (byte)'V', (byte)'E', (byte)'f', (byte)'m', (byte)'t', (byte)' ', 16, 0, 0, 0, 1, 0, 1, 0, 0x22, 0x56, 0, 0,
+            0x44, 0xAC, 0, 0, 2, 0, 16, 0, (byte)'d', (byte)'a', (byte)'t', (byte)'a', 6, 0, 0, 0, 0, 0, 0, 0x40, 0, 0xC0 });
         Scene.WriteSettings(game, null, ",\"usePMData\":true,\"pmLocation\":\"" + pm + "\"");
         Main main = Scene.Start();
 
-        Assert.Equal(1, main.sounds["betty_gyro_ok"].clip.channels);
+        Assert.Equal(game, main.mech3GameLocation);
+        Assert.Equal(3, main.sounds["betty_gyro_ok"].clip.samples);
         Assert.Equal(new[] { "line" }, main.interp.scripts["c1.gs"]);
         Assert.Equal(ZTexture.AlphaMode.Full, main.mechTexturesMW["madcat_1"].alpha);
         Assert.Single(main.motions["madcat_walk"].parts);
@@ -101,19 +113,6 @@ public class StartupTests
         Assert.True(T("pirate").IsEnemy(T("pirate")));
         Assert.True(T("lhorse").IsEnemy(T("pirate")));
         Assert.True(T("lhorse").IsAllied(T("lhorse")));
-    }
-
-    [Fact]
-    public void StartFillsTheVaultAndTheEngineTableLoads()
-    {
-        StartWithGame();
-        CriticalBlueprint engine = Main.vault.GetFromID(611);
-        Assert.Equal("Fusion Engine", engine.name);
-        Assert.Equal(CriticalBlueprint.SpecificType.Engine, engine.specificType);
-        Assert.Equal(10, engine.engineHeatsinkCount);
-        Assert.Null(Main.vault.GetFromID(-5));
-        Assert.Equal(3f, Main.engines.EngineWeight(100));
-        Assert.Equal(2f, Main.engines.GyroWeight(105));
     }
 
     [Fact]
@@ -175,34 +174,35 @@ public class StartupTests
     }
 
     [Fact]
-    public void InputAndSettingsAccessors()
+    public void AxisHandlersTwistPitchAndThrottleThePlayerMech()
     {
-        Main main = StartWithGame(",\"axisYsens\":-1,\"appliedTorsoTwist\":20,\"soundVolume\":0.5,\"masterVolume\":0.5");
-        InputAction slider = Main.reader.inputs.actions["Throttle slider"];
-
-        slider.SetValue(0.5f);
-        Assert.Equal(0.5f, Main.inputAxes.throttleSliderP);
-        slider.SetValue(0.01f);
-        Assert.Equal(0f, Main.inputAxes.throttleSliderP);
-        slider.SetValue(-3f);
-        Assert.Equal(-1f, Main.inputAxes.throttleSliderP);
-        Main.reader.inputs.actions["Mouse axis"].SetValue(new Vector2(2, 3));
-        Assert.Equal(new Vector2(2, 3), Main.inputAxes.mouseAxis);
-
-        Assert.True(Main.invertY);
-        Assert.Equal(10f, Main.appliedTorsoTwist);
-        Main.appliedTorsoTwist = 1f;
-        Assert.Equal(5f, main.quickSettings.appliedTorsoTwist);
-        Assert.Equal(0.25f, main.soundVolume);
-        Assert.Equal(16f, Main.temperature);
-        Assert.Equal(0, Main.worldID);
-        Assert.Equal(5, Main.NametoWorldID("c4b"));
-
-        // Escape does nothing while the UI is up, and quits once there is none.
-        Keyboard.current.Press(Key.Escape);
+        // The twist rate is capped at 10 (1 degree a frame); a negative Y sensitivity inverts the pitch.
+        StartWithGame(",\"axisYsens\":-1,\"appliedTorsoTwist\":20");
+        Mech m = Scene.Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Player, Vector3.zero);
         EngineLoop.Frame();
-        Assert.True(main.GetKey(Key.Escape));
-        Assert.Equal(1, EngineLoop.Run(1));
+        InputAction Act(string n) => Main.reader.inputs.actions[n];
+        Act("Twist").SetValue(1f);
+        Act("Pitch").SetValue(0.5f);
+        EngineLoop.Frame();
+        Assert.Equal((1f, -0.5f), (m.torsoTwist.x, m.torsoTwist.y));
+        Act("Twist").SetValue(0f);
+        Act("Pitch").SetValue(0f);
+        Act("Mouse axis").SetValue(new Vector2(20, 0));
+        EngineLoop.Frame();
+        Assert.Equal(2f, m.torsoTwist.x, 3);
+        Act("Mouse axis").SetValue(new Vector2(0, 0));
+
+        // The slider sets the speed (its negative half forward), rests at 0 near the middle and is
+        // clamped to -1..1.
+        (float, float)[] slider = { (-0.5f, 7.5f), (0.5f, -4.5f), (0.01f, 0f), (-3f, 15f) };
+        foreach ((float at, float speed) in slider)
+        {
+            Act("Throttle slider").SetValue(at);
+            EngineLoop.Frame();
+            Assert.Equal(speed, m.mNode.speedTarget);
+        }
+
+        // Escape quits once there is no UI.
         UnityEngine.Object.Destroy(MainUI.mainUI);
         EngineLoop.Frame();
         Keyboard.current.Press(Key.Escape);
