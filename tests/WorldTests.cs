@@ -67,12 +67,17 @@ public class WorldTests
         }
     }
 
-    // The settings name world c1; the mission menu puts the mission in cMap; MainUI starts the load.
-    static Main Boot()
+    // The settings name world c1 (with the extra zbd files given); the mission menu puts the mission in cMap; MainUI starts the load.
+    static Main Boot(params (string file, string text)[] files)
     {
         Scene.Reset();
         string game = Scene.GameFolder();
         World(game);
+        foreach ((string file, string text) in files)
+        {
+            Scene.Write(Path.Combine(game, "zbd"), file, text);
+        }
+
         Scene.WriteSettings(game, "c1");
         Main main = Scene.Start(0);
         main.cMap = "readerm3";
@@ -187,6 +192,32 @@ public class WorldTests
         RunLoad(main);
         Assert.Equal(new[] { "MSG_WAYNET_START" }, w.waynet.sortedNodes.Keys);
         Assert.Equal((2, Vector3.zero), (w.waynet.nodes.Count, w.waynet.nodes.First.Value.position));
+    }
+
+    // Mission m3's start sequence turns the rock and lifts it by 10 over a second; "gate" waits on
+    // the valve "gate", which m3 leaves off; the world's script calls the gate and hides the horizon.
+    [Fact]
+    public void WorldAnimationsRunUnlessTheirValveIsOffAndTheScriptHidesANode()
+    {
+        Main main = Boot(("interp.zbd", "{\"c1.gs\":[\"anim gate\",\"hide horizon\"]}"), ("c1/anim.zbd",
+            "{\"start_single_player_m3\":{\"nodes\":[\"rock\"],\"events\":[{\"at\":0,\"type\":\"ObjectMotion\",\"node\":\"rock\",\"translate\":[0,10,0],\"rotate\":[0,90,0],\"time\":1}]}," +
+            "\"gate\":{\"nodes\":[\"c1\"],\"prereqs\":[{\"valve\":\"gate\",\"active\":true}],\"events\":[{\"at\":0,\"type\":\"ObjectMotion\",\"node\":\"c1\",\"translate\":[0,5,0],\"time\":0}]}}"));
+        AnimDef start = main.world.WorldAnimation_FirstOf("start_single_player_m3"), gate = main.world.WorldAnimation_FirstOf("gate");
+        GameObject rock = Node(main, "rock").unityOb, c1 = Node(main, "c1").unityOb;
+        EngineLoop.Run(61);
+        Assert.False(start.playing);
+        Assert.Equal(new Vector3(-200, 12, 30), rock.transform.position);
+        Assert.Equal(270f, rock.transform.rotation.eulerAngles.y, 2);
+        Assert.Same(start, rock.GetComponent<ZAnimDefRefNode>().parentAnimDef);
+        Assert.False(gate.activated);
+        Assert.Equal(0f, c1.transform.localPosition.y);
+        Assert.False(Node(main, "horizon").unityOb.activeSelf);
+        // With the valve on, the same call runs it.
+        main.world.valves.Add("gate");
+        main.interp.Process("c1.gs");
+        EngineLoop.Run(2);
+        Assert.True(gate.activated);
+        Assert.Equal(5f, c1.transform.localPosition.y);
     }
 
     [Fact]
