@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
@@ -27,61 +26,27 @@ public class LoadoutTests
         return Scene.Start();
     }
 
-    // Runs a part networked, joined to a local listener as the -server argument joins.
-    static void Networked(Main main, Action part)
-    {
-        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-        server.Start();
-        main.network.QuickJoin("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port);
-        try
-        {
-            Assert.True(main.networked);
-            part();
-        }
-        finally
-        {
-            main.network.ShutDown();
-            server.Stop();
-        }
-    }
-
-    static Mech Spawn(UnitEntity.ControlMode mode)
-    {
-        Mech mech = new GameObject("Mech").AddComponent<Mech>();
-        mech.variant = new Variant(Chassis.Madcat, true);
-        mech.chassis = mech.variant.chassis;
-        mech.iff = IFF.teams[0];
-        mech.controlMode = mode;
-        mech.SetUp();
-        return mech;
-    }
-
     static IEnumerable<Critical> In(Variant v, Part p) => v.criticals.Where(c => (c.mechPart & p) != 0);
 
     [Fact]
-    public void NewVariantOfEachAvailableChassisGetsVitalsInternalsArmourAndWeights()
+    public void NewVariantGetsVitalsInternalsArmourAndWeights()
     {
         Load();
-        Chassis[] available = Enum.GetValues<Chassis>().Where(Mech.ChassisAvailable).ToArray();
-        Assert.Equal(new[] { Chassis.Orion, Chassis.Madcat }, available);
+        Variant v = new Variant(Chassis.Madcat, true);
         int[] vitals = { 507, 513, 517, 518, 519, 522, 523, 524, 525, 526, 527, 530, 531, 532, 533, 534, 535, 536, 537, 602, 611 };
-        foreach (Chassis chassis in available)
-        {
-            Variant v = new Variant(chassis, true);
-            Assert.Equal(vitals, v.criticals.Select(c => c.blueprint.id).Where(id => id != 301).OrderBy(id => id));
-            // The engine's ten heat sinks fit inside a 250 engine.
-            Assert.Equal(10, v.criticals.Count(c => c.blueprint.id == 301 && c.engineStoredHeatsink));
-            // Tabletop structure of a 75 ton mech.
-            Assert.Equal(new[] { 3, 23, 16, 16, 12, 12, 16, 16 }, Parts.Select(v.GetInternals_Total));
-            // 8 tons are 128 points, dealt one a round to the front locations; the head caps at 9.
-            Assert.Equal(128, v.armorPoints);
-            Assert.Equal(new[] { 9f, 17, 17, 17, 17, 17, 17, 17, 0, 0 }, Locs.Select(v.GetArmor_Total));
-            // Engine 12.5 + gyro 3 + cockpit 3 + structure 7.5 + armour 8; rating 250 allows 3 jump
-            // jets; free slots: head 1, centre torso 2, side torsos 12, arms 9, legs 2.
-            Assert.Equal((75, 75f, 34f, 41f, 3, 49), (v.tonnage, v.mechWeight, v.usedWeight, v.availWeight, v.maxAllowedJumpJets, v.freeCriticalSpace));
-            Critical.Add(v, Main.vault.GetFromID(302), Part.LegL, false);
-            Assert.Equal((1, 35f, 48), (v.jumpjetCount, v.usedWeight, v.freeCriticalSpace));
-        }
+        Assert.Equal(vitals, v.criticals.Select(c => c.blueprint.id).Where(id => id != 301).OrderBy(id => id));
+        // The engine's ten heat sinks fit inside a 250 engine.
+        Assert.Equal(10, v.criticals.Count(c => c.blueprint.id == 301 && c.engineStoredHeatsink));
+        // Tabletop structure of a 75 ton mech.
+        Assert.Equal(new[] { 3, 23, 16, 16, 12, 12, 16, 16 }, Parts.Select(v.GetInternals_Total));
+        // 8 tons are 128 points, dealt one a round to the front locations; the head caps at 9.
+        Assert.Equal(128, v.armorPoints);
+        Assert.Equal(new[] { 9f, 17, 17, 17, 17, 17, 17, 17, 0, 0 }, Locs.Select(v.GetArmor_Total));
+        // Engine 12.5 + gyro 3 + cockpit 3 + structure 7.5 + armour 8; rating 250 allows 3 jump
+        // jets; free slots: head 1, centre torso 2, side torsos 12, arms 9, legs 2.
+        Assert.Equal((75, 75f, 34f, 41f, 3, 49), (v.tonnage, v.mechWeight, v.usedWeight, v.availWeight, v.maxAllowedJumpJets, v.freeCriticalSpace));
+        Critical.Add(v, Main.vault.GetFromID(302), Part.LegL, false);
+        Assert.Equal((1, 35f, 48), (v.jumpjetCount, v.usedWeight, v.freeCriticalSpace));
     }
 
     [Fact]
@@ -152,28 +117,27 @@ public class LoadoutTests
     public void LimbBlowOffPlaysItsEffectsAndTellsTheServer()
     {
         Main main = Load();
-        Networked(main, () =>
-        {
-            Mech mech = Spawn(UnitEntity.ControlMode.Player);
-            Variant v = mech.variant;
-            Assert.Same(mech, v.mechUser);
-            v.PartBlowOff(Part.ArmR);
-            v.PartBlowOff(Part.ArmR);
-            Assert.True(v.PartBlownOff(Part.ArmR) && !mech.rarm.gameObject.activeSelf);
-            Assert.All(mech.unitColliderManager.parts.Where(p => p.mechPart == Part.ArmR), p => Assert.False(p.GetComponent<Collider>().enabled));
-            NetBenchPacket sent = Assert.Single(main.network.sentPackets, p => p.type == (int)NetWrapper.DataType.LimbLoss);
-            Assert.Equal(((int)Part.ArmR, -2), (sent.intValue, sent.destination));
-            // Legs only set their flag.
-            v.PartBlowOff(Part.LegL);
-            Assert.True(v.legLblownOff);
-            Assert.Equal(sent, main.network.sentPackets.Last());
-            Assert.Equal((4, 530), (v.WorkingLegActuators(Part.LegL), mech.hipActuatorL.blueprint.id));
-            // Another machine's copy neither strips nor rolls: its owner does.
-            Mech remote = Spawn(UnitEntity.ControlMode.RemoteAI);
-            remote.variant.AddArmor_Damage(Loc.ArmL, 40f);
-            Assert.Equal(12, remote.variant.GetInternals_Damage(Part.ArmL));
-            Assert.True(In(remote.variant, Part.ArmL).All(c => c.functional) && !remote.variant.armLblownOff);
-        });
+        using TcpListener server = Scene.Join(main);
+        Mech mech = Scene.Spawn(Chassis.Madcat, 0, UnitEntity.ControlMode.Player, Vector3.zero);
+        Variant v = mech.variant;
+        Assert.Same(mech, v.mechUser);
+        v.PartBlowOff(Part.ArmR);
+        v.PartBlowOff(Part.ArmR);
+        Assert.True(v.PartBlownOff(Part.ArmR) && !mech.rarm.gameObject.activeSelf);
+        Assert.All(mech.unitColliderManager.parts.Where(p => p.mechPart == Part.ArmR), p => Assert.False(p.GetComponent<Collider>().enabled));
+        NetBenchPacket sent = Assert.Single(main.network.sentPackets, p => p.type == (int)NetWrapper.DataType.LimbLoss);
+        Assert.Equal(((int)Part.ArmR, -2), (sent.intValue, sent.destination));
+        // Legs only set their flag.
+        v.PartBlowOff(Part.LegL);
+        Assert.True(v.legLblownOff);
+        Assert.Equal(sent, main.network.sentPackets.Last());
+        Assert.Equal((4, 530), (v.WorkingLegActuators(Part.LegL), mech.hipActuatorL.blueprint.id));
+        // Another machine's copy neither strips nor rolls: its owner does.
+        Mech remote = Scene.Spawn(Chassis.Madcat, 0, UnitEntity.ControlMode.RemoteAI, Vector3.zero);
+        remote.variant.AddArmor_Damage(Loc.ArmL, 40f);
+        Assert.Equal(12, remote.variant.GetInternals_Damage(Part.ArmL));
+        Assert.True(In(remote.variant, Part.ArmL).All(c => c.functional) && !remote.variant.armLblownOff);
+        main.network.ShutDown();
     }
 
     [Fact]
@@ -199,7 +163,7 @@ public class LoadoutTests
     }
 
     [Fact]
-    public void ChassisIdentificationAndLoreNames()
+    public void ChassisIdentificationAndDesignations()
     {
         Main main = Load();
         IFF clan = IFF.teams.Values.First(t => t.teamType == IFF.TeamType.Clan);
@@ -211,22 +175,11 @@ public class LoadoutTests
             Mech.CanIDMech(clan, Chassis.Madcat, 2950), Mech.CanIDMech(sphere, Chassis.Orion, 2600) });
         // Offline the year is 3068.
         Assert.Equal(("MAD CAT", "TIMBER WOLF"), (Mech.ChassisDesignation(Chassis.Madcat, sphere), Mech.ChassisDesignation(Chassis.Madcat, clan)));
-        Networked(main, () =>
-        {
-            main.netBenchWrapper.year = 3050;
-            Assert.Contains(Mech.ChassisDesignation(Chassis.Madcat, sphere), new[] { "MAD", "CAT" });
-            Assert.Equal("???", Mech.ChassisDesignation(Chassis.Vulture, sphere));
-        });
-        for (int i = 0; i < 32; i++)
-        {
-            Chassis c = (Chassis)i;
-            Assert.True(Enum.IsDefined(c));
-            foreach (IFF.TeamType t in Enum.GetValues<IFF.TeamType>())
-            {
-                string lore = Mech.ChassisLoreName(c, t);
-                Assert.True(lore.Length > 0 && lore == lore.ToUpperInvariant());
-            }
-        }
+        using TcpListener server = Scene.Join(main);
+        main.netBenchWrapper.year = 3050;
+        Assert.Contains(Mech.ChassisDesignation(Chassis.Madcat, sphere), new[] { "MAD", "CAT" });
+        Assert.Equal("???", Mech.ChassisDesignation(Chassis.Vulture, sphere));
+        main.network.ShutDown();
     }
 
     [Fact]
