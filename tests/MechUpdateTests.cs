@@ -291,9 +291,11 @@ public class MechUpdateTests
         Tap("Next Enemy");
         Run(0.1f);
         Assert.True(p.target == e.unit && p.targetClaimed);
+        Assert.Contains("Target claimed", guiTexts);
         e.variant.sensors.hits = 0f;
         Run(0.1f);
         Assert.True(e.target == p.unit && !p.targetClaimed);
+        Assert.DoesNotContain("Target claimed", guiTexts);
     }
 
     [Fact]

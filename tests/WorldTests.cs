@@ -21,7 +21,7 @@ public class WorldTests
     // World c1: the world node (0) with 2x2 partitions; c1 (partition 0,0) holding the valley
     // "inout"; the horizon; a rock in partition 1,1. Missions m3 (fog, waynet, an AI Madcat) and
     // m2 (no fog entry, no waynet block).
-    static void World(string game)
+    internal static void World(string game)
     {
         string c1 = Path.Combine(game, "zbd", "c1");
         Scene.Write(c1, "gamez.zbd", "{\"game\":\"Mw\",\"materials\":[{\"textured\":{\"texture\":\"rock.tif\"}}]," +
