@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 // The mech's body poses: standing, lying after a fall, getting up, collapsed when destroyed.
@@ -17,8 +18,8 @@ public class CustomAnimator : MonoBehaviour
 	public float customTimer;
 	public Transform body;
 	private State _state;
-	private Quaternion bodyRest = Quaternion.identity;
-	private float lean;
+	private Animation anim;
+	private MechNode mNode;
 
 	public State state
 	{
@@ -36,25 +37,39 @@ public class CustomAnimator : MonoBehaviour
 		}
 	}
 
+	// The chassis' motions become clips on the model, named <chassis codename>_<motion>: one per
+	// state (idle, fallenforward, ...) and walk. A missing motion plays nothing.
 	private void Start()
 	{
-		bodyRest = body.localRotation;
+		Mech mech = GetComponent<Mech>();
+		mNode = mech.mNode;
+		var motions = Mech.ChassisFromGame(mech.chassis) == Mech.ChassisGame.PM ? Main.reader.motionsPM : Main.reader.motions;
+		anim = body.gameObject.AddComponent<Animation>();
+		foreach (string motion in System.Enum.GetNames(typeof(State)).Append("walk").Select(n => n.ToLowerInvariant()))
+		{
+			if (motions.TryGetValue(mech.chassis.ToString().ToLowerInvariant() + "_" + motion, out var m))
+			{
+				anim.AddClip(Main.GenerateClip(m, body), motion);
+				anim[motion].wrapMode = motion == "walk" ? WrapMode.Loop : WrapMode.ClampForever;
+			}
+		}
 	}
 
 	private void Update()
 	{
 		customTimer += Time.deltaTime;
-		// The body tips over 90 degrees a second and rises the same way.
-		float target = 0f;
-		if (_state == State.FallenForward || _state == State.Collapsed)
+		// Moving on the ground, the walk motion loops, a second of it every 16 units: the two steps
+		// of the step phase in Mech.AnimUpdate.
+		float speed = mNode.speedForward + mNode.speedBackward;
+		string motion = _state == State.Idle && speed != 0f && !mNode.airborne ? "walk" : _state.ToString().ToLowerInvariant();
+		if (anim[motion] == null)
 		{
-			target = 80f;
+			anim.Stop();
 		}
-		else if (_state == State.FallenBackward)
+		else
 		{
-			target = -80f;
+			anim[motion].speed = motion == "walk" ? speed / 16f : 1f;
+			anim.Play(motion);
 		}
-		lean = Mathf.MoveTowards(lean, target, 90f * Time.deltaTime);
-		body.localRotation = bodyRest * Quaternion.Euler(lean, 0f, 0f);
 	}
 }

@@ -34,7 +34,7 @@ namespace UnityEngine
         internal static bool inFrame;
         internal static bool atEnd;
 
-        // One frame: Start, Update, coroutines, OnGUI, end-of-frame coroutines, then due destroys.
+        // One frame: Start, Update, coroutines, animations, OnGUI, end-of-frame coroutines, then due destroys.
         public static void Frame()
         {
             inFrame = true;
@@ -60,6 +60,12 @@ namespace UnityEngine
             }
 
             RunCoroutines(false);
+
+            // Animations are sampled after the Updates, as in Unity's player loop.
+            foreach (Animation a in objects.Select(g => g.GetComponent<Animation>()).Where(a => a != null && a.isActiveAndEnabled).ToArray())
+            {
+                a.Sample();
+            }
 
             drawn = new List<string>();
             foreach (MonoBehaviour b in behaviours.ToArray())
