@@ -1126,7 +1126,7 @@ public class Main: MonoBehaviour
                             }
                             else
                             {
-                                Debug.LogError("Could not connect to" + parameters[1]);
+                                Debug.LogError("Could not connect to " + parameters[0]);
                             }
                         }
 
@@ -2037,7 +2037,7 @@ public class Main: MonoBehaviour
 
             // The mission code starts after the first six characters of the map name. "ia"/"mp"
             // codes keep their prefix and number. "m" codes keep only the number, so "m3" gives
-            // waynet "waynet_3". A code that is not numeric parses as 0, not -1.
+            // waynet "waynet_3". A code that is not numeric keeps -1 and gets the start net.
             if (cMap.Length > 6)
             {
                 string MissionString = cMap.Substring(6);
@@ -2050,7 +2050,7 @@ public class Main: MonoBehaviour
                     if (first == "ia" || first == "mp")
                     {
                         int mMissionNumber = -1;
-                        int.TryParse(MissionString.Substring(2), out mMissionNumber);
+                        mMissionNumber = int.TryParse(MissionString.Substring(2), out int parsed) ? parsed : -1;
 
                         if (mMissionNumber != -1)
                         {
@@ -2060,7 +2060,7 @@ public class Main: MonoBehaviour
                     else if (MissionString.Substring(0, 1) == "m")
                     {
                         int mMissionNumber = -1;
-                        int.TryParse(MissionString.Substring(1), out mMissionNumber);
+                        mMissionNumber = int.TryParse(MissionString.Substring(1), out int parsed) ? parsed : -1;
 
                         if (mMissionNumber != -1)
                         {
@@ -3044,9 +3044,7 @@ public class Main: MonoBehaviour
 
             foreach (Transform child in obj.transform)
             {
-                // The recursion passes 8, not the caller's limit, so child pieces use a volume
-                // threshold of 8.
-                ConvertToNonWalkable(child.gameObject, 8);
+                ConvertToNonWalkable(child.gameObject, volumeLimit);
             }
         }
     }
@@ -4369,10 +4367,10 @@ public class Main: MonoBehaviour
                                         new_partG.name = nameP;
                                         new_partG.transform.position = firstPartition.partitionCenter.transform.position;
 
-                                        // Eastern copies are stepped out by (256 + transM) per
-                                        // step. For example, step 3 with transM 1 moves 771 units
+                                        // Eastern copies are stepped out by 256 * transM per
+                                        // step. For example, step 3 with transM 1 moves 768 units
                                         // along local X.
-                                        new_partG.transform.Translate((PARTITION_SIZE + transM) * (indx), 0, 0, Space.Self);
+                                        new_partG.transform.Translate(PARTITION_SIZE * transM * (indx), 0, 0, Space.Self);
 
                                         new_partG.transform.SetParent(thew.unityOb.transform);
                                     }
@@ -5222,7 +5220,7 @@ public class Main: MonoBehaviour
                         #endregion
                     }
 
-                    if (matInd != -1)
+                    if (matInd != -1 && subMeshVertices.Count != 0)
                     {
                         subMaterialIndices.Add(matInd);
                     }
@@ -5250,9 +5248,8 @@ public class Main: MonoBehaviour
                     }
                     else
                     {
-                        // When a group has no triangles, no submesh is made for it. Its material
-                        // index has still been added to subMaterialIndices, so that list can be
-                        // longer than the number of submeshes.
+                        // When a group has no triangles, no submesh is made for it, and its
+                        // material index was not added to subMaterialIndices.
                         MSHFLR.subMeshCount--;
                     }
                 }
@@ -5407,10 +5404,7 @@ public class Main: MonoBehaviour
 
                     if (justTrans && zMesh.semiCol)
                     {
-                        // layer_transparentCollideable is a LayerMask, and its int value is a bit
-                        // pattern, not a layer number. Here it is 1 << 0 = 1, so the object lands
-                        // on layer 1.
-                        zn.unityOb.layer = (int)layer_transparentCollideable;
+                        zn.unityOb.layer = (int)Math.Log(layer_transparentCollideable, 2);
                     }
                 }
             }

@@ -537,6 +537,7 @@ public partial class Mech : MonoBehaviour
 							{
 								spFwd = 0f;
 								spBwd = 0f;
+								this.mNode.speedTarget = 0f;
 							}
 						}
 					}

@@ -375,6 +375,7 @@ public partial class Mech : MonoBehaviour
 									}
 									
 									//LC - death narration
+									case IFF.TeamType.Mercenary:
 									case IFF.TeamType.InnerSphere:
 									{
 										switch (killer.iff.teamType)
@@ -1213,9 +1214,9 @@ public partial class Mech : MonoBehaviour
 		cockpitSounds = gameObject.AddComponent<CockpitSounds>();
 		if (isLocalOrPlayer){retZoom = gameObject.AddComponent<ReticleZoom>();}
 
-		// Runs the camera setter once for the starting cockpit view.
+		// Runs the camera setter once for the local player's starting cockpit view.
 		_cameraMode = CameraMode.ThirdSide;
-		cameraMode = CameraMode.Cockpit;
+		if (isLocalOrPlayer){cameraMode = CameraMode.Cockpit;}
 		jumpjetFuel = variant.jumpjetCount;
 		foreach (FloatPair f in variant.armor.Values){lastDamage += f.damage;}
 

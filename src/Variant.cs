@@ -346,9 +346,7 @@ public class Variant
             if (_armorType != null && _armorType.ownerVariant != this)
             {
                 _armorType = null;
-                // Unlike its siblings this clears _fetchBasics. Because of that, a stale armour
-                // type only gets refetched if another getter has already set the flag again.
-                _fetchBasics = false;
+                _fetchBasics = true;
             }
             if (_armorType == null)
             {

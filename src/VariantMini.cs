@@ -83,6 +83,7 @@ public class VariantMini
         v.armorTons = vm.armorTons;
         foreach (KeyValuePair<Critical.ArmorPointLocation, FloatPair> kvp in vm.armor)
         {
+            v.armor.TryAdd(kvp.Key, new FloatPair(0f, 0f));
             v.SetArmor_Total(kvp.Key, kvp.Value.total);
             v.SetArmor_Damage(kvp.Key, kvp.Value.damage);
         }

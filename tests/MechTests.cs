@@ -142,7 +142,7 @@ public class MechTests
         EngineLoop.Frame();
         Assert.True(player.cockpit.gameObject.activeSelf);
         Assert.False(player.torsoMesh.enabled);
-        Assert.Same(main.prefabs[2], remote.headLightComponent.flare);
+        Assert.Null(remote.headLightComponent.flare);
         player.cameraMode = Mech.CameraMode.ThirdSide;
         remote.cameraMode = Mech.CameraMode.ThirdSide;
         Assert.False(player.cockpit.gameObject.activeSelf);

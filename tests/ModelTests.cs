@@ -179,7 +179,7 @@ public class ModelTests
         Assert.Null(apply(trans, true, false).unityOb.GetComponent<MeshCollider>());
         ZNode glass = apply(trans, true, true);
         Assert.NotNull(glass.unityOb.GetComponent<MeshCollider>());
-        Assert.Equal(1, glass.unityOb.layer);
+        Assert.Equal(0, glass.unityOb.layer);
     }
 
     [Fact]

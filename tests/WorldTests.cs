@@ -110,7 +110,7 @@ public class WorldTests
         List<Transform> seams = w.nodes[0].unityOb.transform.Cast<Transform>().ToList();
         Assert.Equal(120, seams.Count(t => t.name == "Border partition"));
         Assert.Equal(900, seams.Count(t => t.name == "Corner partition"));
-        Assert.Contains(seams, t => t.name == "Border partition" && t.position.Equals(new Vector3(257, 0, 256)));
+        Assert.Contains(seams, t => t.name == "Border partition" && t.position.Equals(new Vector3(256, 0, 256)));
 
         // The mission's waynet (mirrored), the mission's fog, horizon and valley.
         Assert.Equal(AStar.Net.NetType.WayNet, w.waynet.netType);
