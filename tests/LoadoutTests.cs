@@ -154,6 +154,10 @@ public class LoadoutTests
         Assert.Equal(items(v), items(back));
         Assert.Equal(Locs.Select(l => (v.GetArmor_Total(l), v.GetDamage_Total(l))), Locs.Select(l => (back.GetArmor_Total(l), back.GetDamage_Total(l))));
         Assert.Equal((250, 35f, 23), (back.engine.engineRate, back.usedWeight, back.GetInternals_Total(Part.TorsoC)));
+        // Stored armour over its cap is ignored: the location copies at 0.
+        VariantMini over = (VariantMini)v;
+        over.armorHead = new FloatPair(100f, 0f);
+        Assert.Equal(0f, ((VariantMini)(Variant)over).armorHead.total);
         // As Respawn takes the next variant: a repaired copy, the original keeps its damage.
         VariantMini vm = (VariantMini)v;
         vm.FullRepair();

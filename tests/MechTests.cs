@@ -87,6 +87,11 @@ public class MechTests
         Mech wolf = Scene.Spawn(Mech.Chassis.Madcat, 3, UnitEntity.ControlMode.OnlinePlayer, new Vector3(0, 0, -300));
         EngineLoop.Frame();
 
+        // An AI mech starts outside the cockpit, so its death ejects no camera.
+        Mech ai = Scene.Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.AI, new Vector3(90, 0, 0));
+        ai.state = Mech.State.Destroyed;
+        Assert.Null(Camera.main.transform.Find("Missile trail"));
+
         clanner.lastHit = davion.unit;
         clanner.state = Mech.State.Destroyed;
         Assert.True(Said("Federal freeborn trash Orion just defeated you."));

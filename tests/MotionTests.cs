@@ -5,17 +5,6 @@ using Xunit;
 // Issue 14: the mech plays its chassis' motions from motion.zbd on its model.
 public class MotionTests
 {
-    static Mech Spawn()
-    {
-        Mech mech = new GameObject("Mech").AddComponent<Mech>();
-        mech.variant = new Variant(Mech.Chassis.Madcat, true);
-        mech.chassis = mech.variant.chassis;
-        mech.iff = IFF.teams[0];
-        mech.controlMode = UnitEntity.ControlMode.Player;
-        mech.SetUp();
-        return mech;
-    }
-
     // A hip frame: pitched by degrees about X (rotation as w,x,y,z), raised to y.
     static string Hip(float degrees, float y) =>
         "{\"rotation\":[" + System.MathF.Cos(degrees * Mathf.Deg2Rad / 2f) + "," + System.MathF.Sin(degrees * Mathf.Deg2Rad / 2f) + ",0,0],\"translation\":[0," + y + ",0]}";
@@ -35,7 +24,7 @@ public class MotionTests
             "\"madcat_fallenforward\":{\"parts\":[{\"name\":\"wing\",\"frames\":[" + Hip(10, 9) + "]},{\"name\":\"hip\",\"frames\":[" + Hip(0, 1) + "," + Hip(80, 0.5f) + "]}]}}");
         Scene.WriteSettings(game);
         Main main = Scene.Start();
-        Mech mech = Spawn();
+        Mech mech = Scene.Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Player, Vector3.zero);
         EngineLoop.Frame();
         Transform hip = Main.FindByName(mech.transform, "hip");
 
