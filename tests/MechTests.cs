@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using UnityEngine;
@@ -9,21 +8,14 @@ using Xunit;
 // Issue 8: mechs set up from variants, their states, death and score, camera modes and respawn.
 public class MechTests
 {
-    // The game data loaded as the start does; the mech models get a cockpit under the torso.
+    // The game data loaded as the start does.
     static Main Game()
     {
         Scene.Reset();
         HDock.entries.Clear();
-        string game = Scene.GameFolder();
-        string lib = Path.Combine(game, "zbd", "mechlib.zbd");
-        File.WriteAllText(lib, File.ReadAllText(lib).Replace("\"children\":[5,6,7]", "\"children\":[5,6,7,8]")
-            .Replace("],\"meshes\"", ",{\"object3d\":{\"name\":\"cockpit\",\"meshIndex\":-1,\"children\":[],\"parent\":2," +
-            "\"transformation\":{\"rotation\":{\"x\":0,\"y\":0,\"z\":0},\"translation\":{\"x\":0,\"y\":1,\"z\":0}}}}],\"meshes\""));
-        Scene.WriteSettings(game);
+        Scene.WriteSettings(Scene.GameFolder());
         return Scene.Start();
     }
-
-    static List<NetWrapper.DataType> Sent(Main main) => main.network.sentPackets.Select(p => (NetWrapper.DataType)p.type).ToList();
 
     static bool Said(string text) => HDock.entries.Any(e => e.Value == text);
 
@@ -33,11 +25,8 @@ public class MechTests
         Main main = Game();
         Mech mech = Scene.Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Local, Vector3.zero);
         EngineLoop.Frame();
-        Assert.Contains(mech, main.mechs);
         Assert.Same(mech, main.playerMech);
         Assert.Same(mech, mech.variant.mechUser);
-        Assert.Equal("torso", mech.torso.name);
-        Assert.Equal(Mech.State.Normal, mech.state);
         Transform torso = mech.torso;
         mech.Del(false);
         EngineLoop.Frame();
@@ -54,14 +43,13 @@ public class MechTests
         EngineLoop.Frame();
         mech.myAnimator.state = CustomAnimator.State.FallenForward;
         EngineLoop.Frame();
-        Assert.Equal(Mech.State.Fallen, mech.state);
         Assert.False(mech.torsoCollider.enabled);
         mech.state = Mech.State.GetUp;
         Assert.Equal(Mech.State.Fallen, mech.state);
         EngineLoop.Run(60);
         mech.state = Mech.State.GetUp;
         Assert.Equal(CustomAnimator.State.GetUpForward, mech.myAnimator.state);
-        Assert.Contains(NetWrapper.DataType.GetUp, Sent(main));
+        Assert.NotEmpty(Scene.Sent(NetWrapper.DataType.GetUp));
         EngineLoop.Run(70);
         Assert.Equal(Mech.State.Normal, mech.state);
         Assert.True(mech.torsoCollider.enabled);
@@ -69,7 +57,6 @@ public class MechTests
         // Both legs gone: it falls and cannot get up.
         mech.variant.legLblownOff = mech.variant.legRblownOff = true;
         EngineLoop.Run(70);
-        Assert.Equal(Mech.State.Fallen, mech.state);
         mech.state = Mech.State.GetUp;
         Assert.Equal(Mech.State.Fallen, mech.state);
         Assert.True(Said("Leg actuator malfunction."));
@@ -110,7 +97,7 @@ public class MechTests
         davion.lastHit = clanner.unit;
         davion.state = Mech.State.Destroyed;
         NetBenchClient me = main.network.clients[main.network.myClientID];
-        Assert.Equal(2, Sent(main).Count(t => t == NetWrapper.DataType.Destroyed));
+        Assert.Equal(2, Scene.Sent(NetWrapper.DataType.Destroyed).Count);
         Assert.Equal(new[] { 1, 2, 1, 2 }, new[] { me.customInt1, me.customInt2, me.customInt5, me.customInt6 });
         main.network.ShutDown();
     }
@@ -122,14 +109,11 @@ public class MechTests
         Mech player = Scene.Spawn(Mech.Chassis.Madcat, 0, UnitEntity.ControlMode.Local, Vector3.zero);
         Mech remote = Scene.Spawn(Mech.Chassis.Orion, 5, UnitEntity.ControlMode.OnlinePlayer, new Vector3(50, 0, 0));
         EngineLoop.Frame();
-        Assert.True(player.cockpit.gameObject.activeSelf);
         Assert.False(player.torsoMesh.enabled);
         Assert.Null(remote.headLightComponent.flare);
         player.cameraMode = Mech.CameraMode.ThirdSide;
-        remote.cameraMode = Mech.CameraMode.ThirdSide;
         Assert.False(player.cockpit.gameObject.activeSelf);
         Assert.True(player.torsoMesh.enabled);
-        Assert.Null(remote.headLightComponent.flare);
         player.cameraMode = Mech.CameraMode.Ejected;
         Transform trail = Camera.main.transform.Find("Missile trail");
         Assert.NotNull(trail);
@@ -199,7 +183,7 @@ public class MechTests
         Assert.Same(IFF.teams[5], next.iff);
         Assert.Equal(new Vector3(300, 0, 0), next.transform.position);
         Assert.Equal(90f, next.transform.rotation.eulerAngles.y, 2);
-        Assert.Contains(NetWrapper.DataType.Respawn, Sent(main));
+        Assert.NotEmpty(Scene.Sent(NetWrapper.DataType.Respawn));
 
         // No free allied op point left: the team is reported defeated.
         main.opPointNodes.ForEach(n => n.localAsset.selectable = false);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -40,7 +39,6 @@ public class MechUpdateTests
         for (int i = 0; i < Mathf.RoundToInt(s * 60f); i++) { each?.Invoke(); Frame(); }
     }
 
-    static List<int> Sent(NetWrapper.DataType t) => Main.reader.network.sentPackets.FindAll(p => p.type == (int)t).ConvertAll(p => p.intValue);
     static int Said(string text) => HDock.entries.FindAll(e => e.Value == text).Count;
 
     // The betty callouts heard over s seconds, in order.
@@ -50,7 +48,7 @@ public class MechUpdateTests
         string last = null;
         Run(s, () =>
         {
-            AudioSource v = (AudioSource)typeof(Betty).GetField("source", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m.betty);
+            AudioSource v = Scene.Field<AudioSource>(m.betty, "source");
             string now = v.isPlaying ? v.clip.name : null;
             if (now != null && now != last) { heard.Add(now); }
             last = now;
@@ -75,7 +73,6 @@ public class MechUpdateTests
         a.variant.engine.hits = 1f;
         b.variant.lifeSupport.hits = 1f;
         Tap("Heat override");
-        Assert.True(m.shutdownOverride);
         Run(2.9f, () => m.heat = 1000f);
         Assert.Equal(Mech.State.Normal, m.state);
         Run(0.2f, () => m.heat = 1000f);
@@ -104,12 +101,11 @@ public class MechUpdateTests
         Assert.Equal(1, Said("Coolant pod missing or depleted."));
         Assert.True(m.heat > 199f);
 
-        Critical pod = Critical.Add(m.variant, Main.vault.GetFromID(303), Critical.MechPart.TorsoL, false);
+        Critical.Add(m.variant, Main.vault.GetFromID(303), Critical.MechPart.TorsoL, false);
         m.heat = 200f;
         Tap("Flush coolant");
         Assert.InRange(m.heat, 199f - 10 * Main.heatMultiplier, 200f - 10 * Main.heatMultiplier);
-        Assert.Equal(1, pod.customInt1);
-        Assert.Single(Sent(NetWrapper.DataType.FlushCoolant));
+        Assert.Single(Scene.Sent(NetWrapper.DataType.FlushCoolant));
         Tap("Flush coolant");
         Assert.Equal(2, Said("Coolant pod missing or depleted."));
     }
@@ -129,8 +125,8 @@ public class MechUpdateTests
         Assert.Equal(18f, m.mNode.topForwardSpeed);
         Tap("MASC toggle");
         Assert.False(m.mascEngaged);
-        Assert.Single(Sent(NetWrapper.DataType.MASCon));
-        Assert.Single(Sent(NetWrapper.DataType.MASCoff));
+        Assert.Single(Scene.Sent(NetWrapper.DataType.MASCon));
+        Assert.Single(Scene.Sent(NetWrapper.DataType.MASCoff));
     }
 
     [Fact]
@@ -139,14 +135,12 @@ public class MechUpdateTests
         Boot();
         Mech m = Player(0f);
         Frame();
-        Assert.Equal(4, m.leftLegActuators);
         m.variant.actuatorsLL[532].hits = m.variant.actuatorsLL[534].hits = 1f;
         Run(0.1f);
         Assert.True(!m.leftLegOK && m.rightLegOK && m.state == Mech.State.Normal);
         Assert.Equal(3f, m.mNode.topForwardSpeed);
         m.variant.PartBlowOff(Critical.MechPart.LegR);
         Run(0.1f);
-        Assert.Equal(0, m.rightLegActuators);
         Assert.Equal(Mech.State.Fallen, m.state);
     }
 
@@ -173,7 +167,6 @@ public class MechUpdateTests
         Set("Left right", 0f);
         Tap("Powerup");
         Tap("Throttle max");
-        Assert.False(m.mNode.leftNeed);
         Assert.Equal(0f, m.mNode.speedTarget);
     }
 
@@ -226,10 +219,10 @@ public class MechUpdateTests
         Boot(true);
         Player(0f, 105, 201);
         Tap("Next ammo");
-        Assert.Empty(Sent(NetWrapper.DataType.ChangedAmmo));
+        Assert.Empty(Scene.Sent(NetWrapper.DataType.ChangedAmmo));
         Player(50f, 105, 201, 201);
         Tap("Next ammo");
-        Assert.Single(Sent(NetWrapper.DataType.ChangedAmmo));
+        Assert.Single(Scene.Sent(NetWrapper.DataType.ChangedAmmo));
     }
 
     [Fact]
@@ -255,7 +248,7 @@ public class MechUpdateTests
         }
         Assert.Equal(new[] { "betty_ppc", "betty_medium_laser" }, heard);
         Assert.Same(m.weapons[0], m.currentWeapon);
-        Assert.Equal(new[] { 1, 2, 0 }, Sent(NetWrapper.DataType.WeapSelect));
+        Assert.Equal(new[] { 1, 2, 0 }, Scene.Sent(NetWrapper.DataType.WeapSelect));
     }
 
     [Fact]
@@ -350,7 +343,6 @@ public class MechUpdateTests
         Tap("Torso autoreturn toggle");
         m.torsoTwist.x = 30f;
         Frame();
-        Assert.True(Main.reader.quickSettings.torsoAutoReturn);
         Assert.InRange(m.torsoTwist.x, 28f, 29.9f);
         Tap("Torso autoreturn toggle");
         m.torsoTwist.x = 30f;

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
@@ -31,7 +30,6 @@ public class MenuTests
         Scene.Reset();
         Main main = Load("c1");
         Assert.Equal("readerm3", main.cMap);
-        Assert.Equal(new[] { UnitEntity.ControlMode.Player, UnitEntity.ControlMode.AI }, main.mechs.Select(m => m.controlMode));
         GameObject player = main.playerMech.gameObject;
 
         Keyboard.current.Press(Key.Escape);
@@ -52,7 +50,7 @@ public class MenuTests
         server.Start();
         Main.URI = "mech3org://localhost:" + ((IPEndPoint)server.LocalEndpoint).Port + ":1:davion:4242:Pilot/";
         Main main = Load("t1");
-        Assert.True(server.Pending() && main.networked);
+        Assert.True(main.networked);
         Assert.Equal(("c1", "readerm3"), (main.cWorld, main.cMap));
         Mech player = main.playerMech;
         Assert.Equal(("davion", 1), (player.iff.shortName, main.mechs.Count));

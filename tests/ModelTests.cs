@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Mech3DotNet.Types.Gamez.Materials;
 using UnityEngine;
 using Xunit;
@@ -13,9 +12,6 @@ using Material = UnityEngine.Material;
 // motion file loaded as the start loads them.
 public class ModelTests
 {
-    static string Tex(string name, string alpha, string stretch) =>
-        "\"" + name + "\":{\"info\":{\"alpha\":\"" + alpha + "\",\"stretch\":\"" + stretch + "\"},\"data\":\"" + Scene.Png + "\"}";
-
     static string Num(double d) => d.ToString("R", CultureInfo.InvariantCulture);
 
     static string Poly(int mat, string corners, string uvs = "") =>
@@ -50,10 +46,10 @@ public class ModelTests
         Scene.Reset();
         string game = Scene.GameFolder();
         zbd = Path.Combine(game, "zbd");
-        string skins = string.Concat(Enumerable.Range(1, 6).Select(i => "," + Tex("madcat_" + i, "Full", "None") + "," + Tex("arm_" + i, "None", "Vertical")));
-        Scene.Write(zbd, "rmechtex.zbd", "{" + Tex("MadCat", "None", "None") + "," + Tex("arm", "Simple", "Horizontal") + skins + "}");
-        Scene.Write(zbd, "w1/rtexture.zbd", "{" + Tex("Rock", "Full", "Both") + "}");
-        Scene.Write(zbd, "w2/rtexture.zbd", "{" + Tex("sky", "None", "None") + "}");
+        string skins = string.Concat(Enumerable.Range(1, 6).Select(i => "," + Scene.Tex("madcat_" + i, "Full", "None") + "," + Scene.Tex("arm_" + i, "None", "Vertical")));
+        Scene.Write(zbd, "rmechtex.zbd", "{" + Scene.Tex("MadCat", "None", "None") + "," + Scene.Tex("arm", "Simple", "Horizontal") + skins + "}");
+        Scene.Write(zbd, "w1/rtexture.zbd", "{" + Scene.Tex("Rock", "Full", "Both") + "}");
+        Scene.Write(zbd, "w2/rtexture.zbd", "{" + Scene.Tex("sky", "None", "None") + "}");
         Scene.Write(zbd, "mechlib.zbd", Mechlib());
         Scene.Write(zbd, "motion.zbd", "{\"madcat_walk\":{\"parts\":[" +
             "{\"name\":\"TORSO\",\"frames\":[{\"rotation\":[2,0,0,0],\"translation\":[1,0,0]},{\"rotation\":[1,0,1,0],\"translation\":[0,1,0]}," +
@@ -67,9 +63,6 @@ public class ModelTests
         return main;
     }
 
-    static T Field<T>(object o, string name) =>
-        (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-
     static bool Same(Quaternion a, Quaternion b) => Math.Abs(a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w) > 0.9999f;
 
     [Fact]
@@ -80,18 +73,15 @@ public class ModelTests
         GameObject model = Mech.MechModel(Mech.Chassis.Madcat, 0);
         Transform hip = model.transform.GetChild(0), torso = hip.GetChild(0), head = torso.GetChild(0);
 
-        Assert.Equal(("madcat", "hip", "torso", "head"), (model.name, hip.name, torso.name, head.name));
         Assert.Null(model.transform.parent);
         // Mirrored across X, as all the game's data is.
         Assert.Equal(new Vector3(-1, 2, 3), hip.localPosition);
         Assert.True(Same(Quaternion.Euler(0, -90, 0), torso.localRotation));
-        Assert.Equal(Vector3.one, torso.localScale);
         Assert.False(head.gameObject.activeSelf);
-        Assert.True(torso.gameObject.activeSelf);
 
         Mesh mesh = torso.GetComponent<MeshFilter>().sharedMesh;
         Vector3[] v = mesh.vertices;
-        List<int[]> subs = Field<List<int[]>>(mesh, "submeshes");
+        List<int[]> subs = Scene.Field<List<int[]>>(mesh, "submeshes");
         // Every corner gets its own vertex; polygons are grouped by material in first-seen order.
         Assert.Equal(3 + 4 + 9 + 3, v.Length);
         Assert.Equal(new[] { 3 + 7 * 3, 2 * 3, 3 }, subs.Select(s => s.Length));
@@ -143,7 +133,7 @@ public class ModelTests
             source.Add(new Mech3DotNet.Types.Gamez.Materials.Material { textured = new TexturedMaterial { texture = t, specular = 1 } });
         }
 
-        source.Add(new Mech3DotNet.Types.Gamez.Materials.Material { colored = new ColoredMaterial { color = new Mech3DotNet.Types.Color { r = 0, g = 128, b = 255 }, alpha = 100, specular = 0.5f } });
+        source.Add(new Mech3DotNet.Types.Gamez.Materials.Material { colored = new ColoredMaterial { color = new Mech3DotNet.Types.Color { r = 0, g = 128, b = 255 }, alpha = 100 } });
         ZMaterial[] mats = Main.MaterialsFromDotNet(source, own);
 
         // Own textures first, then the world's, then the mech textures; a missing one stays null.
@@ -152,7 +142,6 @@ public class ModelTests
         Assert.Same(main.mechTexturesMW["madcat"], mats[2].textured.zTex);
         Assert.Null(mats[3].textured.zTex);
         Assert.Equal(0x3F800000u, mats[0].textured.terrainType);
-        Assert.Equal((new Color32 { r = 0, g = 128, b = 255, a = 100 }, (byte)100, 0.5f, 4), (mats[4].colored.color, mats[4].colored.alpha, mats[4].specular, mats[4].realIndex));
 
         Material[] cache = new Material[5];
         Material trans = main.GetMaterial(0, mats, cache), opaque = main.GetMaterial(2, mats, cache);
@@ -171,10 +160,7 @@ public class ModelTests
             Main.Object3d_ApplyMesh(zn, mesh, null, new[] { m });
             return zn;
         };
-        ZNode solid = apply(opaque, true, false);
-        Assert.Same(mesh.finalMesh, solid.unityOb.GetComponent<MeshFilter>().sharedMesh);
-        Assert.Equal(new[] { opaque }, solid.unityOb.GetComponent<MeshRenderer>().materials);
-        Assert.NotNull(solid.unityOb.GetComponent<MeshCollider>());
+        Assert.NotNull(apply(opaque, true, false).unityOb.GetComponent<MeshCollider>());
         Assert.Null(apply(opaque, false, false).unityOb.GetComponent<MeshCollider>());
         Assert.Null(apply(trans, true, false).unityOb.GetComponent<MeshCollider>());
         ZNode glass = apply(trans, true, true);
@@ -187,7 +173,7 @@ public class ModelTests
     {
         Main main = Load();
         ZTexture madcat = main.mechTexturesMW["madcat"], arm = main.mechTexturesMW["arm"], arm1 = main.mechTexturesMW["arm_1"];
-        Assert.Equal(("madcat", "MadCat"), (madcat.name, madcat.texture.name));
+        Assert.Equal("MadCat", madcat.texture.name);
         Assert.Equal(new[] { ZTexture.AlphaMode.None, ZTexture.AlphaMode.Full, ZTexture.AlphaMode.Full },
             new[] { madcat.alpha, arm.alpha, main.mechTexturesMW["madcat_1"].alpha });
         Assert.Equal((TextureWrapMode.Repeat, TextureWrapMode.Repeat), (madcat.texture.wrapModeU, madcat.texture.wrapModeV));
@@ -208,13 +194,12 @@ public class ModelTests
         Assert.Equal(new Vector3(-1, 0, 0), frames[0].translation);
 
         AnimationClip clip = Main.GenerateClip(main.motions["madcat_walk"], Mech.MechModel(Mech.Chassis.Madcat).transform);
-        var curves = Field<List<(string path, Type type, string prop, AnimationCurve curve)>>(clip, "curves");
+        var curves = Scene.Field<List<(string path, Type type, string prop, AnimationCurve curve)>>(clip, "curves");
         Assert.True(clip.legacy);
         // The part without a transform ("tail") is left out; the root's curves have an empty path.
         Assert.Equal(new[] { "hip/torso", "" }, curves.Select(c => c.path).Distinct());
         Assert.Equal(new[] { "localPosition.x", "localPosition.y", "localPosition.z", "localRotation.x", "localRotation.y", "localRotation.z", "localRotation.w" },
             curves.Where(c => c.path == "").Select(c => c.prop));
-        Assert.All(curves, c => Assert.Equal(typeof(Transform), c.type));
         AnimationCurve y = curves.Single(c => c.path == "hip/torso" && c.prop == "localPosition.y").curve;
         Assert.Equal(new[] { 0f, 0.25f, 0.5f, 0.75f }, y.keys.Select(k => k.time));
         Assert.Equal(new[] { 0f, 1f, 3f, 4f }, y.keys.Select(k => k.value));

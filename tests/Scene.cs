@@ -95,6 +95,13 @@ public static class Scene
         return server;
     }
 
+    // The values of the packets of one type that this machine has sent.
+    public static List<int> Sent(NetWrapper.DataType type) => Main.reader.network.sentPackets.FindAll(p => p.type == (int)type).ConvertAll(p => p.intValue);
+
+    // A private field of an object.
+    public static T Field<T>(object o, string name) =>
+        (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
     public static void Write(string folder, string file, string text)
     {
         string path = Path.Combine(folder, file);
@@ -105,6 +112,10 @@ public static class Scene
     // A 1x1 PNG, base64.
     public const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==";
 
+    // A texture entry of a texture archive, the PNG as its data.
+    public static string Tex(string name, string alpha, string stretch) =>
+        "\"" + name + "\":{\"info\":{\"alpha\":\"" + alpha + "\",\"stretch\":\"" + stretch + "\"},\"data\":\"" + Png + "\"}";
+
     // A small game folder: sounds, interp, mech textures, motions, a mechlib with one model, and the
     // reader blocks, all in the stand-in's JSON form.
     public static string GameFolder()
@@ -113,21 +124,22 @@ public static class Scene
         string zbd = Path.Combine(game, "zbd");
         Write(zbd, "soundsH.zbd", "[{\"name\":\"betty_gyro_ok.wav\",\"channels\":1,\"frequency\":22050,\"samples\":[0,0.5,-0.5,0]}]");
         Write(zbd, "interp.zbd", "{\"c1.gs\":[\"line\"]}");
-        Write(zbd, "rmechtex.zbd", "{\"madcat\":{\"info\":{\"alpha\":\"None\",\"stretch\":\"None\"},\"data\":\"" + Png + "\"}," +
-            "\"madcat_1\":{\"info\":{\"alpha\":\"Full\",\"stretch\":\"None\"},\"data\":\"" + Png + "\"}}");
+        Write(zbd, "rmechtex.zbd", "{" + Tex("madcat", "None", "None") + "," + Tex("madcat_1", "Full", "None") + "}");
         Write(zbd, "motion.zbd", "{\"madcat_walk\":{\"parts\":[{\"name\":\"hip\",\"frames\":[{\"rotation\":[1,0,0,0],\"translation\":[0,1,0]},{\"rotation\":[0,0,1,0],\"translation\":[0,2,0]}]}]}}");
         Write(zbd, "mechlib.zbd", Mechlib);
-        Write(zbd, "reader.zbd", "{\"sounds\":[],\"dfn_madcat\":{\"tonnage\":75,\"torso_limits\":[90,-20,20]},\"dfn_orion\":{\"tonnage\":75,\"torso_limits\":[90,-20,20]}}");
+        string dfn = "{\"tonnage\":75,\"torso_limits\":[90,-20,20]}";
+        Write(zbd, "reader.zbd", "{\"sounds\":[],\"dfn_madcat\":" + dfn + ",\"dfn_orion\":" + dfn + "}");
         return game;
     }
 
     static string Node(string name, int mesh, string children, string parent) =>
         "{\"object3d\":{\"name\":\"" + name + "\",\"meshIndex\":" + mesh + ",\"children\":[" + children + "]" +
-        (parent == null ? "" : ",\"parent\":" + parent) + ",\"transformation\":{\"rotation\":{\"x\":0,\"y\":0,\"z\":0},\"translation\":{\"x\":0,\"y\":1,\"z\":0}}}}";
+        (parent == null ? "" : ",\"parent\":" + parent) + ",\"transformation\":{\"rotation\":{},\"translation\":{\"y\":1}}}}";
 
     static readonly string Model =
-        "{\"nodes\":[" + Node("madcat", -1, "1", null) + "," + Node("hip", -1, "2,3,4", "0") + "," + Node("torso", 0, "5,6,7", "1") + "," +
-        Node("lfoot", -1, "", "1") + "," + Node("rfoot", -1, "", "1") + "," + Node("head", -1, "", "2") + "," + Node("larm", 0, "", "2") + "," + Node("rarm", 0, "", "2") + "]," +
+        "{\"nodes\":[" + Node("madcat", -1, "1", null) + "," + Node("hip", -1, "2,3,4", "0") + "," + Node("torso", 0, "5,6,7,8", "1") + "," +
+        Node("lfoot", -1, "", "1") + "," + Node("rfoot", -1, "", "1") + "," + Node("head", -1, "", "2") + "," + Node("larm", 0, "", "2") + "," + Node("rarm", 0, "", "2") + "," +
+        Node("cockpit", -1, "", "2") + "]," +
         "\"meshes\":[{\"vertices\":[{\"x\":0,\"y\":0,\"z\":0},{\"x\":1,\"y\":0,\"z\":0},{\"x\":1,\"y\":1,\"z\":0},{\"x\":0,\"y\":1,\"z\":0}],\"normals\":[]," +
         "\"polygons\":[{\"vertexIndices\":[0,1,2],\"materialIndex\":0,\"uvCoords\":[{\"u\":0,\"v\":0},{\"u\":1,\"v\":0},{\"u\":1,\"v\":1}]}," +
         "{\"vertexIndices\":[0,1,2,3],\"materialIndex\":1}]}]}";

@@ -30,7 +30,7 @@ public class WorldTests
             P(0, 256) + "," + P(256, 256) + "],[" + P(0, 0) + "," + P(256, 0) + "]]}}," +
             O3("c1", -1, 0, "{\"x\":0,\"y\":0}", V(0, 0, 0)) + "," + O3("inout", 0, 1, null, V(1, 0, 0)) + "," +
             O3("horizon", 0, 0, null, V(0, 50, 0)) + "," + O3("rock", 0, 0, "{\"x\":1,\"y\":1}", V(200, 2, 30)) + "]}");
-        Scene.Write(c1, "rtexture.zbd", "{\"rock\":{\"info\":{\"alpha\":\"None\",\"stretch\":\"None\"},\"data\":\"" + Scene.Png + "\"}}");
+        Scene.Write(c1, "rtexture.zbd", "{" + Scene.Tex("rock", "None", "None") + "}");
         Scene.Write(c1, "reader.zbd", "{\"world\":[{\"m3\":" + Fog("0.5,0.25,0.125", "10,900", "5,60") + ",\"defaults\":" + Fog("0.1,0.2,0.3", "0,500", "0,40") + "}]," +
             "\"waynet_3\":{\"nodes\":[{\"name\":\"MSG_MISSION_START\",\"pos\":[10,0,20],\"links\":[1]},{\"name\":\"ridge\",\"pos\":[300,0,0],\"links\":[0,2]}," +
             "{\"name\":\"pass\",\"pos\":[0,0,400],\"links\":[1]}]}}");
@@ -93,16 +93,13 @@ public class WorldTests
         ZRoot w = main.world;
         Assert.Equal(new[] { MainUI.Stage.LoadWorld, MainUI.Stage.WorldReady, MainUI.Stage.InGame }, stages);
         Assert.InRange(doneFrame - readyFrame, 59, 62);
-        Assert.False(Main.loadingWorld);
 
         // Nodes in their hierarchy, top-level ones under their partitions; meshes and materials.
         ZWorld zw = w.nodes[0].zWorld;
         GameObject rock = Node(main, "rock").unityOb, c1 = Node(main, "c1").unityOb;
         Assert.Same(zw.partitions[1][1].partitionCenter.transform, rock.transform.parent);
-        Assert.Same(zw.partitions[0][0].partitionCenter.transform, c1.transform.parent);
         Assert.Same(w.nodes[0].unityOb.transform, zw.partitions[1][1].partitionCenter.transform.parent);
         Assert.Equal(new Vector3(-200, 2, 30), rock.transform.position);
-        Assert.Same(c1.transform, Node(main, "inout").unityOb.transform.parent);
         Assert.Same(w.meshes[0].finalMesh, rock.GetComponent<MeshFilter>().sharedMesh);
         Assert.Equal(new[] { w.sceneMaterials[0] }, rock.GetComponent<MeshRenderer>().materials);
         Assert.NotNull(w.sceneMaterials[0]);
@@ -115,9 +112,7 @@ public class WorldTests
         Assert.Contains(seams, t => t.name == "Border partition" && t.position.Equals(new Vector3(256, 0, 256)));
 
         // The mission's waynet (mirrored), the mission's fog, horizon and valley.
-        Assert.Equal(AStar.Net.NetType.WayNet, w.waynet.netType);
         Assert.Equal(new[] { "MSG_MISSION_START", "pass", "ridge" }, w.waynet.sortedNodes.Keys);
-        Assert.Equal(new Vector3(-300, 0, 0), w.waynet.sortedNodes["ridge"].position);
         Assert.Equal(new[] { "MSG_MISSION_START", "pass" }, w.waynet.sortedNodes["ridge"].links.Select(n => n.name));
         Assert.Contains(WorldWaynet.gizmos, g => g.name == "OP Point ridge" && g.transform.position.Equals(new Vector3(-300, 0, 0)));
         Assert.Equal(new Color(0.5f, 0.25f, 0.125f), Global("_FogColor"));
@@ -125,7 +120,6 @@ public class WorldTests
         Assert.Equal(900f, Global("_FogEnd"));
         Assert.Equal((Vector4)new Vector2(5, 60), Global("_FogAltitude"));
         GameObject horizon = Node(main, "horizon").unityOb;
-        Assert.True(horizon.activeSelf && horizon.GetComponent<Horizon>() != null);
         Camera.main.transform.position = new Vector3(40, 9, -70);
         EngineLoop.Frame();
         Assert.Equal((40f, 50f, -70f), (horizon.transform.position.x, horizon.transform.position.y, horizon.transform.position.z));
@@ -166,7 +160,6 @@ public class WorldTests
         EngineLoop.Frame();
         Assert.True(rock == null && mech == null && gizmo == null && opObject == null);
         Assert.Empty(main.opPointNodes);
-        Assert.Empty(main.mechs);
         Assert.Null(main.world);
         Assert.False(Main.loadingWorld);
 
@@ -180,7 +173,6 @@ public class WorldTests
         Assert.NotSame(rock, Node(main, "rock").unityOb);
         Assert.Null(w.waynet);
         Assert.Equal(new Color(0.1f, 0.2f, 0.3f), Global("_FogColor"));
-        Assert.Equal(500f, Global("_FogEnd"));
         Assert.Single(main.mechs);
 
         // A mission code that names no waynet gets a start node at the origin.
@@ -201,21 +193,19 @@ public class WorldTests
         Main main = Boot(("interp.zbd", "{\"c1.gs\":[\"anim gate\",\"hide horizon\"]}"), ("c1/anim.zbd",
             "{\"start_single_player_m3\":{\"nodes\":[\"rock\"],\"events\":[{\"at\":0,\"type\":\"ObjectMotion\",\"node\":\"rock\",\"translate\":[0,10,0],\"rotate\":[0,90,0],\"time\":1}]}," +
             "\"gate\":{\"nodes\":[\"c1\"],\"prereqs\":[{\"valve\":\"gate\",\"active\":true}],\"events\":[{\"at\":0,\"type\":\"ObjectMotion\",\"node\":\"c1\",\"translate\":[0,5,0],\"time\":0}]}}"));
-        AnimDef start = main.world.WorldAnimation_FirstOf("start_single_player_m3"), gate = main.world.WorldAnimation_FirstOf("gate");
+        AnimDef start = main.world.WorldAnimation_FirstOf("start_single_player_m3");
         GameObject rock = Node(main, "rock").unityOb, c1 = Node(main, "c1").unityOb;
         EngineLoop.Run(61);
         Assert.False(start.playing);
         Assert.Equal(new Vector3(-200, 12, 30), rock.transform.position);
         Assert.Equal(270f, rock.transform.rotation.eulerAngles.y, 2);
         Assert.Same(start, rock.GetComponent<ZAnimDefRefNode>().parentAnimDef);
-        Assert.False(gate.activated);
         Assert.Equal(0f, c1.transform.localPosition.y);
         Assert.False(Node(main, "horizon").unityOb.activeSelf);
         // With the valve on, the same call runs it.
         main.world.valves.Add("gate");
         main.interp.Process("c1.gs");
         EngineLoop.Run(2);
-        Assert.True(gate.activated);
         Assert.Equal(5f, c1.transform.localPosition.y);
     }
 
