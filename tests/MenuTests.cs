@@ -50,7 +50,7 @@ public class MenuTests
         server.Start();
         Main.URI = "mech3org://localhost:" + ((IPEndPoint)server.LocalEndpoint).Port + ":1:davion:4242:Pilot/";
         Main main = Load("t1");
-        Assert.True(main.networked);
+        Assert.True(server.Pending() && main.networked);
         Assert.Equal(("c1", "readerm3"), (main.cWorld, main.cMap));
         Mech player = main.playerMech;
         Assert.Equal(("davion", 1), (player.iff.shortName, main.mechs.Count));
