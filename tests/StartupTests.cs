@@ -77,7 +77,7 @@ public class StartupTests
         StartWithGame();
         IFF T(string s) => IFF.teams[IFF.GetTeam(s)];
 
-        Assert.Equal("Team 7", T("kurita").info);
+        Assert.Equal(("lhorse", "Team 7", "dshark"), (IFF.teams[0].shortName, T("kurita").info, IFF.teams[15].shortName));
         // Inner Sphere houses keep every clan as an enemy, which makes them the clan's enemies too.
         Assert.True(T("jaguar").IsEnemy(T("davion")));
         // Clans ally amongst one another, but the later rivalries override that on both sides.
