@@ -84,6 +84,12 @@ namespace UnityEngine
             playing = null;
         }
 
+        internal override void Kill()
+        {
+            EngineLoop.animations.Remove(this);
+            base.Kill();
+        }
+
         // Writes the playing clip's values at its time to the transforms on the curves' paths (the
         // rotation normalised), then moves its time on. The clip ends at its last key; a looping
         // clip starts over there, any other holds its ends. A path no longer found is skipped.

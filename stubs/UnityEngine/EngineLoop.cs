@@ -28,6 +28,7 @@ namespace UnityEngine
         internal static List<GameObject> objects = new List<GameObject>();
         internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static List<Collider> colliders = new List<Collider>();
+        internal static List<Animation> animations = new List<Animation>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         internal static List<(Object obj, float time)> destroys = new List<(Object obj, float time)>();
         internal static bool quit;
@@ -62,7 +63,7 @@ namespace UnityEngine
             RunCoroutines(false);
 
             // Animations are sampled after the Updates, as in Unity's player loop.
-            foreach (Animation a in objects.Select(g => g.GetComponent<Animation>()).Where(a => a != null && a.isActiveAndEnabled).ToArray())
+            foreach (Animation a in animations.Where(a => a.isActiveAndEnabled).ToArray())
             {
                 a.Sample();
             }
@@ -142,6 +143,7 @@ namespace UnityEngine
             objects.Clear();
             behaviours.Clear();
             colliders.Clear();
+            animations.Clear();
             coroutines.Clear();
             destroys.Clear();
             Time.time = 0f;

@@ -121,6 +121,11 @@ namespace UnityEngine
                 EngineLoop.colliders.Add(col);
             }
 
+            if (c is Animation anim)
+            {
+                EngineLoop.animations.Add(anim);
+            }
+
             return c;
         }
 
