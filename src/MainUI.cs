@@ -68,7 +68,7 @@ public partial class MainUI : MonoBehaviour
                 // Rebuilt by Main.ChangeRes while a world is up.
                 stage = Stage.InGame;
             }
-            else if (reader != null && !worldLaunched && !string.IsNullOrEmpty(reader.cWorld))
+            else if (reader != null && !worldLaunched && (!string.IsNullOrEmpty(reader.cWorld) || NetWrapper.uriData != null))
             {
                 worldLaunched = true;
                 NetWrapper.WeldatraURI link = NetWrapper.uriData;
@@ -84,6 +84,12 @@ public partial class MainUI : MonoBehaviour
                     {
                         reader.cWorld = AreaIDtoCodename(area);
                     }
+                }
+
+                // The settings' map is needed only when the link has no known area.
+                if (string.IsNullOrEmpty(reader.cWorld))
+                {
+                    return;
                 }
 
                 // The world's first mission file in name order: zbd/c1/readerm3.zbd gives "readerm3".

@@ -1288,7 +1288,7 @@ public partial class Mech : MonoBehaviour
 			ResetAllMovementNeed();
 			return;
 		}
-		if (targetUnit == null)
+		if (targetUnit == null || (targetUnit.mechOwner != null && targetUnit.mechOwner.state == State.Destroyed))
 		{
 			UnitEntity best = null;
 			float bestDist = float.PositiveInfinity;

@@ -57,7 +57,17 @@ public class NetWrapper : MonoBehaviour
 
     public static string GetIP(string host)
     {
-        IPAddress[] addresses = Dns.GetHostAddresses(host);
+        IPAddress[] addresses;
+        try
+        {
+            addresses = Dns.GetHostAddresses(host);
+        }
+        catch (SocketException)
+        {
+            // A name that does not resolve is handed on, and joining it fails as for a server that does not answer.
+            return host;
+        }
+
         foreach (IPAddress address in addresses)
         {
             if (address.AddressFamily == AddressFamily.InterNetwork)

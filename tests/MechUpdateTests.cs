@@ -278,7 +278,7 @@ public class MechUpdateTests
     {
         Boot();
         Mech p = Scene.Spawn(Mech.Chassis.Madcat, 1, UnitEntity.ControlMode.Player, Vector3.zero);
-        AI(1, 20f, 0f);
+        Mech ally = AI(1, 20f, 0f);
         Mech e = AI(5, 0f, 100f);
         e.variant.sensors.hits = 1f;
         Tap("Next Enemy");
@@ -289,6 +289,10 @@ public class MechUpdateTests
         Run(0.1f);
         Assert.True(e.target == p.unit && !p.targetClaimed);
         Assert.DoesNotContain("Target claimed", guiTexts);
+        // A destroyed target is given up for the nearest live enemy.
+        p.state = Mech.State.Destroyed;
+        Run(0.1f);
+        Assert.Same(ally.unit, e.target);
     }
 
     [Fact]

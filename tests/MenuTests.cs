@@ -49,7 +49,7 @@ public class MenuTests
         using TcpListener server = new TcpListener(IPAddress.Loopback, 0);
         server.Start();
         Main.URI = "mech3org://localhost:" + ((IPEndPoint)server.LocalEndpoint).Port + ":1:davion:4242:Pilot/";
-        Main main = Load("t1");
+        Main main = Load(null);
         Assert.True(server.Pending() && main.networked);
         Assert.Equal(("c1", "readerm3"), (main.cWorld, main.cMap));
         Mech player = main.playerMech;

@@ -20,7 +20,7 @@ public class MotionTests
     {
         Scene.Reset();
         string game = Scene.GameFolder();
-        Scene.Write(Path.Combine(game, "zbd"), "motion.zbd", "{\"madcat_walk\":{\"parts\":[{\"name\":\"hip\",\"frames\":[" + Hip(0, 1) + "," + Hip(30, 2) + "," + Hip(60, 3) + "," + Hip(0, 4) + "]}]}," +
+        Scene.Write(Path.Combine(game, "zbd"), "motion.zbd", "{\"madcat_walk\":{\"parts\":[{\"name\":\"torso\",\"frames\":[]},{\"name\":\"hip\",\"frames\":[" + Hip(0, 1) + "," + Hip(30, 2) + "," + Hip(60, 3) + "," + Hip(0, 4) + "]}]}," +
             "\"madcat_fallenforward\":{\"parts\":[{\"name\":\"wing\",\"frames\":[" + Hip(10, 9) + "]},{\"name\":\"hip\",\"frames\":[" + Hip(0, 1) + "," + Hip(80, 0.5f) + "]}]}}");
         Scene.WriteSettings(game);
         Main main = Scene.Start();

@@ -120,7 +120,7 @@ public class StartupTests
             string dir = Path.GetDirectoryName(typeof(Program).Assembly.Location);
             ProcessStartInfo info = new ProcessStartInfo("dotnet")
             {
-                ArgumentList = { Path.Combine(dir, "Start.dll"), "-minimal", "-server:localhost:" + port, "-adminlogin:admin:pw", "-readbatch:" + batch, "-exit" },
+                ArgumentList = { Path.Combine(dir, "Start.dll"), "-minimal", "-server:nosuchhost.invalid:1", "-server:localhost:" + port, "-adminlogin:admin:pw", "-readbatch:" + batch, "-exit" },
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 WorkingDirectory = home
@@ -133,6 +133,7 @@ public class StartupTests
             Assert.True(p.WaitForExit(60000), "the start did not exit");
             string[] lines = output.Result.Split('\n', StringSplitOptions.TrimEntries);
 
+            Assert.Contains("Error: Could not connect to nosuchhost.invalid", lines);
             Assert.Contains("Error: Connected to localhost", lines);
             Assert.Contains("Error: Could not login as admin using the supplied credentials", lines);
             Assert.Contains("Unknown command: fire the lasers", lines);

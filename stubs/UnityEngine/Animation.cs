@@ -153,8 +153,14 @@ namespace UnityEngine
 
         // Cubic Hermite between the keys around time, with the earlier key's out tangent and the later
         // key's in tangent, as Unity does; before the first key and after the last it keeps their value.
+        // A curve without keys gives 0.
         public float Evaluate(float time)
         {
+            if (_keys.Count == 0)
+            {
+                return 0f;
+            }
+
             int i = _keys.FindIndex(k => k.time > time);
             if (i <= 0)
             {
