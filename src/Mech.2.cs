@@ -986,9 +986,8 @@ public partial class Mech : MonoBehaviour
 		AnimDef.AnimActivation activation2 = this.targetStructure.parentAnimDef.activation;
 		if (activation2 != AnimDef.AnimActivation.RadarRangeStart && activation2 != AnimDef.AnimActivation.RadarRangeEnd && activation2 != AnimDef.AnimActivation.WeaponOrCollideHit)
 		{
-			// A structure that no longer has a radar or hit activation swaps the target to
-			// whatever is aimed at now.
-			this.target = this.aimedZAnimRef;
+			// A structure that no longer has a radar or hit activation can no longer be targeted.
+			this.target = null;
 		}
 	}
 	// Team Threat-dependant targetting suppression

@@ -1398,6 +1398,7 @@ public class Variant
                     if (flowTree == null)
                     {
                         flowTree = new List<Critical.ArmorPointLocation>();
+                        flowTree.Add(Critical.ArmorPointLocation.Head);
                         flowTree.Add(Critical.ArmorPointLocation.TorsoC_B);
                         flowTree.Add(Critical.ArmorPointLocation.TorsoC);
                         flowTree.Add(Critical.ArmorPointLocation.TorsoL);

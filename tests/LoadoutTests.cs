@@ -83,11 +83,11 @@ public class LoadoutTests
         v.AddArmor_Damage(Loc.TorsoR_B, 5f, false, null, false);
         v.AddArmor_Damage(Loc.TorsoR, 20f, false, null, false);
         Assert.Equal((17f, 0f), (v.GetDamage_Total(Loc.TorsoR), v.GetDamage_Total(Loc.TorsoC)));
-        // Without CASE it flows on to the centre torso, then to its neighbours but the head.
+        // Without CASE it flows on to the centre torso, then to its neighbours, the head too.
         v.AddArmor_Damage(Loc.TorsoL, 27f, false, null, false);
         Assert.Equal(10f, v.GetDamage_Total(Loc.TorsoC));
         v.AddArmor_Damage(Loc.TorsoC, 17f, false, null, false);
-        Assert.Equal((0f, 2f, 2f), (v.GetDamage_Total(Loc.Head), v.GetDamage_Total(Loc.LegL), v.GetDamage_Total(Loc.LegR)));
+        Assert.Equal((2f, 2f, 2f), (v.GetDamage_Total(Loc.Head), v.GetDamage_Total(Loc.LegL), v.GetDamage_Total(Loc.LegR)));
         // Used-up internals strip the section; a side torso takes its arm with it.
         v.AddArmor_Damage(Loc.ArmR, 9f, true, null, false);
         Assert.All(In(v, Part.ArmR), c => Assert.True(c.blownOff && c.hits >= Critical.criticalHitMultiplier));
