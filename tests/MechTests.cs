@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-// Issue 8: mechs set up from variants, their states, death and score, camera modes and respawn.
+// Mechs set up from variants, their states, death and score, camera modes and respawn.
 public class MechTests
 {
     // The game data loaded as the start does.

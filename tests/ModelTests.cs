@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 using Material = UnityEngine.Material;
 
-// Issue 6: mech models, materials, textures and animation clips, on a small mechlib, texture and
+// Mech models, materials, textures and animation clips, on a small mechlib, texture and
 // motion file loaded as the start loads them.
 public class ModelTests
 {

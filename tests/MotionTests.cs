@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 14: the mech plays its chassis' motions from motion.zbd on its model.
+// The mech plays its chassis' motions from motion.zbd on its model.
 public class MotionTests
 {
     // A hip frame: pitched by degrees about X (rotation as w,x,y,z), raised to y.

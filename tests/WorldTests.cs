@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 7: a world loaded and unloaded as the game does it, and where units are placed in it.
+// A world loaded and unloaded as the game does it, and where units are placed in it.
 public class WorldTests
 {
     static string V(float x, float y, float z) => "{\"x\":" + x + ",\"y\":" + y + ",\"z\":" + z + "}";
