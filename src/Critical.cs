@@ -184,7 +184,7 @@ public class Critical
                 variant.masc = c;
                 break;
             case CriticalBlueprint.SpecificType.TargetingComputer:
-                variant.tc = c;
+                variant.targetingComputer = c;
                 break;
             case CriticalBlueprint.SpecificType.Weapon:
                 c.group = Group.One;

@@ -50,7 +50,7 @@ public class Variant
     private int _tonnage;
     private bool _tonnageSet;
 
-    internal Critical tc;
+    internal Critical targetingComputer;
 
     public float availWeight
     {
@@ -69,18 +69,18 @@ public class Variant
         get
         {
             float f = 0;
-            bool iScY = false;
+            bool internalCounted = false;
             foreach (Critical c in criticals)
             {
                 switch (c.blueprint.specificType)
                 {
                     case CriticalBlueprint.SpecificType.ModularInternal:
-                        if (iScY)
+                        if (internalCounted)
                         {
                             continue;
                         }
                         f += c.weight;
-                        iScY = true;
+                        internalCounted = true;
                         break;
                     case CriticalBlueprint.SpecificType.ModularArmor:
                         continue; //armorTons accounts for this
@@ -263,7 +263,7 @@ public class Variant
             {
                 // Jump jets allowed equals engine rating divided by mech weight, rounded down. For
                 // example rating 250 on a 50 ton mech allows 5.
-                return Mathf.FloorToInt((float)engine.engineRate / mechWeight);
+                return Mathf.FloorToInt(engine.engineRate / mechWeight);
 
             }
             return 0;
@@ -736,20 +736,20 @@ public class Variant
     /// </summary>
     public int WorkingLegActuators(Critical.MechPart part)
     {
-        Dictionary<int, Critical> linko = null;
+        Dictionary<int, Critical> actuators = null;
         switch (part)
         {
             case Critical.MechPart.LegL:
-                linko = actuatorsLL;
+                actuators = actuatorsLL;
                 break;
             case Critical.MechPart.LegR:
-                linko = actuatorsRL;
+                actuators = actuatorsRL;
                 break;
         }
-        if (linko != null)
+        if (actuators != null)
         {
-            int k = 0;
-            foreach (KeyValuePair<int, Critical> v in linko)
+            int working = 0;
+            foreach (KeyValuePair<int, Critical> v in actuators)
             {
                 if (mechUser != null)
                 {
@@ -776,10 +776,10 @@ public class Variant
                 }
                 if (v.Value.functional)
                 {
-                    k++;
+                    working++;
                 }
             }
-            return k;
+            return working;
         }
         return 0;
     }
@@ -806,15 +806,15 @@ public class Variant
     {
         get
         {
-            int icc = 0;
+            int count = 0;
             foreach (Critical c in criticals)
             {
                 if (c.blueprint.specificType == CriticalBlueprint.SpecificType.ModularArmor)
                 {
-                    icc += Mathf.Min(1, c.blueprint.critsAny);
+                    count += Mathf.Min(1, c.blueprint.critsAny);
                 }
             }
-            return icc;
+            return count;
         }
     }
 
@@ -922,18 +922,18 @@ public class Variant
             {
                 // Spare engine heat-sink room is the engine's maximum minus its built-in count,
                 // minus the extra heat sinks already fitted. It can come out negative.
-                int tol = Critical.EngineHeatsinksMax(engine.engineRate, engine.blueprint.engineHeatsinkCount) - engine.blueprint.engineHeatsinkCount;
-                if (tol > 0)
+                int spare = Critical.EngineHeatsinksMax(engine.engineRate, engine.blueprint.engineHeatsinkCount) - engine.blueprint.engineHeatsinkCount;
+                if (spare > 0)
                 {
                     foreach (Critical c in criticals)
                     {
                         if (c.blueprint.specificType == CriticalBlueprint.SpecificType.HeatSink && c.extraEngineHeatsink)
                         {
-                            tol--;
+                            spare--;
                         }
                     }
                 }
-                return tol;
+                return spare;
             }
             return 0;
         }
@@ -1116,10 +1116,10 @@ public class Variant
                     case Critical.ArmorPointLocation.TorsoR_B:
                         continue;
                     default:
-                        float play = MaxAllowedArmorPoints(kvp.Key);
+                        float maxPoints = MaxAllowedArmorPoints(kvp.Key);
                         if (unused > 0)
                         {
-                            if (play > kvp.Value.total)
+                            if (maxPoints > kvp.Value.total)
                             {
                                 kvp.Value.total += 1;
                                 unused -= 1;
@@ -1141,10 +1141,9 @@ public class Variant
             CriticalBlueprint ca = CurrentArmorType();
             if (ca != null)
             {
-                float am = ca.armorTonMultiplier;
                 // Armour points equal 2 × tons × the armour type's multiplier, rounded down. For
                 // example 8 tons × 2 × 1.0 gives 16. With no armour type the result is 0.
-                return Mathf.FloorToInt(2f * armorTons * am);
+                return Mathf.FloorToInt(2f * armorTons * ca.armorTonMultiplier);
             }
             return 0;
         }
@@ -1287,74 +1286,74 @@ public class Variant
     /// </summary>
     public void AddArmor_Damage(Critical.ArmorPointLocation part, float amount, bool overflowToInternals = true, List<Critical.ArmorPointLocation> flowTree = null, bool hitCriticals = true)
     {
-        bool networkedClient = true;
+        bool localAuthority = true;
         if (mechUser != null && Main.reader.networked)
         {
-            networkedClient = mechUser.networkedLocalPlayer;
+            localAuthority = mechUser.networkedLocalPlayer;
         }
         if (this.armor.ContainsKey(part))
         {
             FloatPair armo = this.armor[part];
-            // Armour absorbs only what it has left. With total 20, damage 15 and amount 8, justice
+            // Armour absorbs only what it has left. With total 20, damage 15 and amount 8, absorbed
             // is 5, armour ends fully damaged and 3 carries on.
-            float justice = Mathf.Min(armo.total - armo.damage, amount);
+            float absorbed = Mathf.Min(armo.total - armo.damage, amount);
             if (armo.damage < armo.total)
             {
-                armo.damage += justice;
+                armo.damage += absorbed;
                 armo.damage = Mathf.Clamp(armo.damage, 0, armo.total);
             }
-            amount -= justice;
+            amount -= absorbed;
             if (amount > 0)
             {
                 bool cascade = false;
-                Critical.MechPart asloc = ArmorPointToMechpart(part);
+                Critical.MechPart section = ArmorPointToMechpart(part);
                 if (overflowToInternals)
                 {
-                    if (this.GetInternals_Damage(asloc) < this.GetInternals_Total(asloc))
+                    if (this.GetInternals_Damage(section) < this.GetInternals_Total(section))
                     {
 
                         // Spill below half a point is stored per section in
                         // internalDamage_smallDosage until it reaches 0.5, so many small hits
                         // still add up instead of each rounding to zero. For example 0.3 then 0.3
                         // gives 0.6, which rounds to 1 internal point.
-                        int future = 0;
+                        int internalPoints = 0;
                         if (amount >= 0.5f)
                         {
-                            future = UnityEngine.Mathf.RoundToInt(amount);
+                            internalPoints = UnityEngine.Mathf.RoundToInt(amount);
                         }
                         else
                         {
-                            float dosage = this.internals[asloc].internalDamage_smallDosage;
+                            float dosage = this.internals[section].internalDamage_smallDosage;
                             dosage += amount;
                             if (dosage >= 0.5f)
                             {
-                                future = UnityEngine.Mathf.RoundToInt(dosage);
-                                this.internals[asloc].internalDamage_smallDosage = 0f;
+                                internalPoints = UnityEngine.Mathf.RoundToInt(dosage);
+                                this.internals[section].internalDamage_smallDosage = 0f;
                             }
                             else
                             {
-                                this.internals[asloc].internalDamage_smallDosage = dosage;
+                                this.internals[section].internalDamage_smallDosage = dosage;
                             }
                         }
-                        if (future > 0)
+                        if (internalPoints > 0)
                         {
                             // Internal damage never goes past the section total. If nothing could
                             // be applied, the critical roll further down is skipped.
-                            int outnow = Mathf.Clamp(future, 0, this.internals[asloc].total - this.internals[asloc].damage);
-                            if (hitCriticals && outnow < 1)
+                            int applied = Mathf.Clamp(internalPoints, 0, this.internals[section].total - this.internals[section].damage);
+                            if (hitCriticals && applied < 1)
                             {
                                 hitCriticals = false;
                             }
-                            this.internals[asloc].damage += outnow;
-                            amount -= outnow;
+                            this.internals[section].damage += applied;
+                            amount -= applied;
                             // A section whose internals are used up loses everything mounted in
                             // it, and a destroyed side torso also takes its arm with it.
-                            if (this.GetInternals_Damage(asloc) >= this.GetInternals_Total(asloc))
+                            if (this.GetInternals_Damage(section) >= this.GetInternals_Total(section))
                             {
-                                if (networkedClient)
+                                if (localAuthority)
                                 {
-                                    this.PartCriticalStrip(asloc, true);
-                                    switch (asloc)
+                                    this.PartCriticalStrip(section, true);
+                                    switch (section)
                                     {
                                         case Critical.MechPart.TorsoL:
                                             this.PartCriticalStrip(Critical.MechPart.ArmL, false);
@@ -1386,7 +1385,7 @@ public class Variant
                 {
                     foreach (Critical c in this.criticals)
                     {
-                        if (c.functional && (c.mechPart & asloc) != 0 && c.blueprint.specificType == CriticalBlueprint.SpecificType.CASE)
+                        if (c.functional && (c.mechPart & section) != 0 && c.blueprint.specificType == CriticalBlueprint.SpecificType.CASE)
                         {
                             cascade = false;
                             break;
@@ -1411,40 +1410,40 @@ public class Variant
                         flowTree.Add(Critical.ArmorPointLocation.ArmR);
                     }
                     flowTree.Remove(part);
-                    List<Critical.ArmorPointLocation> todo = new List<Critical.ArmorPointLocation>();
+                    List<Critical.ArmorPointLocation> neighbours = new List<Critical.ArmorPointLocation>();
                     switch (part)
                     {
                         case Critical.ArmorPointLocation.TorsoL:
-                            todo.Add(Critical.ArmorPointLocation.TorsoC);
+                            neighbours.Add(Critical.ArmorPointLocation.TorsoC);
                             break;
                         case Critical.ArmorPointLocation.TorsoC:
-                            todo.Add(Critical.ArmorPointLocation.Head);
-                            todo.Add(Critical.ArmorPointLocation.TorsoL);
-                            todo.Add(Critical.ArmorPointLocation.TorsoR);
-                            todo.Add(Critical.ArmorPointLocation.LegL);
-                            todo.Add(Critical.ArmorPointLocation.LegR);
+                            neighbours.Add(Critical.ArmorPointLocation.Head);
+                            neighbours.Add(Critical.ArmorPointLocation.TorsoL);
+                            neighbours.Add(Critical.ArmorPointLocation.TorsoR);
+                            neighbours.Add(Critical.ArmorPointLocation.LegL);
+                            neighbours.Add(Critical.ArmorPointLocation.LegR);
                             break;
                         case Critical.ArmorPointLocation.TorsoL_B:
-                            todo.Add(Critical.ArmorPointLocation.TorsoL);
+                            neighbours.Add(Critical.ArmorPointLocation.TorsoL);
                             break;
                         case Critical.ArmorPointLocation.TorsoC_B:
-                            todo.Add(Critical.ArmorPointLocation.TorsoC);
+                            neighbours.Add(Critical.ArmorPointLocation.TorsoC);
                             break;
                         case Critical.ArmorPointLocation.TorsoR:
-                            todo.Add(Critical.ArmorPointLocation.TorsoC);
+                            neighbours.Add(Critical.ArmorPointLocation.TorsoC);
                             break;
                         case Critical.ArmorPointLocation.TorsoR_B:
-                            todo.Add(Critical.ArmorPointLocation.TorsoR);
+                            neighbours.Add(Critical.ArmorPointLocation.TorsoR);
                             break;
                     }
-                    if (todo.Count > 0)
+                    if (neighbours.Count > 0)
                     {
                         // Leftover damage is split evenly across the neighbours. For example 9
                         // points from the centre torso gives 1.8 to each of Head, both side torsos
                         // and both legs. A neighbour already spent gets no share, and its portion
                         // is dropped rather than moved to another neighbour.
-                        float subDeal = amount / (float)todo.Count;
-                        foreach (Critical.ArmorPointLocation loc in todo)
+                        float subDeal = amount / neighbours.Count;
+                        foreach (Critical.ArmorPointLocation loc in neighbours)
                         {
                             if (flowTree.Contains(loc))
                             {
@@ -1461,7 +1460,7 @@ public class Variant
             }
             if (hitCriticals)
             {
-                if (networkedClient)
+                if (localAuthority)
                 {
                     // The roll is 2d6, since Random.Range with ints excludes the upper bound and
                     // gives 1 to 6 per die. While armour still stands, only a 2 causes a critical
@@ -1566,12 +1565,12 @@ public class Variant
                 }
             }
         }
-        bool networkAble = true;
+        bool localAuthority = true;
         if (mechUser != null && Main.reader.networked)
         {
-            networkAble = mechUser.networkedLocalPlayer;
+            localAuthority = mechUser.networkedLocalPlayer;
         }
-        if(engine != null &networkAble)
+        if(engine != null &localAuthority)
         {
             engine.hits += 1f;
         }
@@ -1631,8 +1630,7 @@ public class Variant
         if (canHit != null)
         {
             int winner = UnityEngine.Random.Range(0, canHit.Count);
-            KeyValuePair<int, Critical> kvp3 = canHit[winner];
-            Critical cri = kvp3.Value;
+            Critical cri = canHit[winner].Value;
             if (cri != null)
             {
                 cri.hits += Mathf.CeilToInt(damage);
