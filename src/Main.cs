@@ -483,15 +483,15 @@ public class Main: MonoBehaviour
                 if (File.Exists(jsonPath))
                 {
                     string currentFileString = File.ReadAllText(jsonPath);
-                    UserMechList intList = JsonUtility.FromJson<UserMechList>(currentFileString);
+                    UserMechList userMechList = JsonUtility.FromJson<UserMechList>(currentFileString);
 
-                    if (intList != null)
+                    if (userMechList != null)
                     {
                         MainUI.MechLab.ReadAllVariants();
 
                         _variantSelection = new List<Variant>();
 
-                        foreach (UserMechListEntry entry in intList.variants)
+                        foreach (UserMechListEntry entry in userMechList.variants)
                         {
                             Dictionary<string, Variant> variants;
                             // Entries whose mech or variant name no longer exists in the mech lab
@@ -610,17 +610,17 @@ public class Main: MonoBehaviour
             {
                 // Moves through the selection in a loop. With four entries, index 3 goes back to
                 // 0. With one entry, index 0 becomes 1, which is past the end of the list.
-                int coded = variantSelection.IndexOf(_lastMechlabVariant);
-                if (variantSelection.Count == coded + 1 && variantSelection.Count > 1)
+                int index = variantSelection.IndexOf(_lastMechlabVariant);
+                if (variantSelection.Count == index + 1 && variantSelection.Count > 1)
                 {
-                    coded = 0;
+                    index = 0;
                 }
                 else
                 {
-                    coded += 1;
+                    index += 1;
                 }
 
-                lastMechlabVariant = variantSelection[coded];
+                lastMechlabVariant = variantSelection[index];
                 return lastMechlabVariant;
             }
 
@@ -694,10 +694,10 @@ public class Main: MonoBehaviour
             {
                 // The archive is read lazily on first access. When reading fails, null is returned
                 // and the read is attempted again on the next access.
-                Wrapper.RawDataBlock[] buff = Wrapper.ReaderMain(mech3GameLocation + "/zbd/reader.zbd", GameType.Mw);
-                if (buff != null)
+                Wrapper.RawDataBlock[] blocks = Wrapper.ReaderMain(mech3GameLocation + "/zbd/reader.zbd", GameType.Mw);
+                if (blocks != null)
                 {
-                    _rawMainReaderData = buff;
+                    _rawMainReaderData = blocks;
                     // The sound definitions are parsed at the same time, so they are set whenever
                     // the raw data is set.
                     mainReaderSoundDefs = JSON.Parse(Wrapper.GetBlockEntry(_rawMainReaderData, "sounds").dataAsText);
@@ -718,10 +718,10 @@ public class Main: MonoBehaviour
         {
             if (_PMMainReaderData == null)
             {
-                Wrapper.RawDataBlock[] buff = Wrapper.ReaderMain(PMGameLocation + "/zbd/reader.zbd", GameType.Pm);
-                if (buff != null)
+                Wrapper.RawDataBlock[] blocks = Wrapper.ReaderMain(PMGameLocation + "/zbd/reader.zbd", GameType.Pm);
+                if (blocks != null)
                 {
-                    _PMMainReaderData = buff;
+                    _PMMainReaderData = blocks;
                     PMReaderSoundDefs = JSON.Parse(Wrapper.GetBlockEntry(_PMMainReaderData, "sounds").dataAsText);
                 }
             }
@@ -745,18 +745,18 @@ public class Main: MonoBehaviour
         }
     }
 
-    public ModelMw LoadData_MechnameAndPrefix(string s)
+    public ModelMw LoadData_MechnameAndPrefix(string fileName)
     {
-        s = s.ToLowerInvariant();
-        Debug.Log("Loading '" + s + "'");
-        return reader.mechlib.items[s];
+        fileName = fileName.ToLowerInvariant();
+        Debug.Log("Loading '" + fileName + "'");
+        return reader.mechlib.items[fileName];
     }
 
-    public ModelPm LoadData_MechnameAndPrefixPM(string s)
+    public ModelPm LoadData_MechnameAndPrefixPM(string fileName)
     {
-        s = s.ToLowerInvariant();
-        Debug.Log("Loading '" + s + "'");
-        return reader.mechlibPM.items[s];
+        fileName = fileName.ToLowerInvariant();
+        Debug.Log("Loading '" + fileName + "'");
+        return reader.mechlibPM.items[fileName];
     }
 
     //Not per world. word-agnostic-sound definitions.
@@ -922,7 +922,7 @@ public class Main: MonoBehaviour
 
         Dictionary<string, FusedTexture> textures = Textures.ReadAsDict(myPath);
 
-        Dictionary<string, ZTexture> zTem = new Dictionary<string, ZTexture>(textures.Count);
+        Dictionary<string, ZTexture> zTextures = new Dictionary<string, ZTexture>(textures.Count);
 
         foreach (var (key, fusedTexture) in textures)
         {
@@ -945,7 +945,7 @@ public class Main: MonoBehaviour
 
             // Keys are lower case so lookups by material file name do not depend on case. A name
             // that appears twice with different case throws on Add.
-            zTem.Add(key.ToLowerInvariant(),
+            zTextures.Add(key.ToLowerInvariant(),
                 new ZTexture
                 {
                     name = key.ToLowerInvariant(),
@@ -969,16 +969,16 @@ public class Main: MonoBehaviour
             }
         }
 
-        return zTem;
+        return zTextures;
     }
 
     private Dictionary<string, Motion<Quaternion, Vector3>> LoadMotions(string zbdPath, GameType gameType = GameType.Mw) {
         //motion.zbd
-        var output = Motions<Quaternion, Vector3>.ReadAsDict(Path.Combine(zbdPath, "motion.zbd"), gameType);
+        var motions = Motions<Quaternion, Vector3>.ReadAsDict(Path.Combine(zbdPath, "motion.zbd"), gameType);
 
-        foreach (var value in output.Values)
+        foreach (var motion in motions.Values)
         {
-            foreach (var part in value.parts)
+            foreach (var part in motion.parts)
             {
                 foreach (var frame in part.frames)
                 {
@@ -994,7 +994,7 @@ public class Main: MonoBehaviour
             }
         }
 
-        return output;
+        return motions;
     }
 
     internal MechlibArchiveMw LoadMechlib(string zbdPath)
@@ -1080,11 +1080,11 @@ public class Main: MonoBehaviour
 
             yield return new WaitForEndOfFrame();
 
-            foreach (string left in args)
+            foreach (string arg in args)
             {
                 // Each argument is split at the first colon only, so "-server:host:port" keeps
                 // "host:port" together for the next split.
-                string[] parameters = left.Split(new[] { ':' }, 2);
+                string[] parameters = arg.Split(new[] { ':' }, 2);
 
                 switch (parameters[0])
                 {
@@ -1276,7 +1276,7 @@ public class Main: MonoBehaviour
                             // Loading the PM mechlib is only a probe. On failure the PM data is
                             // turned off and the settings are saved, so the next start does not
                             // probe again.
-                            var test = LoadMechlibPM(quickSettings.pmLocation + "/zbd");
+                            LoadMechlibPM(quickSettings.pmLocation + "/zbd");
                             Debug.Log("Pirate's Moon successfully located.");
                         }
                         catch
@@ -1416,24 +1416,24 @@ public class Main: MonoBehaviour
 
                                     if (team.teamType == IFF.TeamType.Clan)
                                     {
-                                        foreach (IFF t2 in IFF.teams.Values)
+                                        foreach (IFF otherTeam in IFF.teams.Values)
                                         {
                                             //if we are not ourself
-                                            if (t2 != team)
+                                            if (otherTeam != team)
                                             {
                                                 //if we are a don't-touchy-plz-rez-pawn then all clans hate us
-                                                if (t2.teamType == IFF.TeamType.InnerSphere)
+                                                if (otherTeam.teamType == IFF.TeamType.InnerSphere)
                                                 {
                                                     // A clan team makes every Inner Sphere team set it
                                                     // as an enemy, and every other clan set it as an
                                                     // ally. Only the other team's record changes here.
-                                                    t2.SetBelligerance(team, IFF.Belligerance.Enemy);
+                                                    otherTeam.SetBelligerance(team, IFF.Belligerance.Enemy);
                                                 } // we are also a clanner in which case we are allied
                                                 else
                                                 {
-                                                    if (t2.teamType == IFF.TeamType.Clan)
+                                                    if (otherTeam.teamType == IFF.TeamType.Clan)
                                                     {
-                                                        t2.SetBelligerance(team, IFF.Belligerance.Allied);
+                                                        otherTeam.SetBelligerance(team, IFF.Belligerance.Allied);
                                                     }
                                                 }
                                             }
@@ -1444,11 +1444,11 @@ public class Main: MonoBehaviour
                                         // since I deleted the pirates team info to just code it here ¯\_(ツ)_/¯
                                         if (team.teamType == IFF.TeamType.Pirate)
                                         {
-                                            foreach (IFF t2 in IFF.teams.Values)
+                                            foreach (IFF otherTeam in IFF.teams.Values)
                                             {
                                                 // Every team, including the pirate team itself, is
                                                 // set as an enemy of pirates.
-                                                t2.SetBelligerance(team, IFF.Belligerance.Enemy);
+                                                otherTeam.SetBelligerance(team, IFF.Belligerance.Enemy);
                                             }
                                         }
                                     }
@@ -1516,17 +1516,16 @@ public class Main: MonoBehaviour
 
         // The 11-character scheme prefix is removed. The rest must have exactly six
         // colon-separated fields: server, port, area, team, an ID and a name.
-        string URI2 = URI.Substring(11);
-        string[] get = URI2.Split(':');
+        string[] fields = URI.Substring(11).Split(':');
 
-        if (get.Length == 6)
+        if (fields.Length == 6)
         {
             NetWrapper.WeldatraURI uriData = new NetWrapper.WeldatraURI();
-            uriData.server = get[0];
-            uriData.port = get[1];
-            uriData.areaID = get[2];
-            uriData.discordID = get[4];
-            uriData.name = get[5];
+            uriData.server = fields[0];
+            uriData.port = fields[1];
+            uriData.areaID = fields[2];
+            uriData.discordID = fields[4];
+            uriData.name = fields[5];
 
             if (uriData.name.Length >= 2)
             {
@@ -1541,13 +1540,13 @@ public class Main: MonoBehaviour
             int team = -1;
 
             // "FFA" maps to the pirate team, which every team treats as an enemy.
-            if (get[3] == "FFA")
+            if (fields[3] == "FFA")
             {
                 team = IFF.GetTeam("pirate");
             }
             else
             {
-                team = IFF.GetTeam(get[3]);
+                team = IFF.GetTeam(fields[3]);
             }
 
             // This indexes the team table with the looked-up team number. A team that is not found
@@ -1577,11 +1576,11 @@ public class Main: MonoBehaviour
             {
                 // The previously created Unity materials are destroyed before the ZMaterials are
                 // rebuilt, so reloading a world does not leave the old copies behind.
-                foreach (ZMaterial buff in mechMaterialsMW)
+                foreach (ZMaterial material in mechMaterialsMW)
                 {
-                    if (buff.finalMaterial != null)
+                    if (material.finalMaterial != null)
                     {
-                        Destroy(buff.finalMaterial);
+                        Destroy(material.finalMaterial);
                     }
                 }
             }
@@ -1591,30 +1590,30 @@ public class Main: MonoBehaviour
         }
     }
 
-    private void AppendMechSkins(ZMaterial[] mechMaterialsMW, Dictionary<string, ZTexture> mechTexturesMW) {
+    private void AppendMechSkins(ZMaterial[] materials, Dictionary<string, ZTexture> textures) {
 
-        foreach (ZMaterial mo in mechMaterialsMW)
+        foreach (ZMaterial material in materials)
         {
-            if(mo.textured != null)
+            if(material.textured != null)
             {
-                if (mo.textured.zTex != null)
+                if (material.textured.zTex != null)
                 {
-                    string texName = mo.textured.zTex.name;
+                    string texName = material.textured.zTex.name;
                     // Skin variants are found by appending Mech.SkinPrefix(i) to the base texture
                     // name, for skins 1 to 7. Only variants that actually exist are recorded, and
                     // an existing entry for a skin is not replaced.
                     for (int i = 1; i < 8; i++)
                     {
                         var skin = Mech.SkinPrefix(i);
-                        if (mechTexturesMW.TryGetValue(texName + skin, out var tex))
+                        if (textures.TryGetValue(texName + skin, out var tex))
                         {
-                            if(mo.textured.zTex.variantTextures == null)
+                            if(material.textured.zTex.variantTextures == null)
                             {
-                                mo.textured.zTex.variantTextures = new Dictionary<int, ZTexture>();
+                                material.textured.zTex.variantTextures = new Dictionary<int, ZTexture>();
                             }
-                            if (!mo.textured.zTex.variantTextures.ContainsKey(i))
+                            if (!material.textured.zTex.variantTextures.ContainsKey(i))
                             {
-                                mo.textured.zTex.variantTextures.Add(i, tex);
+                                material.textured.zTex.variantTextures.Add(i, tex);
                             }
                         }
                     }
@@ -1629,11 +1628,11 @@ public class Main: MonoBehaviour
         {
             if (mechMaterialsPM != null)
             {
-                foreach (ZMaterial buff in mechMaterialsPM)
+                foreach (ZMaterial material in mechMaterialsPM)
                 {
-                    if (buff.finalMaterial != null)
+                    if (material.finalMaterial != null)
                     {
-                        Destroy(buff.finalMaterial);
+                        Destroy(material.finalMaterial);
                     }
                 }
             }
@@ -1700,24 +1699,24 @@ public class Main: MonoBehaviour
 
         AreaAsset returnVal = null;
         float closestDist = Mathf.Infinity;
-        foreach (var thing in reader.netBenchWrapper.customAreaAssets.Values)
+        foreach (var asset in reader.netBenchWrapper.customAreaAssets.Values)
         {
-            if (thing.type == AreaAsset.Type.OpPoint)
+            if (asset.type == AreaAsset.Type.OpPoint)
             {
-                if (thing.pdu != null)
+                if (asset.pdu != null)
                 {
                     // Only op points in this client's shard, with a team set (iff above -1), and
                     // belonging to the same team or an allied one are considered.
-                    if (thing.pdu.shardChannel == reader.network.myShardChannel)
+                    if (asset.pdu.shardChannel == reader.network.myShardChannel)
                     {
-                        if (thing.iff <= -1) continue;
+                        if (asset.iff <= -1) continue;
                         {
-                            IFF assetTeam = IFF.teams[thing.iff];
+                            IFF assetTeam = IFF.teams[asset.iff];
                         
 
                             if (assetTeam.IsAllied(compIff) || assetTeam == compIff)
                             {
-                                var dist = Vector3.Distance(t.transform.position, thing.spawnLocation);
+                                var dist = Vector3.Distance(t.transform.position, asset.spawnLocation);
 
                                 // The first candidate found is accepted outright. After that, only
                                 // strictly closer points replace it.
@@ -1725,13 +1724,13 @@ public class Main: MonoBehaviour
                                 {
                                     if (dist < closestDist)
                                     {
-                                        returnVal = thing;
+                                        returnVal = asset;
                                         closestDist = dist;
                                     }
                                 }
                                 else
                                 {
-                                    returnVal = thing;
+                                    returnVal = asset;
                                     closestDist = dist;
                                 }
                             }
@@ -2046,15 +2045,15 @@ public class Main: MonoBehaviour
 
                 if (MissionString.Length >= 2)
                 {
-                    string first = MissionString.Substring(0, 2);
-                    if (first == "ia" || first == "mp")
+                    string prefix = MissionString.Substring(0, 2);
+                    if (prefix == "ia" || prefix == "mp")
                     {
                         int mMissionNumber = -1;
                         mMissionNumber = int.TryParse(MissionString.Substring(2), out int parsed) ? parsed : -1;
 
                         if (mMissionNumber != -1)
                         {
-                            waynetTerm = first + mMissionNumber;
+                            waynetTerm = prefix + mMissionNumber;
                         }
                     } // solitons revenge is mn. number missions
                     else if (MissionString.Substring(0, 1) == "m")
@@ -2079,9 +2078,9 @@ public class Main: MonoBehaviour
                     world.waynet.netType = AStar.Net.NetType.WayNet;
 
                     //Create the op point gizmos
-                    foreach (AStar.Node good in world.waynet.nodes)
+                    foreach (AStar.Node node in world.waynet.nodes)
                     {
-                        GameObject s = WorldWaynet.Create("OP Point " + good.name, good.position).gameObject;
+                        WorldWaynet.Create("OP Point " + node.name, node.position);
                     }
                 }
                 else
@@ -2113,7 +2112,7 @@ public class Main: MonoBehaviour
                 JSONNode worldInterp = JSON.Parse(Wrapper.GetBlockEntry(world.rawWorldReaderData, "world").dataAsText);
                 if (worldInterp != null)
                 {
-                    string flag = "start_single_player";
+                    string sequencePrefix = "start_single_player";
                     string mission = world.abbreviatedMissionName;
                     string marker = "_";
 
@@ -2123,7 +2122,7 @@ public class Main: MonoBehaviour
 
                     if (networked)
                     {
-                        flag = "start_multiplayer";
+                        sequencePrefix = "start_multiplayer";
                         mission = "";
                         marker = "";
                     }
@@ -2132,7 +2131,7 @@ public class Main: MonoBehaviour
                         switch (cWorld)
                         {
                             case "c1":
-                                flag = "start_single_player";
+                                sequencePrefix = "start_single_player";
                                 break;
                             case "c2":
                                 if (mission == "m1")
@@ -2169,7 +2168,7 @@ public class Main: MonoBehaviour
 
                                 break;
                             case "t1":
-                                flag = "start_training";
+                                sequencePrefix = "start_training";
                                 mission = "";
                                 marker = "";
                                 break;
@@ -2179,10 +2178,10 @@ public class Main: MonoBehaviour
                     AnimDef sequence = null;
                     if (world.worldAnimation != null)
                     {
-                        // The sequence name is flag + marker + mission. For example,
+                        // The sequence name is sequencePrefix + marker + mission. For example,
                         // "start_single_player_m4", or "start_single_player" when the suffix is
                         // cleared.
-                        sequence = world.WorldAnimation_FirstOf(flag + marker + mission);
+                        sequence = world.WorldAnimation_FirstOf(sequencePrefix + marker + mission);
                     }
                     else
                     {
@@ -2355,7 +2354,7 @@ public class Main: MonoBehaviour
                 RenderSettings.ambientLight = new Color(cCustomArea.cAmb.x, cCustomArea.cAmb.y, cCustomArea.cAmb.z);
             }
 
-            ZNode buff = null;
+            ZNode sunLight = null;
             if (cCustomArea.customSun || cCustomArea.customSunAng)
             {
                 foreach (var ZNpair in world.nodes)
@@ -2364,7 +2363,7 @@ public class Main: MonoBehaviour
                     {
                         if (ZNpair.Value.name == "Light")
                         {
-                            buff = ZNpair.Value;
+                            sunLight = ZNpair.Value;
                             break;
                         }
                     }
@@ -2373,19 +2372,19 @@ public class Main: MonoBehaviour
 
             if (cCustomArea.customSun)
             {
-                if (buff != null)
+                if (sunLight != null)
                 {
-                    buff.light.color = cCustomArea.cSun;
-                    buff.unityOb.GetComponent<UnityEngine.Light>().color = new Color(buff.light.color.x, buff.light.color.y,
-                        buff.light.color.z);
+                    sunLight.light.color = cCustomArea.cSun;
+                    sunLight.unityOb.GetComponent<UnityEngine.Light>().color = new Color(sunLight.light.color.x, sunLight.light.color.y,
+                        sunLight.light.color.z);
                 }
             }
 
             if (cCustomArea.customSunAng)
             {
-                if (buff != null)
+                if (sunLight != null)
                 {
-                    buff.unityOb.transform.rotation = Quaternion.Euler(cCustomArea.cSunAng);
+                    sunLight.unityOb.transform.rotation = Quaternion.Euler(cCustomArea.cSunAng);
                 }
             }
         }
@@ -2414,8 +2413,7 @@ public class Main: MonoBehaviour
 
                 if (Mech.ChassisAvailable(chass))
                 {
-                    GameObject who = new GameObject("Mech");
-                    Mech precacher = who.AddComponent<Mech>();
+                    Mech precacher = new GameObject("Mech").AddComponent<Mech>();
                     precacher.variant = new Variant(chass, true);
                     precacher.chassis = precacher.variant.chassis;
                     precacher.SetUp();
@@ -2666,11 +2664,11 @@ public class Main: MonoBehaviour
     public IEnumerator ChangeRes(int toRes, int screen = -1)
     {
         yield return new WaitForSeconds(1f);
-        var fch = false;
+        var displayChanged = false;
         if (screen > -1)
         {
             UnityEngine.Display.displays[screen].Activate();
-            fch = true;
+            displayChanged = true;
         }
 
         if (toRes > -1)
@@ -2680,10 +2678,10 @@ public class Main: MonoBehaviour
             Screen.SetResolution(Screen.resolutions[toRes].width, Screen.resolutions[toRes].height, FullScreenMode.FullScreenWindow);
         }
 
-        if (fch)
+        if (displayChanged)
         {
-            var f = Screen.mainWindowDisplayInfo;
-            Screen.MoveMainWindowTo(ref f, new Vector2Int(0, 0));
+            var displayInfo = Screen.mainWindowDisplayInfo;
+            Screen.MoveMainWindowTo(ref displayInfo, new Vector2Int(0, 0));
         }
 
         yield return new WaitForEndOfFrame();
@@ -2712,8 +2710,8 @@ public class Main: MonoBehaviour
     public static Quaternion GetNormalized(Quaternion q)
     {
         // This divides by the quaternion length. A zero quaternion gives infinite or NaN parts.
-        float f = 1 / Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-        return new Quaternion(q.x * f, q.y * f, q.z * f, q.w * f);
+        float inverseLength = 1 / Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+        return new Quaternion(q.x * inverseLength, q.y * inverseLength, q.z * inverseLength, q.w * inverseLength);
     }
 
     public static Quaternion HackRotation(Quaternion rotation)
@@ -2762,26 +2760,26 @@ public class Main: MonoBehaviour
 
         foreach (MotionPart<Quaternion, Vector3> part in motion.parts)
         {
-            Transform loadTest = FindByName(hierarchy, part.name);
-            if (loadTest != null)
+            Transform partTransform = FindByName(hierarchy, part.name);
+            if (partTransform != null)
             {
                 string specificName = "";
                 // When the part is the root itself, the empty path makes the curves act on the
                 // root transform.
-                if (loadTest != hierarchy)
+                if (partTransform != hierarchy)
                 {
                     //Explicit path needed to make sure moving the right part
 
                     //Climb up hierarchy until we reach prefab root and append in order
                     List<string> pathStrings = new List<string>();
-                    Transform haului = loadTest;
-                    pathStrings.Add(haului.name);
+                    Transform ancestor = partTransform;
+                    pathStrings.Add(ancestor.name);
                     // The path is built from the found transform up to, but not including, the
                     // root, then reversed. For example, root/hip/leg becomes "hip/leg".
-                    while (haului.parent != null && haului.parent != hierarchy)
+                    while (ancestor.parent != null && ancestor.parent != hierarchy)
                     {
-                        haului = haului.parent;
-                        pathStrings.Add(haului.name);
+                        ancestor = ancestor.parent;
+                        pathStrings.Add(ancestor.name);
                     }
 
                     pathStrings.Reverse();
@@ -2804,28 +2802,28 @@ public class Main: MonoBehaviour
                 rz = new Keyframe[frames];
                 rw = new Keyframe[frames];
 
-                for (int f1 = 0; f1 < frames; f1++)
+                for (int i = 0; i < frames; i++)
                 {
                     // Keys are spaced evenly over [0,1), whatever the frame count. For example, 4
                     // frames sit at 0, 0.25, 0.5 and 0.75, so every clip is one second long.
-                    float fDex = (f1 * 1f / frames);
+                    float time = (i * 1f / frames);
 
-                    px[f1].value = part.frames[f1].translation.x;
-                    px[f1].time = fDex;
-                    py[f1].value = part.frames[f1].translation.y;
-                    py[f1].time = fDex;
-                    pz[f1].value = part.frames[f1].translation.z;
-                    pz[f1].time = fDex;
+                    px[i].value = part.frames[i].translation.x;
+                    px[i].time = time;
+                    py[i].value = part.frames[i].translation.y;
+                    py[i].time = time;
+                    pz[i].value = part.frames[i].translation.z;
+                    pz[i].time = time;
 
 
-                    rx[f1].value = part.frames[f1].rotation.x;
-                    rx[f1].time = fDex;
-                    ry[f1].value = part.frames[f1].rotation.y;
-                    ry[f1].time = fDex;
-                    rz[f1].value = part.frames[f1].rotation.z;
-                    rz[f1].time = fDex;
-                    rw[f1].value = part.frames[f1].rotation.w;
-                    rw[f1].time = fDex;
+                    rx[i].value = part.frames[i].rotation.x;
+                    rx[i].time = time;
+                    ry[i].value = part.frames[i].rotation.y;
+                    ry[i].time = time;
+                    rz[i].value = part.frames[i].rotation.z;
+                    rz[i].time = time;
+                    rw[i].value = part.frames[i].rotation.w;
+                    rw[i].time = time;
                 }
 
                 AnimationCurve posx = new AnimationCurve(px);
@@ -3024,14 +3022,14 @@ public class Main: MonoBehaviour
     {
         if (obj != null)
         {
-            Renderer m_Renderer = obj.GetComponent<Renderer>();
+            Renderer renderer = obj.GetComponent<Renderer>();
 
             float volume = Mathf.Infinity;
-            if (m_Renderer != null)
+            if (renderer != null)
             {
-                volume = m_Renderer.bounds.size.x *
-                         m_Renderer.bounds.size.y *
-                         m_Renderer.bounds.size.z;
+                volume = renderer.bounds.size.x *
+                         renderer.bounds.size.y *
+                         renderer.bounds.size.z;
             }
 
 
@@ -3091,13 +3089,13 @@ public class Main: MonoBehaviour
                                     unchecked
                                     {
                                         int i = 0;
-                                        foreach (int indexA in meshArray[n.object3D.mesh_index]
+                                        foreach (int materialIndex in meshArray[n.object3D.mesh_index]
                                             .subMeshMaterialIndices)
                                         {
                                             // The material indices come from the mesh's submesh
                                             // list and must be valid positions in
                                             // useTheseMaterials.
-                                            ZMaterial boo = useTheseMaterials[indexA];
+                                            ZMaterial zMaterial = useTheseMaterials[materialIndex];
 
                                             // A negative skin picks one random skin from 1 to 6
                                             // (Range's upper bound is exclusive). The choice is
@@ -3108,7 +3106,7 @@ public class Main: MonoBehaviour
                                                 skin = UnityEngine.Random.Range(1, 7);
                                             }
 
-                                            actualMats[i] = boo.SpecificMaterial(skin);
+                                            actualMats[i] = zMaterial.SpecificMaterial(skin);
 
                                             i++;
                                         }
@@ -3188,19 +3186,19 @@ public class Main: MonoBehaviour
                     }
                 }
 
-                ZTextured buff = new ZTextured();
-                buff.zTex = zTex;
+                ZTextured textured = new ZTextured();
+                textured.zTex = zTex;
 
-                toReturn.textured = buff;
+                toReturn.textured = textured;
                 toReturn.specular = zT.specular;
 
-                buff.cycle = zT.cycle;
-                buff.flag = zT.flag;
-                buff.pointer = zT.pointer;
+                textured.cycle = zT.cycle;
+                textured.flag = zT.flag;
+                textured.pointer = zT.pointer;
 
                 // The specular float's bit pattern is reinterpreted as an unsigned int rather than
                 // converted. For example, 1.0f becomes 0x3F800000.
-                buff.terrainType = BitConverter.ToUInt32(BitConverter.GetBytes(zT.specular));
+                textured.terrainType = BitConverter.ToUInt32(BitConverter.GetBytes(zT.specular));
             }
 
             if (m.IsColored())
@@ -3217,11 +3215,11 @@ public class Main: MonoBehaviour
                     a = zC.alpha
                 };
 
-                ZColored buff = new ZColored();
-                buff.color = colo;
-                buff.alpha = zC.alpha;
+                ZColored colored = new ZColored();
+                colored.color = colo;
+                colored.alpha = zC.alpha;
 
-                toReturn.colored = buff;
+                toReturn.colored = colored;
                 toReturn.specular = zC.specular;
             }
         }
@@ -3289,9 +3287,9 @@ public class Main: MonoBehaviour
                             // Partitions are keyed by row first (index y) and then by column
                             // (index x). This matches how the World node builds its nested
                             // dictionaries.
-                            if (worldNode.partitions.TryGetValue(indx.y, out var levelApartitions))
+                            if (worldNode.partitions.TryGetValue(indx.y, out var rowPartitions))
                             {
-                                if (levelApartitions.TryGetValue(indx.x, out var partition))
+                                if (rowPartitions.TryGetValue(indx.x, out var partition))
                                 {
                                     // This assumes a World node exists in the list. worldNode is
                                     // null when none is present.
@@ -3307,13 +3305,13 @@ public class Main: MonoBehaviour
                 {
                     if (node.parent != node.realIndex)
                     {
-                        Transform buff = null;
+                        Transform partitionParent = null;
 
                         // The partition parent is remembered so that the node can be put back
                         // under it after the transform-applying reparent below.
                         if (hasPartition)
                         {
-                            buff = node.unityOb.transform.parent;
+                            partitionParent = node.unityOb.transform.parent;
                         }
 
                         nodes.TryGetValue(node.parent, out ZNode pNode);
@@ -3332,7 +3330,7 @@ public class Main: MonoBehaviour
 
                         if (hasPartition)
                         {
-                            node.unityOb.transform.SetParent(buff);
+                            node.unityOb.transform.SetParent(partitionParent);
                         }
                     }
                 }
@@ -3482,10 +3480,10 @@ public class Main: MonoBehaviour
                     ze.transformation.translation = Vector3.Reflect(ze.transformation.translation, Vector3.right);
 
                     Quaternion.Euler(ze.transformation.rotation * Mathf.Rad2Deg)
-                        .ToAngleAxis(out float againg, out Vector3 agax);
+                        .ToAngleAxis(out float angle, out Vector3 axis);
 
-                    agax = Vector3.Reflect(agax, Vector3.up);
-                    ze.transformation.rotation = (Quaternion.AngleAxis(againg, agax)).eulerAngles * Mathf.Deg2Rad;
+                    axis = Vector3.Reflect(axis, Vector3.up);
+                    ze.transformation.rotation = (Quaternion.AngleAxis(angle, axis)).eulerAngles * Mathf.Deg2Rad;
                 }
             }
 
@@ -3495,9 +3493,7 @@ public class Main: MonoBehaviour
 
                 for (int indx = 0; indx < e.children.Count; indx++)
                 {
-                    uint child = e.children[indx];
-
-                    ze.children[indx] = (int) child;
+                    ze.children[indx] = (int) e.children[indx];
                 }
             }
 
@@ -3596,19 +3592,19 @@ public class Main: MonoBehaviour
             ze.name = e.name;
             ze.area = new Vector4(e.area.left, e.area.top, e.area.right, e.area.bottom);
 
-            int indexB = 0;
-            foreach (var parV in e.partitions)
+            int rowIndex = 0;
+            foreach (var partitionRow in e.partitions)
             {
-                var subPartArray = new Dictionary<int, ZPartition>(parV.Count);
-                ze.partitions.Add(indexB, subPartArray);
-                indexB++;
+                var rowPartitions = new Dictionary<int, ZPartition>(partitionRow.Count);
+                ze.partitions.Add(rowIndex, rowPartitions);
+                rowIndex++;
 
-                int indexA = 0;
-                foreach (PartitionPg p in parV)
+                int columnIndex = 0;
+                foreach (PartitionPg p in partitionRow)
                 {
                     ZPartition zP = new ZPartition();
-                    subPartArray.Add(indexA, zP);
-                    indexA++;
+                    rowPartitions.Add(columnIndex, zP);
+                    columnIndex++;
                     zP.x = p.x;
                     zP.y = p.y;
                     zP.z_min = p.zMin;
@@ -3701,10 +3697,10 @@ public class Main: MonoBehaviour
 
                     
                     Quaternion.Euler(ze.transformation.rotation * Mathf.Rad2Deg)
-                        .ToAngleAxis(out float againg, out Vector3 agax);
+                        .ToAngleAxis(out float angle, out Vector3 axis);
 
-                    agax = Vector3.Reflect(agax, Vector3.up);
-                    ze.transformation.rotation = (Quaternion.AngleAxis(againg, agax)).eulerAngles * Mathf.Deg2Rad;
+                    axis = Vector3.Reflect(axis, Vector3.up);
+                    ze.transformation.rotation = (Quaternion.AngleAxis(angle, axis)).eulerAngles * Mathf.Deg2Rad;
                     
                 }
             }
@@ -3715,9 +3711,7 @@ public class Main: MonoBehaviour
 
                 for (int i = 0; i < e.children.Count; i++)
                 {
-                    uint child = e.children[i];
-
-                    ze.children[i] = (int) child;
+                    ze.children[i] = (int) e.children[i];
                 }
             }
 
@@ -3803,19 +3797,19 @@ public class Main: MonoBehaviour
             ze.name = e.name;
             ze.area = new Vector4(e.area.left, e.area.top, e.area.right, e.area.bottom);
 
-            int indexB = 0;
-            foreach (var parV in e.partitions)
+            int rowIndex = 0;
+            foreach (var partitionRow in e.partitions)
             {
-                var subPartArray = new Dictionary<int, ZPartition>(parV.Count);
-                ze.partitions.Add(indexB, subPartArray);
-                indexB++;
+                var rowPartitions = new Dictionary<int, ZPartition>(partitionRow.Count);
+                ze.partitions.Add(rowIndex, rowPartitions);
+                rowIndex++;
 
-                int indexA = 0;
-                foreach (PartitionNg p in parV)
+                int columnIndex = 0;
+                foreach (PartitionNg p in partitionRow)
                 {
                     ZPartition zP = new ZPartition();
-                    subPartArray.Add(indexA, zP);
-                    indexA++;
+                    rowPartitions.Add(columnIndex, zP);
+                    columnIndex++;
                     zP.x = p.x;
                     zP.y = p.y;
                     zP.z_min = p.zMin;
@@ -3930,11 +3924,9 @@ public class Main: MonoBehaviour
                     {
                         if (t.IsScaleOnly())
                         {
-                            Vec3 thing = t.AsScaleOnly();
-
                             ze.transformation = new ZTransformation()
                             {
-                                scale = Conversions.ToUnity(thing)
+                                scale = Conversions.ToUnity(t.AsScaleOnly())
                             };
                         }
                         else
@@ -3951,10 +3943,10 @@ public class Main: MonoBehaviour
                     ze.transformation.translation = Vector3.Reflect(ze.transformation.translation, Vector3.right);
 
                     Quaternion.Euler(ze.transformation.rotation * Mathf.Rad2Deg)
-                        .ToAngleAxis(out float againg, out Vector3 agax);
+                        .ToAngleAxis(out float angle, out Vector3 axis);
 
-                    agax = Vector3.Reflect(agax, Vector3.up);
-                    ze.transformation.rotation = (Quaternion.AngleAxis(againg, agax)).eulerAngles * Mathf.Deg2Rad;
+                    axis = Vector3.Reflect(axis, Vector3.up);
+                    ze.transformation.rotation = (Quaternion.AngleAxis(angle, axis)).eulerAngles * Mathf.Deg2Rad;
                 }
             }
 
@@ -3964,9 +3956,7 @@ public class Main: MonoBehaviour
 
                 for (int i = 0; i < e.children.Count; i++)
                 {
-                    uint child = e.children[i];
-
-                    ze.children[i] = (int) child;
+                    ze.children[i] = (int) e.children[i];
                 }
             }
 
@@ -4072,19 +4062,19 @@ public class Main: MonoBehaviour
             ze.fogRange = Conversions.ToUnity(e.fogRange);
             ze.fogAltitude = Conversions.ToUnity(e.fogAltitude);
 
-            int indexB = 0;
-            foreach (var parV in e.partitions)
+            int rowIndex = 0;
+            foreach (var partitionRow in e.partitions)
             {
-                var subPartArray = new Dictionary<int, ZPartition>(parV.Count);
-                ze.partitions.Add(indexB, subPartArray);
-                indexB++;
+                var rowPartitions = new Dictionary<int, ZPartition>(partitionRow.Count);
+                ze.partitions.Add(rowIndex, rowPartitions);
+                rowIndex++;
 
-                int indexA = 0;
-                foreach (PartitionPg p in parV)
+                int columnIndex = 0;
+                foreach (PartitionPg p in partitionRow)
                 {
                     ZPartition zP = new ZPartition();
-                    subPartArray.Add(indexA, zP);
-                    indexA++;
+                    rowPartitions.Add(columnIndex, zP);
+                    columnIndex++;
                     zP.x = p.x;
                     zP.y = p.y;
                     zP.z_min = p.zMin;
@@ -4122,30 +4112,30 @@ public class Main: MonoBehaviour
             {
                 // A cube primitive gives each node a MeshFilter and MeshRenderer from the start.
                 // Its collider is removed at once so placeholder cubes do not collide.
-                GameObject returnVal = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                DestroyImmediate(returnVal.GetComponent<BoxCollider>());
+                GameObject nodeObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                DestroyImmediate(nodeObject.GetComponent<BoxCollider>());
                 // The dummy material marks nodes whose real mesh has not been applied yet.
                 // Object3d_ApplyMesh later replaces both the mesh and the materials.
-                returnVal.GetComponent<MeshRenderer>().material = dummyMaterial;
-                zn.unityOb = returnVal;
+                nodeObject.GetComponent<MeshRenderer>().material = dummyMaterial;
+                zn.unityOb = nodeObject;
 
-                var zi = returnVal.AddComponent<ZNodeInstance>();
+                var zi = nodeObject.AddComponent<ZNodeInstance>();
                 zi.zNode = zn;
 
-                returnVal.name = zn.name;
+                nodeObject.name = zn.name;
 
                 switch (zn.nodeType)
                 {
                     case ZNode.NodeType.World:
                     {
-                        foreach (Dictionary<int, ZPartition> levelsOfPartitions in zn.zWorld.partitions.Values)
+                        foreach (Dictionary<int, ZPartition> partitionRow in zn.zWorld.partitions.Values)
                         {
-                            foreach (ZPartition innerP in levelsOfPartitions.Values)
+                            foreach (ZPartition partition in partitionRow.Values)
                             {
                                 // Partition anchors are parented under the World node's object
                                 // here, which is why GenerateWorldNodes can reparent top-level
                                 // nodes onto them.
-                                innerP.partitionCenter.transform.SetParent(zn.unityOb.transform);
+                                partition.partitionCenter.transform.SetParent(zn.unityOb.transform);
                             }
                         }
 
@@ -4313,7 +4303,7 @@ public class Main: MonoBehaviour
         const string baseF = "partition";
 
         const string nameP = "Border " + baseF;
-        string name_ = "Corner " + baseF;
+        string cornerName = "Corner " + baseF;
 
         const int howFarW = 16;
 
@@ -4321,25 +4311,25 @@ public class Main: MonoBehaviour
 
         if (world != null)
         {
-            ZNode thew = null;
+            ZNode worldNode = null;
             foreach (ZNode zn in world.nodes.Values)
             {
                 if (zn.nodeType == ZNode.NodeType.World)
                 {
-                    thew = zn;
+                    worldNode = zn;
                     break;
                 }
             }
 
-            if (thew != null)
+            if (worldNode != null)
             {
-                ZWorld wn = thew.zWorld;
+                ZWorld zWorld = worldNode.zWorld;
 
-                if (wn != null)
+                if (zWorld != null)
                 {
                     // Border tiles are only generated when the world has at least two partition
                     // rows.
-                    if (wn.partitions.Count >= 2)
+                    if (zWorld.partitions.Count >= 2)
                     {
                         // transM switches the border offset direction depending on whether the
                         // data is mirrored.
@@ -4351,14 +4341,14 @@ public class Main: MonoBehaviour
 
                         //Towards positive X
                         //Eastern border
-                        foreach (var he in wn.partitions.Values)
+                        foreach (var partitionRow in zWorld.partitions.Values)
                         {
                             unchecked
                             {
                                 //Generate Along Eastern Border until out of X bounds.
                                 for (int indx = 1; indx < howFarW; indx++)
                                 {
-                                    he.TryGetValue(0, out var firstPartition);
+                                    partitionRow.TryGetValue(0, out var firstPartition);
 
                                     //Sometimes the first one is empty?
                                     if (firstPartition != null)
@@ -4372,12 +4362,12 @@ public class Main: MonoBehaviour
                                         // along local X.
                                         new_partG.transform.Translate(PARTITION_SIZE * transM * (indx), 0, 0, Space.Self);
 
-                                        new_partG.transform.SetParent(thew.unityOb.transform);
+                                        new_partG.transform.SetParent(worldNode.unityOb.transform);
                                     }
 
                                     // The last column is looked up by key Count - 1, which assumes
                                     // keys run 0..Count-1 as built in GenerateNodeDotNet.
-                                    he.TryGetValue(he.Count - 1, out var lastPartition);
+                                    partitionRow.TryGetValue(partitionRow.Count - 1, out var lastPartition);
                                     //Sometimes the last one is empty?
                                     if (lastPartition != null)
                                     {
@@ -4387,7 +4377,7 @@ public class Main: MonoBehaviour
 
                                         new_partG.transform.Translate(-PARTITION_SIZE * transM * (indx), 0, 0, Space.Self);
 
-                                        new_partG.transform.SetParent(thew.unityOb.transform);
+                                        new_partG.transform.SetParent(worldNode.unityOb.transform);
                                     }
                                 }
                             }
@@ -4399,18 +4389,18 @@ public class Main: MonoBehaviour
                         for (int indxZ = 1; indxZ < howFarW; indxZ++)
                         {
                             int indxWest = 0;
-                            foreach (ZPartition zp in wn.partitions[0].Values)
+                            foreach (ZPartition zp in zWorld.partitions[0].Values)
                             {
                                 unchecked
                                 {
                                     GameObject new_partG = GameObject.Instantiate(zp.partitionCenter);
                                     //Set the name so this is not confused later on
-                                    new_partG.name = "Border " + baseF;
+                                    new_partG.name = nameP;
                                     new_partG.transform.position = zp.partitionCenter.transform.position;
 
                                     new_partG.transform.Translate(0, 0, PARTITION_SIZE * (indxZ), Space.Self);
 
-                                    new_partG.transform.SetParent(thew.unityOb.transform);
+                                    new_partG.transform.SetParent(worldNode.unityOb.transform);
 
                                     if (indxWest == 0)
                                     {
@@ -4434,16 +4424,16 @@ public class Main: MonoBehaviour
                                                 new_cornerB = GameObject.Instantiate(new_cornerB);
                                             }
 
-                                            new_cornerB.name = name_;
+                                            new_cornerB.name = cornerName;
 
                                             new_cornerB.transform.position = oldPos;
                                             new_cornerB.transform.Translate(PARTITION_SIZE * transM, 0, 0, Space.Self);
 
-                                            new_cornerB.transform.SetParent(thew.unityOb.transform);
+                                            new_cornerB.transform.SetParent(worldNode.unityOb.transform);
                                         }
                                     }
 
-                                    if (indxWest == wn.partitions[0].Values.Count - 1)
+                                    if (indxWest == zWorld.partitions[0].Values.Count - 1)
                                     {
                                         GameObject new_cornerB = null;
                                         //Create The Corners and move over to X bounds for Z generated parts
@@ -4462,12 +4452,12 @@ public class Main: MonoBehaviour
                                                 new_cornerB = GameObject.Instantiate(new_cornerB);
                                             }
 
-                                            new_cornerB.name = name_;
+                                            new_cornerB.name = cornerName;
 
                                             new_cornerB.transform.position = oldPos;
                                             new_cornerB.transform.Translate(-PARTITION_SIZE * transM, 0, 0, Space.Self);
 
-                                            new_cornerB.transform.SetParent(thew.unityOb.transform);
+                                            new_cornerB.transform.SetParent(worldNode.unityOb.transform);
                                         }
                                     }
 
@@ -4476,18 +4466,18 @@ public class Main: MonoBehaviour
                             }
 
                             int indxEast = 0;
-                            foreach (ZPartition zp in wn.partitions[wn.partitions.Count - 1].Values)
+                            foreach (ZPartition zp in zWorld.partitions[zWorld.partitions.Count - 1].Values)
                             {
                                 unchecked
                                 {
                                     GameObject new_partG = GameObject.Instantiate(zp.partitionCenter);
                                     //Set the name so this is not confused later on
-                                    new_partG.name = "Border " + baseF;
+                                    new_partG.name = nameP;
                                     new_partG.transform.position = zp.partitionCenter.transform.position;
 
                                     new_partG.transform.Translate(0, 0, -PARTITION_SIZE * (indxZ), Space.Self);
 
-                                    new_partG.transform.SetParent(thew.unityOb.transform);
+                                    new_partG.transform.SetParent(worldNode.unityOb.transform);
 
                                     if (indxEast == 0)
                                     {
@@ -4508,18 +4498,18 @@ public class Main: MonoBehaviour
                                                 new_cornerB = GameObject.Instantiate(new_cornerB);
                                             }
 
-                                            new_cornerB.name = name_;
+                                            new_cornerB.name = cornerName;
 
                                             new_cornerB.transform.position = oldPos;
                                             new_cornerB.transform.Translate(PARTITION_SIZE * transM, 0, 0, Space.Self);
 
-                                            new_cornerB.transform.SetParent(thew.unityOb.transform);
+                                            new_cornerB.transform.SetParent(worldNode.unityOb.transform);
                                         }
                                     }
 
                                     // The east row's end is checked against the first row's count,
                                     // so the two rows are assumed to be the same length.
-                                    if (indxEast == wn.partitions[0].Values.Count - 1)
+                                    if (indxEast == zWorld.partitions[0].Values.Count - 1)
                                     {
                                         GameObject new_cornerB = null;
                                         //Create The Corners and move over to X bounds for Z generated parts
@@ -4538,12 +4528,12 @@ public class Main: MonoBehaviour
                                                 new_cornerB = GameObject.Instantiate(new_cornerB);
                                             }
 
-                                            new_cornerB.name = name_;
+                                            new_cornerB.name = cornerName;
 
                                             new_cornerB.transform.position = oldPos;
                                             new_cornerB.transform.Translate(-PARTITION_SIZE * transM, 0, 0, Space.Self);
 
-                                            new_cornerB.transform.SetParent(thew.unityOb.transform);
+                                            new_cornerB.transform.SetParent(worldNode.unityOb.transform);
                                         }
                                     }
 
@@ -4709,11 +4699,9 @@ public class Main: MonoBehaviour
                         makePoly.normal_indices = new ZNormal[poly.normalIndices.Count];
                         for (int indx2 = 0; indx2 < poly.normalIndices.Count; indx2++)
                         {
-                            uint nInd = poly.normalIndices[indx2];
-
                             // Normal indices are resolved to the normal objects themselves, so the
                             // cleanup step can copy them per corner.
-                            makePoly.normal_indices[indx2] = meshGet.normals[(int) nInd];
+                            makePoly.normal_indices[indx2] = meshGet.normals[(int) poly.normalIndices[indx2]];
                         }
                     }
 
@@ -4785,8 +4773,7 @@ public class Main: MonoBehaviour
                         makePoly.normal_indices = new ZNormal[poly.normalIndices.Count];
                         for (int indx2 = 0; indx2 < poly.normalIndices.Count; indx2++)
                         {
-                            uint nInd = poly.normalIndices[indx2];
-                            makePoly.normal_indices[indx2] = meshGet.normals[(int) nInd];
+                            makePoly.normal_indices[indx2] = meshGet.normals[(int) poly.normalIndices[indx2]];
                         }
                     }
 
@@ -4844,8 +4831,7 @@ public class Main: MonoBehaviour
                     makePoly.normal_indices = new ZNormal[poly.normalIndices.Count];
                     for (int indx2 = 0; indx2 < poly.normalIndices.Count; indx2++)
                     {
-                        uint nInd = poly.normalIndices[indx2];
-                        makePoly.normal_indices[indx2] = meshGet.normals[(int) nInd];
+                        makePoly.normal_indices[indx2] = meshGet.normals[(int) poly.normalIndices[indx2]];
                     }
                 }
             }
@@ -4864,11 +4850,11 @@ public class Main: MonoBehaviour
 
         foreach (MeshMw mesh in meshesIn)
         {
-            ZMesh thing = RawMeshDotNet(mesh);
+            ZMesh zMesh = RawMeshDotNet(mesh);
 
-            thing.realIndex = indx;
+            zMesh.realIndex = indx;
 
-            meshesDone[indx] = thing;
+            meshesDone[indx] = zMesh;
 
             indx++;
         }
@@ -4884,11 +4870,11 @@ public class Main: MonoBehaviour
 
         foreach (MeshNg mesh in meshesIn)
         {
-            ZMesh thing = RawMeshDotNet(mesh);
+            ZMesh zMesh = RawMeshDotNet(mesh);
 
-            thing.realIndex = indx;
+            zMesh.realIndex = indx;
 
-            meshesDone[indx] = thing;
+            meshesDone[indx] = zMesh;
 
             indx++;
         }
@@ -4904,11 +4890,11 @@ public class Main: MonoBehaviour
 
         foreach (MeshRc mesh in meshesIn)
         {
-            ZMesh thing = RawMeshDotNet(mesh);
+            ZMesh zMesh = RawMeshDotNet(mesh);
 
-            thing.realIndex = indx;
+            zMesh.realIndex = indx;
 
-            meshesDone[indx] = thing;
+            meshesDone[indx] = zMesh;
 
             indx++;
         }
@@ -4952,7 +4938,7 @@ public class Main: MonoBehaviour
                     }
 
                     // New indices are handed out in visiting order, so the vertices of polygon k
-                    // follow straight on from those of polygon k-1. The running counter n is what
+                    // follow straight on from those of polygon k-1. The running counter newIndex is what
                     // links each polygon to its copied vertices.
                     unchecked
                     {
@@ -4960,10 +4946,10 @@ public class Main: MonoBehaviour
                         List<ZNormal> newNormals = new List<ZNormal>();
                         List<ZPolygon> cleanedUpPolygonSubmeshes = new List<ZPolygon>();
 
-                        int n = 0;
+                        int newIndex = 0;
                         foreach (List<VertexShift> vecSList in subMeshVertexShifted)
                         {
-                            Dictionary<int, Vector2> oldIndFix = new Dictionary<int, Vector2>();
+                            Dictionary<int, Vector2> uvByNewIndex = new Dictionary<int, Vector2>();
 
                             ZPolygon poly = new ZPolygon();
 
@@ -4971,7 +4957,7 @@ public class Main: MonoBehaviour
                             foreach (VertexShift s in vecSList)
                             {
                                 ZVertex z = new ZVertex();
-                                z.myIndex = n;
+                                z.myIndex = newIndex;
                                 z.vertex = s.vec.vertex;
                                 newVertices.Add(z);
 
@@ -4990,28 +4976,28 @@ public class Main: MonoBehaviour
                                     }
                                 }
 
-                                s.newIndx = n;
+                                s.newIndx = newIndex;
 
                                 // The key is the new vertex index, which is unique, so this Add
                                 // never hits a duplicate key. Keys and Values are then read back
                                 // in the order they were added, which keeps each UV paired with
                                 // its vertex.
-                                oldIndFix.Add(s.newIndx, s.isolatedUV);
+                                uvByNewIndex.Add(s.newIndx, s.isolatedUV);
 
                                 poly.texture_info = s.zPol.texture_info;
                                 poly.texture_index = s.zPol.texture_index;
 
                                 poly.triangleStrip = s.zPol.triangleStrip;
 
-                                n++;
+                                newIndex++;
                                 i++;
                             }
 
-                            poly.vertex_indices = oldIndFix.Keys.ToArray();
-                            poly.uv_coords = new Zuv[oldIndFix.Count];
+                            poly.vertex_indices = uvByNewIndex.Keys.ToArray();
+                            poly.uv_coords = new Zuv[uvByNewIndex.Count];
 
                             int j = 0;
-                            foreach (Vector2 uv in oldIndFix.Values)
+                            foreach (Vector2 uv in uvByNewIndex.Values)
                             {
                                 poly.uv_coords[j] = new Zuv();
                                 poly.uv_coords[j].vIndex = poly.vertex_indices[j];
@@ -5077,13 +5063,13 @@ public class Main: MonoBehaviour
                 }
 
                 string prefix = "";
-                Mesh MSHFLR = new Mesh();
-                MSHFLR.name = mesh.realIndex.ToString();
+                Mesh unityMesh = new Mesh();
+                unityMesh.name = mesh.realIndex.ToString();
                 // The submesh count starts at the number of groups and is lowered below for every
                 // group that produces no triangles, so SetTriangles is only called with indices
                 // below the final count.
-                MSHFLR.subMeshCount = subMeshPolyS.Count;
-                MSHFLR.vertices = new Vector3[mesh.vertices.Length];
+                unityMesh.subMeshCount = subMeshPolyS.Count;
+                unityMesh.vertices = new Vector3[mesh.vertices.Length];
 
                 Vector3[] verts = new Vector3[mesh.vertices.Length];
                 Vector2[] uvs = new Vector2[mesh.vertices.Length];
@@ -5093,11 +5079,11 @@ public class Main: MonoBehaviour
                     verts[ind] = mesh.vertices[ind].vertex;
                 }
 
-                MSHFLR.vertices = verts;
+                unityMesh.vertices = verts;
 
                 List<int> subMaterialIndices = new List<int>();
 
-                int n = 0;
+                int subMeshIndex = 0;
 
                 foreach (KeyValuePair<int, List<ZPolygon>> pair in subMeshPolyS)
                 {
@@ -5230,7 +5216,7 @@ public class Main: MonoBehaviour
                     foreach (ZVertex z in subMeshVertices)
                     {
                         // myIndex is the index assigned during cleanup, which is the slot in the
-                        // vertex array, so the triangle list points straight into MSHFLR.vertices.
+                        // vertex array, so the triangle list points straight into unityMesh.vertices.
                         vertInd[ind2] = z.myIndex;
                         ind2++;
                     }
@@ -5243,23 +5229,23 @@ public class Main: MonoBehaviour
                     }
                     if (vertInd.Length != 0)
                     {
-                        MSHFLR.SetTriangles(vertInd, n);
-                        n++;
+                        unityMesh.SetTriangles(vertInd, subMeshIndex);
+                        subMeshIndex++;
                     }
                     else
                     {
                         // When a group has no triangles, no submesh is made for it, and its
                         // material index was not added to subMaterialIndices.
-                        MSHFLR.subMeshCount--;
+                        unityMesh.subMeshCount--;
                     }
                 }
 
                 mesh.subMeshMaterialIndices = subMaterialIndices;
 
-                MSHFLR.uv = uvs;
+                unityMesh.uv = uvs;
                 // Normals are recalculated first so that a full-size array exists. Stored normals
                 // then overwrite it only when there is exactly one stored normal per vertex.
-                MSHFLR.RecalculateNormals();
+                unityMesh.RecalculateNormals();
 
                 if (mesh.normals != null)
                 {
@@ -5267,16 +5253,16 @@ public class Main: MonoBehaviour
                     {
                         if (mesh.normals.Length == mesh.vertices.Length)
                         {
-                            Vector3[] normalFLR = MSHFLR.normals;
+                            Vector3[] meshNormals = unityMesh.normals;
 
                             unchecked
                             {
                                 int ind = 0;
-                                while (ind < normalFLR.Length)
+                                while (ind < meshNormals.Length)
                                 {
                                     if (ind == 0)
                                     {
-                                        normalFLR[ind] = mesh.normals[ind].normal;
+                                        meshNormals[ind] = mesh.normals[ind].normal;
                                     }
                                     else
                                     {
@@ -5284,28 +5270,28 @@ public class Main: MonoBehaviour
                                         // length check above already makes the two arrays the same
                                         // size.
                                         if(ind >= mesh.normals.Length) break;
-                                        normalFLR[ind] = mesh.normals[ind].normal;
+                                        meshNormals[ind] = mesh.normals[ind].normal;
                                     }
 
                                     ind++;
                                 }
                             }
 
-                            MSHFLR.normals = normalFLR;
+                            unityMesh.normals = meshNormals;
                         }
                     }
                 }
 
-                MSHFLR.RecalculateTangents();
-                MSHFLR.RecalculateBounds();
+                unityMesh.RecalculateTangents();
+                unityMesh.RecalculateBounds();
 
                 mesh.meshGameObject = new GameObject(prefix + i);
                 MeshFilter mf = mesh.meshGameObject.AddComponent<MeshFilter>();
-                mf.mesh = MSHFLR;
+                mf.mesh = unityMesh;
                 MeshRenderer mr = mesh.meshGameObject.AddComponent<MeshRenderer>();
                 mr.material = defaultMaterial;
 
-                mesh.finalMesh = MSHFLR;
+                mesh.finalMesh = unityMesh;
 
                 mesh.meshGameObject.SetActive(false);
 
@@ -5388,13 +5374,13 @@ public class Main: MonoBehaviour
                 // allows it.
                 if (!justTrans || (justTrans && zMesh.semiCol))
                 {
-                    bool gotProperty = true;
+                    bool intersectSurface = true;
                     if (zn.object3D != null)
                     {
-                        gotProperty = zn.object3D.flags.intersect_surface;
+                        intersectSurface = zn.object3D.flags.intersect_surface;
                     }
 
-                    if (gotProperty)
+                    if (intersectSurface)
                     {
                         if (zn.unityOb.GetComponent<MeshCollider>() == null)
                         {
@@ -5415,10 +5401,10 @@ public class Main: MonoBehaviour
     {
         if (t != null)
         {
-            MeshCollider thisMesh = t.gameObject.GetComponent<MeshCollider>();
-            if (thisMesh != null)
+            MeshCollider meshCollider = t.gameObject.GetComponent<MeshCollider>();
+            if (meshCollider != null)
             {
-                thisMesh.enabled = false;
+                meshCollider.enabled = false;
             }
 
             foreach (Transform child in t)
@@ -5538,11 +5524,11 @@ public class Main: MonoBehaviour
                         // Children lists set the parent of each child to the listing node. This
                         // overrides any parent read from the node itself before the hierarchy is
                         // built.
-                        foreach (int possibleIndx in nodeO.object3D.children)
+                        foreach (int childIndex in nodeO.object3D.children)
                         {
-                            if (nodes.TryGetValue(possibleIndx, out ZNode isParent))
+                            if (nodes.TryGetValue(childIndex, out ZNode child))
                             {
-                                isParent.parent = p.Key;
+                                child.parent = p.Key;
                             }
                         }
                     }
@@ -5556,13 +5542,13 @@ public class Main: MonoBehaviour
                     ZNode thisNode = p.Value;
                     // Nodes without a parent find nothing here: -1 is never a key, and a node with
                     // parent 0 that is node 0 is skipped by the self check.
-                    if (nodes.TryGetValue(thisNode.parent, out ZNode isParent))
+                    if (nodes.TryGetValue(thisNode.parent, out ZNode parent))
                     {
-                        if (isParent != null)
+                        if (parent != null)
                         {
-                            if (isParent != thisNode)
+                            if (parent != thisNode)
                             {
-                                GeneratedNodeGameObject_Setparent(thisNode, isParent, true);
+                                GeneratedNodeGameObject_Setparent(thisNode, parent, true);
                             }
                         }
                     }
@@ -5616,11 +5602,11 @@ public class Main: MonoBehaviour
                 {
                     if (nodeO.object3D.children != null)
                     {
-                        foreach (int possibleIndx in nodeO.object3D.children)
+                        foreach (int childIndex in nodeO.object3D.children)
                         {
-                            if (nodes.TryGetValue(possibleIndx, out ZNode isParent))
+                            if (nodes.TryGetValue(childIndex, out ZNode child))
                             {
-                                isParent.parent = p.Key;
+                                child.parent = p.Key;
                             }
                         }
                     }
@@ -5632,13 +5618,13 @@ public class Main: MonoBehaviour
                 foreach (KeyValuePair<int, ZNode> p in nodes)
                 {
                     ZNode thisNode = p.Value;
-                    if (nodes.TryGetValue(thisNode.parent, out ZNode isParent))
+                    if (nodes.TryGetValue(thisNode.parent, out ZNode parent))
                     {
-                        if (isParent != null)
+                        if (parent != null)
                         {
-                            if (isParent != thisNode)
+                            if (parent != thisNode)
                             {
-                                GeneratedNodeGameObject_Setparent(thisNode, isParent, true);
+                                GeneratedNodeGameObject_Setparent(thisNode, parent, true);
                             }
                         }
                     }
