@@ -34,11 +34,11 @@ public partial class Mech : MonoBehaviour
 						if (!node.localAsset.contested || (node.localAsset.contested && node.localAsset.deployProgress == 1f))
 						{
 							bool isFree = true;
-							using (List<Mech>.Enumerator enumerator2 = this.reader.mechs.GetEnumerator())
+							using (List<Mech>.Enumerator mechEnumerator = this.reader.mechs.GetEnumerator())
 							{
-								while (enumerator2.MoveNext())
+								while (mechEnumerator.MoveNext())
 								{
-									Mech m = enumerator2.Current;
+									Mech m = mechEnumerator.Current;
 									// A point counts as occupied if any enemy mech stands within
 									// 120 units of it; one enemy is enough, so the scan stops at
 									// the first.
@@ -250,7 +250,7 @@ public partial class Mech : MonoBehaviour
 						}
 						// Example: 10 heat sinks with a multiplier of 2 remove 20 heat per flush.
 						// The pod is not checked for emptiness here; customInt1 only counts uses.
-						this.heat -= (float)this.heatsinkNumber * Main.heatMultiplier;
+						this.heat -= this.heatsinkNumber * Main.heatMultiplier;
 						this.Sound_Flush();
 						this.coolantPod.customInt1++;
 					}
@@ -362,13 +362,13 @@ public partial class Mech : MonoBehaviour
 		{
 			// On the ground, fuel above the jet count falls fast (4 per second) and fuel below it
 			// refills slowly (0.5 per second). Each working jet adds 1 to the cap.
-			if ((float)this.maxjumpjets < this.jumpjetFuel)
+			if (this.maxjumpjets < this.jumpjetFuel)
 			{
-				this.jumpjetFuel = Mathf.MoveTowards(this.jumpjetFuel, (float)this.maxjumpjets, Time.deltaTime * 4f);
+				this.jumpjetFuel = Mathf.MoveTowards(this.jumpjetFuel, this.maxjumpjets, Time.deltaTime * 4f);
 			}
 			else
 			{
-				this.jumpjetFuel = Mathf.MoveTowards(this.jumpjetFuel, (float)this.maxjumpjets, Time.deltaTime * 0.5f);
+				this.jumpjetFuel = Mathf.MoveTowards(this.jumpjetFuel, this.maxjumpjets, Time.deltaTime * 0.5f);
 			}
 		}
 		if (this.forcedShutdown && !this.shutdownOverride)
@@ -389,35 +389,35 @@ public partial class Mech : MonoBehaviour
 			{
 				if (this.path == null)
 				{
-					bool apeVet = false;
-					float lv = this.InputNeedThrottle();
+					bool throttleHeld = false;
+					float throttle = this.InputNeedThrottle();
 					float spFwd = 0f;
 					float spBwd = 0f;
-					if (lv > 0f && this.state == Mech.State.Normal)
+					if (throttle > 0f && this.state == Mech.State.Normal)
 					{
 						if (this.power)
 						{
 							this.mNode.speedTarget = 0f;
 							spFwd = this.mNode.topForwardSpeed;
 							this.mNode.constantThrottle = false;
-							apeVet = true;
+							throttleHeld = true;
 							this.net_fwdNeed = true;
 						}
 					}
-					if (lv < 0f && this.state == Mech.State.Normal)
+					if (throttle < 0f && this.state == Mech.State.Normal)
 					{
 						if (this.power)
 						{
 							this.mNode.speedTarget = 0f;
 							spBwd = this.mNode.topBackwardSpeed;
 							this.mNode.constantThrottle = false;
-							apeVet = true;
+							throttleHeld = true;
 							this.net_bwdNeed = true;
 						}
 					}
 					// Zero throttle clears both network flags; speed only drops to zero when
 					// constant throttle is off.
-					if (lv == 0f)
+					if (throttle == 0f)
 					{
 						this.net_bwdNeed = false;
 						this.net_fwdNeed = this.net_bwdNeed;
@@ -426,7 +426,7 @@ public partial class Mech : MonoBehaviour
 							this.mNode.speedTarget = 0f;
 						}
 					}
-					if (!apeVet)
+					if (!throttleHeld)
 					{
 						if (this.state == Mech.State.Normal)
 						{
@@ -603,16 +603,16 @@ public partial class Mech : MonoBehaviour
 			{
 				if (this.mascEngaged != mascWasEngaged)
 				{
-					NetBenchPacket networkError = null;
+					NetBenchPacket packet = null;
 					if (this.mascEngaged)
 					{
-						networkError = this.unit.Network_TriggerPacket(NetWrapper.DataType.MASCon, -2);
+						packet = this.unit.Network_TriggerPacket(NetWrapper.DataType.MASCon, -2);
 					}
 					else
 					{
-						networkError = this.unit.Network_TriggerPacket(NetWrapper.DataType.MASCoff, -2);
+						packet = this.unit.Network_TriggerPacket(NetWrapper.DataType.MASCoff, -2);
 					}
-					this.netBench.SendReliableFile(networkError, 1);
+					this.netBench.SendReliableFile(packet, 1);
 				}
 			}
 			bool pressedJumpProperly = false;
@@ -698,11 +698,11 @@ public partial class Mech : MonoBehaviour
 				{
 					OpPointNode closeNode = null;
 					float closeDistance = float.PositiveInfinity;
-					using (List<OpPointNode>.Enumerator enumerator3 = this.reader.opPointNodes.GetEnumerator())
+					using (List<OpPointNode>.Enumerator nodeEnumerator = this.reader.opPointNodes.GetEnumerator())
 					{
-						while (enumerator3.MoveNext())
+						while (nodeEnumerator.MoveNext())
 						{
-							OpPointNode n = enumerator3.Current;
+							OpPointNode n = nodeEnumerator.Current;
 							float dist = Vector3.Distance(base.transform.position, n.transform.position);
 							if (closeNode == null)
 							{
@@ -747,8 +747,8 @@ public partial class Mech : MonoBehaviour
 				{
 					if (this.networkedLocalPlayer)
 					{
-						NetBenchPacket networkError = this.unit.Network_TriggerPacket(NetWrapper.DataType.ChangedAmmo, -2);
-						this.netBench.SendReliableFile(networkError, 1);
+						NetBenchPacket packet = this.unit.Network_TriggerPacket(NetWrapper.DataType.ChangedAmmo, -2);
+						this.netBench.SendReliableFile(packet, 1);
 					}
 				}
 			}
@@ -836,24 +836,24 @@ public partial class Mech : MonoBehaviour
 		}
 		if (!this._legAutoReturning)
 		{
-			float s2 = 2f;
+			float easeRate = 2f;
 			// x is limited to plus or minus torso_limits.x, and y to the range from torso_limits.y
 			// to torso_limits.z. Out-of-range values ease back instead of snapping.
 			if (this.torsoTwist.x < -this.mechDfn.torso_limits.x)
 			{
-				this.torsoTwist.x = Mathf.Lerp(this.torsoTwist.x, -this.mechDfn.torso_limits.x, Time.deltaTime * s2);
+				this.torsoTwist.x = Mathf.Lerp(this.torsoTwist.x, -this.mechDfn.torso_limits.x, Time.deltaTime * easeRate);
 			}
 			else if (this.torsoTwist.x > this.mechDfn.torso_limits.x)
 			{
-				this.torsoTwist.x = Mathf.Lerp(this.torsoTwist.x, this.mechDfn.torso_limits.x, Time.deltaTime * s2);
+				this.torsoTwist.x = Mathf.Lerp(this.torsoTwist.x, this.mechDfn.torso_limits.x, Time.deltaTime * easeRate);
 			}
 			if (this.torsoTwist.y < this.mechDfn.torso_limits.y)
 			{
-				this.torsoTwist.y = Mathf.Lerp(this.torsoTwist.y, this.mechDfn.torso_limits.y, Time.deltaTime * s2);
+				this.torsoTwist.y = Mathf.Lerp(this.torsoTwist.y, this.mechDfn.torso_limits.y, Time.deltaTime * easeRate);
 			}
 			else if (this.torsoTwist.y > this.mechDfn.torso_limits.z)
 			{
-				this.torsoTwist.y = Mathf.Lerp(this.torsoTwist.y, this.mechDfn.torso_limits.z, Time.deltaTime * s2);
+				this.torsoTwist.y = Mathf.Lerp(this.torsoTwist.y, this.mechDfn.torso_limits.z, Time.deltaTime * easeRate);
 			}
 		}
 		RaycastHit raycastHit;
@@ -922,10 +922,10 @@ public partial class Mech : MonoBehaviour
 							object target = null;
 							if (this.aimedObject.layer == 10)
 							{
-								UnitColliderPart zz = this.aimedObject.GetComponent<UnitColliderPart>();
-								if (zz != null)
+								UnitColliderPart part = this.aimedObject.GetComponent<UnitColliderPart>();
+								if (part != null)
 								{
-									target = zz.unit;
+									target = part.unit;
 								}
 							}
 							if (target == null)
@@ -983,8 +983,8 @@ public partial class Mech : MonoBehaviour
 			this.target = null;
 			return;
 		}
-		AnimDef.AnimActivation activation2 = this.targetStructure.parentAnimDef.activation;
-		if (activation2 != AnimDef.AnimActivation.RadarRangeStart && activation2 != AnimDef.AnimActivation.RadarRangeEnd && activation2 != AnimDef.AnimActivation.WeaponOrCollideHit)
+		AnimDef.AnimActivation structureActivation = this.targetStructure.parentAnimDef.activation;
+		if (structureActivation != AnimDef.AnimActivation.RadarRangeStart && structureActivation != AnimDef.AnimActivation.RadarRangeEnd && structureActivation != AnimDef.AnimActivation.WeaponOrCollideHit)
 		{
 			// A structure that no longer has a radar or hit activation can no longer be targeted.
 			this.target = null;

@@ -45,9 +45,9 @@ public partial class Mech : MonoBehaviour
 		}
 	}
 
-	public static bool CanIDMech(IFF team, Mech.Chassis mech, int year)
+	public static bool CanIDMech(IFF team, Mech.Chassis chassis, int year)
 	{
-		CriticalBlueprint.Tech tech = ChasTech(mech);
+		CriticalBlueprint.Tech tech = ChasTech(chassis);
 
 		if (team.teamType == IFF.TeamType.Clan) return true;
 		if (team.shortName == "comstar") return true;
@@ -61,12 +61,9 @@ public partial class Mech : MonoBehaviour
 
 	public static string ChassisDesignation(Mech.Chassis chassis, IFF team)
 	{
-		int year = Main.year;
-		IFF.TeamType type = team.teamType;
-
-		if (Mech.CanIDMech(team, chassis, year))
+		if (Mech.CanIDMech(team, chassis, Main.year))
 		{
-			return Mech.ChassisLoreName(chassis, type);
+			return Mech.ChassisLoreName(chassis, team.teamType);
 		}
 		else
 		{
@@ -724,17 +721,17 @@ public partial class Mech : MonoBehaviour
 		{
 			if (networkedLocalPlayer && value != variant.currentWeapon)
 			{
-				int num = -1;
+				int weaponKey = -1;
 				// If the same weapon is stored under several keys, the last matching key is sent.
 				// A weapon not in the table sends nothing, yet is still selected locally.
 				foreach (KeyValuePair<int, Weapon> w in weapons)
 				{
-					if (w.Value == value){num = w.Key;}
+					if (w.Value == value){weaponKey = w.Key;}
 				}
 
-				if (num != -1)
+				if (weaponKey != -1)
 				{	
-					NetBenchPacket np = unit.Network_IntPacket(NetWrapper.DataType.WeapSelect, num);
+					NetBenchPacket np = unit.Network_IntPacket(NetWrapper.DataType.WeapSelect, weaponKey);
 					netBench.SendReliableFile(np);
 				}
 			}
@@ -742,7 +739,7 @@ public partial class Mech : MonoBehaviour
 		}
 	}
 
-	private void NewWeaponSelect_Say(Weapon newG)
+	private void NewWeaponSelect_Say(Weapon newWeapon)
 	{
 		if (controlMode == UnitEntity.ControlMode.Local && power && state != State.Destroyed)
 		{
@@ -758,7 +755,7 @@ public partial class Mech : MonoBehaviour
 			if (reader.quickSettings.bettyWeapons)
 			{
 				betty.Stop();
-				changeWeaponSay_rutine = StartCoroutine(ChangeWeapon_Say(newG));
+				changeWeaponSay_rutine = StartCoroutine(ChangeWeapon_Say(newWeapon));
 			}
 		}
 	}
@@ -775,7 +772,7 @@ public partial class Mech : MonoBehaviour
 	{
 		yield return new WaitForSeconds(0.25f);
 
-		int num = 0;
+		int played = 0;
 		List<ZSound> betties = new List<ZSound>();
 		foreach (Weapon w in weapons.Values)
 		{
@@ -798,8 +795,8 @@ public partial class Mech : MonoBehaviour
 		{
 			// Every sound after the first is passed true, so the callouts play one after another
 			// instead of cutting each other off.
-			betty.Play(b, 0, num > 0);
-			num++;
+			betty.Play(b, 0, played > 0);
+			played++;
 		}
 
 		changeGroupSay_rutine = null;
@@ -844,15 +841,15 @@ public partial class Mech : MonoBehaviour
 		{
 			string chassisCodename = chassis.ToString().ToLowerInvariant();
 			
-			var thingy = Main.reader.rawMainReaderData;
+			var dataBlocks = Main.reader.rawMainReaderData;
 			// PM chassis read their definitions from the PM data set; all others read from the
 			// main one.
 			if (ChassisFromGame(chassis) == ChassisGame.PM)
 			{
-				thingy = Main.reader.PMMainReaderData;
+				dataBlocks = Main.reader.PMMainReaderData;
 			}	
 			
-			foreach (Mech3AxInterop.Wrapper.RawDataBlock d in thingy)
+			foreach (Mech3AxInterop.Wrapper.RawDataBlock d in dataBlocks)
 			{
 				if (d.onlyFileName == "dfn_" + chassisCodename)
 				{
